@@ -1,0 +1,28 @@
+using Xamarin.Forms;
+
+using DorraTra.Models.Data.API.Navision.Tables.AlmeviaRomania;
+using DorraTra.Models.Data.API.Navision.Endpoints.AlmeviaRomania.Items.BulkDetails;
+
+namespace DorraTra.ViewModels.SharedPages.Items
+{
+    public class BulkDetailsViewModel : BaseViewModel
+    {
+
+        #region Private Variables
+
+        private Models.Data.API.Navision.Tables.AlmeviaRomania.BulkCodeDetails bulkCodeDetails;
+        public Models.Data.API.Navision.Tables.AlmeviaRomania.BulkCodeDetails BulkCodeDetails
+        {
+            get => bulkCodeDetails;
+            set => SetProperty(ref bulkCodeDetails, value);
+        }
+        #endregion
+
+        #region Constructors
+        public BulkDetailsViewModel(Models.Data.API.Navision.Tables.AlmeviaRomania.BulkCodeDetails _bulkCodeDetails)
+        {
+            this.BulkCodeDetails = _bulkCodeDetails;
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,76 @@
+using System;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Xamarin.Essentials;
+
+using RestSharp;
+
+using Rg.Plugins.Popup.Extensions;
+
+using DorraTra.Views.Popups;
+using DorraTra.ViewModels.CablingContentPages;
+using DorraTra.Models.CablingControllerData;
+
+namespace DorraTra.Views.CablingContentPages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class CablingPickProductionOrder : ContentPage
+    {
+        private CablingPickProductionOrderViewModel vm = new CablingPickProductionOrderViewModel();
+        
+        public CablingPickProductionOrder()
+        {
+            InitializeComponent();
+
+            this.BackgroundImageSource = "Abstract_black_background_1920x1080.jpg";
+            this.BindingContext = vm;
+
+            this.Appearing += CablingPickProductionOrder_Appearing;
+        }
+
+        private void CablingPickProductionOrder_Appearing(object sender, EventArgs e)
+        {
+            if (vm.ScannerEntryVisible)
+            {
+                scannerEntry.Focus();
+                return;
+            }
+
+            keyboardEntry.Focus();
+        }
+
+        private async void Entry_Completed(object sender, EventArgs e)
+        {
+            
+        }
+
+        void Button_Clicked(object sender, EventArgs e)
+        {
+           
+        }
+
+        private async void ButtonPickOrders_Clicked(object sender, EventArgs e)
+        {
+        }
+
+        private void NextPage_Disappearing(object sender, EventArgs e)
+        {
+            
+        }
+
+        private void Button_Clicked_1(object sender, EventArgs e)
+        {
+            vm.SwitchVisibility.Execute(null);
+
+            if (vm.ScannerEntryVisible)
+            {
+                scannerEntry.Focus();
+                return;
+            }
+
+            keyboardEntry.Unfocus();
+            keyboardEntry.Focus();
+        }
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using DorraTra.Models;
+using DorraTra.Models.Data.API.TRO.StoredProcedures;
+using DorraTra.ViewModels.WarehousePages.Lots;
+using DorraTra.Views.Popups.Core;
+using DorraTra.Views.Popups.Universal;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DorraTra.Views.WarehousePages.Lots
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MainPage : TabbedPage
+    {
+        private readonly BinContentsListPage BinContentsListPage;
+        private readonly BinContentsListPage PackingLotsNeedMovedListPage;
+        private readonly BinContentsListPage OtherLotsNeedMovedListPage;
+
+        public MainPage()
+        {
+            InitializeComponent();
+
+            BinContentsListPage = new BinContentsListPage(MoveLotType.Production);
+            PackingLotsNeedMovedListPage = new BinContentsListPage(MoveLotType.Packing);
+            OtherLotsNeedMovedListPage = new BinContentsListPage(MoveLotType.Other);
+
+            Children.Add(BinContentsListPage);
+            Children.Add(PackingLotsNeedMovedListPage);
+            Children.Add(OtherLotsNeedMovedListPage);
+
+            CurrentPageChanged += TransfersMainPage_CurrentPageChanged;
+            Appearing += TransfersMainPage_Appearing;
+        }
+
+        private async void TransfersMainPage_Appearing(object sender, EventArgs e)
+        {
+        }
+
+        private async void TransfersMainPage_CurrentPageChanged(object sender, EventArgs e)
+        {
+        }
+    }
+}

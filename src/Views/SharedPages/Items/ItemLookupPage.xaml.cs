@@ -1,0 +1,26 @@
+using DorraTra.Misc.Controls;
+using DorraTra.ViewModels.SharedPages.Items;
+using Xamarin.CommunityToolkit.Extensions;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+// ReSharper disable StyleCop.SA1636
+// ReSharper disable StyleCop.SA1108
+
+namespace DorraTra.Views.SharedPages.Items
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ItemLookupPage : ContentPage
+    {
+        public ItemLookupPage()
+        {
+            InitializeComponent();
+            
+        }
+
+        static object bfs(ItemLookupViewModel c)
+        {
+            return c;
+        }
+    }
+}
