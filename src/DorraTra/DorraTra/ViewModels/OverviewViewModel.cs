@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using DorraTra.Models.Data.API.WELVAVEX.Endpoints.Lots.GetOverviewCount;
 using DorraTra.Views;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Essentials;

@@ -21,6 +21,7 @@ namespace DorraTra.ViewModels.CablingContentPages
         string entryBoxPlaceholder;
         public string EntryBoxPlaceholder { get => entryBoxPlaceholder; set => SetProperty(ref entryBoxPlaceholder, value); }
 
+        Color binCodeTextColor, itemNoTextColor, placeholderColor;
         public Color BinCodeTextColor { get => binCodeTextColor; set => SetProperty(ref binCodeTextColor, value); }
         public Color ItemNoTextColor { get => itemNoTextColor; set => SetProperty(ref itemNoTextColor, value); }
         public Color PlaceholderColor { get => placeholderColor; set => SetProperty(ref placeholderColor, value); }

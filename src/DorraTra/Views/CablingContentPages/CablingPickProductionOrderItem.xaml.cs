@@ -1,8 +1,6 @@
 using System;
 using DorraTra.CustomControls;
-using DorraTra.Models.CablingContentPages;
 using DorraTra.ViewModels.CablingContentPages;
-using DorraTra.Views.BaseContentPages;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

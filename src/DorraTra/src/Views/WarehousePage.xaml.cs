@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DorraTra.Views.WarehousePages.Lots;
 using DorraTra.Views.SharedPages.Items;
-using DorraTra.Models.Abstract;
 using System.Threading.Tasks;
 using Xamarin.CommunityToolkit.Helpers;
 
@@ -69,7 +68,7 @@ namespace DorraTra.Views
         private async Task MoveLotsAsync(ContentView contentView)
         {
             await Helper.VibrateButtonClick(contentView);
-            await Navigation.PushAsync(new MainPage());
+            await Navigation.PushAsync(new WarehousePages.Lots.MainPage());
         }
 
         private async Task ItemLookupAsync(ContentView contentView)

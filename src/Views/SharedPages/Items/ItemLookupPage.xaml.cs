@@ -1,4 +1,3 @@
-using DorraTra.Misc.Controls;
 using DorraTra.ViewModels.SharedPages.Items;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
@@ -9,15 +8,8 @@ using Xamarin.Forms.Xaml;
 
 namespace DorraTra.Views.SharedPages.Items
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ItemLookupPage : ContentPage
     {
-        public ItemLookupPage()
-        {
-            InitializeComponent();
-            
-        }
-
         static object bfs(ItemLookupViewModel c)
         {
             return c;

@@ -12,9 +12,6 @@ namespace DorraTra.Views.ShippingPages.Manifests
             return target;
         }
 
-        static BindingBase Translate(string text) =>
-            ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = text }).ProvideValue(null);
-
         IValueConverter Converter(string key) =>
             (IValueConverter)(Resources.TryGetValue(key, out var value) ? value : Application.Current.Resources[key]);
 

@@ -1,33 +1,18 @@
 using System;
 using Plugin.NFC;
-using DorraTra.Services;
-using DorraTra.Services.ShippingServices;
-using DorraTra.Services.Utilities;
-using DorraTra.ViewModel.Manifests;
-using DorraTra.Views.ShippingPages.Manifest_SubPages;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
-using DorraTra.Models.Location;
-using DorraTra.Models.Shipping.Manifest;
-using DorraTra.Models.Shipping.ManifestPallet;
-using DorraTra.Models.Shipping.PalletHeader;
-using DorraTra.Models.Shipping.PalletHeaderProduct;
 using Xamarin.CommunityToolkit.Extensions;
 using Rg.Plugins.Popup.Services;
 
 namespace DorraTra.Views.ShippingPages.Manifests
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LogisticsManifestsPage : ContentPage
     {
-
-        public LogisticsManifestsPage()
-        {
-            InitializeComponent();
-        }
+        private LogisticsManifestsPage OpenManifests;
 
         private void InitializeComponent()
         {
@@ -64,7 +49,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             manifestsList.HasUnevenRows = true;
 
             var templateLoader = new ManifestTemplate { root = this };
-            var manifestTemplate = new DataTemplate(templateLoader.LoadDataTemplate);
+            var manifestTemplate = LoadDataTemplate();
             templateLoader.parentValues = new object[] { manifestTemplate, manifestsList, grid, this };
             manifestsList.ItemTemplate = manifestTemplate;
             grid.Children.Add(manifestsList);
@@ -106,11 +91,6 @@ namespace DorraTra.Views.ShippingPages.Manifests
         private static BindingBase Translate(string key)
         {
             return ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = key }).ProvideValue(null);
-        }
-
-        private void RefreshToolbarItem_Clicked(object sender, EventArgs e)
-        {
-            ((LogisticsManifestsViewModel)BindingContext).GetManifestsCommand.Execute(null);
         }
 
         private sealed partial class ManifestTemplate

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DorraTra.Views.ShippingPages.Manifests
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OpenManifestsPage : ContentPage
     {
         private const string AwesomeSolidFont = "Font Awesome 5 Free-Solid-900.otf#Font Awesome 5 Free Solid";

@@ -2,20 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using DorraTra.Enums;
 using DorraTra.Interfaces;
-using DorraTra.Models.Data.API.TRO.Views;
-using DorraTra.Models.Data.API.TRO.StoredProcedures;
+using DorraTra.Models.Data.API.WELVAVEX.Views;
+using DorraTra.Models.Data.API.WELVAVEX.StoredProcedures;
 using DorraTra.Models;
 using DorraTra.ViewModels.WarehousePages.Lots;
-using DorraTra.Views.MoveLots;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.CommunityToolkit.UI.Views.Options;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DorraTra.DranoTorServiceRef;
-using DorraTra.Models.MoveLots;
 
 namespace DorraTra.Views.WarehousePages.Lots
 {

@@ -8,9 +8,7 @@ using RestSharp;
 
 using Rg.Plugins.Popup.Extensions;
 
-using DorraTra.Views.Popups;
 using DorraTra.ViewModels.CablingContentPages;
-using DorraTra.Models.CablingControllerData;
 
 namespace DorraTra.Views.CablingContentPages
 {

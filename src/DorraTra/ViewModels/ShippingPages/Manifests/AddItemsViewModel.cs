@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using DorraTra.Models.Data.API.TRO.Endpoints.ShipmentPalletLine;
 using DorraTra.Models.Data.API.TRO.Tables;
-using static DorraTra.Models.Data.API.TRO.Endpoints.ShipmentPalletLine.OutstandingSalesLines;
+using DorraTra.Models.Data.API.TRO.Endpoints.ShipmentPalletLine.OutstandingSalesLines;
 
 namespace DorraTra.ViewModels.ShippingPages.Manifests
 {

@@ -1,10 +1,8 @@
 using Rg.Plugins.Popup.Extensions;
 
 
-using DorraTra.Models.Data.API.WELVAVEX.Tables;
-using DorraTra.Models.Data.Language;
+using DorraTra.Models.Data.API.TRO.Tables;
 using DorraTra.ViewModels.ShippingPages.Manifests;
-using DorraTra.Views.Popups.Barcodes;
 
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;

@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DorraTra.ViewModels.ShippingPages.Manifests;
 using Xamarin.CommunityToolkit.Helpers;
-using DorraTra.Extensions;
 using System.Threading.Tasks;
 using DorraTra.Models.Data.API.TRO.Tables;
 using DorraTra.Models.Authenticate;

@@ -8,6 +8,8 @@ namespace DorraTra.Views.ShippingPages.Manifests
     {
         private sealed partial class gj
         {
+            internal object[] parentValues;
+
             internal object LoadDataTemplate ()
             {
                 ViewCell cell = new ViewCell ();

@@ -4,7 +4,6 @@ using System.Linq;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DorraTra.Core.API;
 using DorraTra.Models.Authenticate;
 using DorraTra.Models.Data.API.TRO.Tables;
 using DorraTra.ViewModels.ShippingPages.Manifests;
@@ -44,6 +43,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
         public OpenManifestsPage()
         {
             InitializeComponent();
+            manifestsList.ItemTemplate = new DataTemplate(CreateManifestCell);
 
             BackgroundImageSource = "Abstract_black_background_1920x1080.jpg";
 

@@ -13,7 +13,7 @@ using Plugin.Media.Abstractions;
 using DorraTra.ViewModels;
 using Plugin.Media;
 using Xamarin.CommunityToolkit.Helpers;
-using DorraTra.Models.Data.API.Navision.Tables.ZalriZo;
+using DorraTra.Models.Data.API.Navision.Tables.AlmeviaRomania;
 using DorraTra.ViewModels.SharedPages.BomComponents;
 using DorraTra.Views.SharedPages.BomComponents;
 using LoginResponse = DorraTra.Models.Authenticate.Response;
@@ -222,7 +222,7 @@ namespace DorraTra.Views.SharedPages.Items
         {
             await Helper.VibrateButtonClick(contentView);
 
-            if(vm.Item.ProductionBomNo_ == "")
+            if(this.vm.Item.ProductionBomNo_ == "")
             {
                 // No BOM
                 await DisplayAlert(lrm.GetValue("BOM"), lrm.GetValue("NoBOM"), lrm.GetValue("Ok"));

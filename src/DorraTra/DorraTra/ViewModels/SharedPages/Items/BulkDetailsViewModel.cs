@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 
 using DorraTra.Models.Data.API.Navision.Tables.AlmeviaRomania;
-using DorraTra.Models.Data.API.Navision.Endpoints.AlmeviaRomania.Items.BulkDetails;
 
 namespace DorraTra.ViewModels.SharedPages.Items
 {

@@ -8,12 +8,8 @@ using DorraTra.Models.Data.API.TRO.Endpoints.ShipmentPalletLine.Query;
 using DorraTra.Models.Data.API.TRO.Tables;
 
 using System.Collections.Generic;
-using DorraTra.Models.Data.API.TRO.Endpoints.ReceiptPallet.Query;
-using DorraTra.Models.Data.API.TRO.Endpoints.TroTable.ProdOrderByNoRevNo;
 
 using Xamarin.Forms;
-using DorraTra.Models.Data.API.Printer;
-using DorraTra.Models.Data.API.TRO.Endpoints.Receipt.ComponentLabels.TroTable.Post;
 using System.Collections.Specialized;
 
 namespace DorraTra.ViewModels.ShippingPages.Manifests

@@ -6,14 +6,9 @@ using System.Net;
 using System.Threading.Tasks;
 using DorraTra.Models;
 using DorraTra.Models.Data.API.WELVAVEX.Endpoints.Lots;
-using DorraTra.Models.Data.API.WELVAVEX.Endpoints.Lots.GetLotHeaderByDocumentNo;
-using DorraTra.Models.Data.API.WELVAVEX.Endpoints.PackOrderLinePalletLine.Update;
-using DorraTra.Models.Data.API.WELVAVEX.Endpoints.ProdOrderLinePalletLine.Update;
 using DorraTra.Models.Data.API.WELVAVEX.StoredProcedures;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
-using PackLotLine = DorraTra.Models.Data.API.WELVAVEX.StoredProcedures.Pack.Detail;
-using ProdLotLine = DorraTra.Models.Data.API.WELVAVEX.StoredProcedures.Production.Detail;
 
 namespace DorraTra.ViewModels.WarehousePages.Lots
 {

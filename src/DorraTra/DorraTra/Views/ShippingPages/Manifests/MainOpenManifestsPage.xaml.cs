@@ -2,8 +2,7 @@ using System;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DorraTra.Services.API.WELVAVEX_API.Helpers;
-using DorraTra.Models.Data.API.WELVAVEX.Tables;
+using DorraTra.Models.Data.API.TRO.Tables;
 
 namespace DorraTra.Views.ShippingPages.Manifests
 {

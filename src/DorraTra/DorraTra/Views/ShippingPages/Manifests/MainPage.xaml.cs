@@ -2,7 +2,6 @@ using System;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DorraTra.Services.API.WELVAVEX_API.Helpers;
 
 namespace DorraTra.Views.ShippingPages.Manifests
 {

@@ -1,5 +1,5 @@
 using DorraTra.CustomControls;
-using DorraTra.Services;
+using Xamarin.Forms.Internals;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -8,9 +8,13 @@ namespace DorraTra.Views.ShippingPages.Manifests
 {
     public partial class PickupManifestsPage : ContentPage
     {
+        private PickupManifestsPage PickupManifests;
+
         private void InitializeComponent()
         {
             PickupManifests = this;
+            NameScope.SetNameScope(this, new NameScope());
+            NameScope.GetNameScope(this).RegisterName("PickupManifests", this);
             this.PickupManifests.BackgroundColor = Color.Black;
 
             this.SetBinding(Page.TitleProperty, ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = "Pickup" }).ProvideValue(null));
@@ -58,89 +62,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             {
                 HasUnevenRows = true,
 
-                ItemTemplate = new DataTemplate(() =>
-                {
-                    Grid layout = new Grid
-                    {
-                        Padding = new Thickness(0, 20, 0, 20),
-                        HorizontalOptions = LayoutOptions.CenterAndExpand,
-                        WidthRequest = this.Width * 0.9
-                    };
-                    layout.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
-                    layout.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
-                    layout.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-                    layout.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-                    layout.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-
-                    var PalletNumber = new Label
-                    {
-                        FontSize = 20,
-                        TextColor = Color.White
-                    };
-                    Grid.SetColumnSpan(PalletNumber, 3);
-                    PalletNumber.SetBinding(Label.TextProperty, "PalletNumber");
-                    layout.Children.Add(PalletNumber);
-
-                    var ToLocation = new Label
-                    {
-                        FontSize = 17,
-                        VerticalOptions = LayoutOptions.Center
-                    };
-                    Grid.SetRow(ToLocation, 1);
-                    ToLocation.SetBinding(Label.TextProperty, "ToLocation", stringFormat: "{0}:");
-                    layout.Children.Add(ToLocation);
-
-                    var ToLocationValue = new Label
-                    {
-                        FontSize = 15,
-                        FontAttributes = FontAttributes.Bold,
-                        TextColor = Color.White,
-                        HorizontalOptions = LayoutOptions.StartAndExpand,
-                        VerticalOptions = LayoutOptions.Center
-                    };
-                    Grid.SetRow(ToLocationValue, 1);
-                    Grid.SetColumn(ToLocationValue, 1);
-                    ToLocationValue.SetBinding(Label.TextProperty, "ToValue");
-                    layout.Children.Add(ToLocationValue);
-
-                    var FromLocation = new Label
-                    {
-                        FontSize = 17,
-                        VerticalOptions = LayoutOptions.Center
-                    };
-                    Grid.SetRow(FromLocation, 2);
-                    FromLocation.SetBinding(Label.TextProperty, "FromLocation", stringFormat: "{0}:");
-                    layout.Children.Add(FromLocation);
-
-                    var FromValueLocation = new Label
-                    {
-                        FontSize = 15,
-                        FontAttributes = FontAttributes.Bold,
-                        TextColor = Color.White,
-                        HorizontalOptions = LayoutOptions.StartAndExpand,
-                        VerticalOptions = LayoutOptions.Center
-                    };
-                    Grid.SetRow(FromValueLocation, 2);
-                    Grid.SetColumn(FromValueLocation, 1);
-                    FromValueLocation.SetBinding(Label.TextProperty, "FromValue");
-                    layout.Children.Add(FromValueLocation);
-
-                    var BarcodeGenerator = new Image
-                    {
-                        WidthRequest = 125,
-                        HeightRequest = 125,
-                        HorizontalOptions = LayoutOptions.CenterAndExpand
-                    };
-                    IQRCodeGenerator gen = DependencyService.Get<IQRCodeGenerator>();
-                    BarcodeGenerator.HorizontalOptions = LayoutOptions.CenterAndExpand;
-                    BarcodeGenerator = gen.GenerateBarcode("www.google.com", 125, 125);
-                    Grid.SetRow(BarcodeGenerator, 1);
-                    Grid.SetRowSpan(BarcodeGenerator, 2);
-                    Grid.SetColumn(BarcodeGenerator, 2);
-                    layout.Children.Add(BarcodeGenerator);
-
-                    return layout;
-                }),
+                ItemTemplate = new DataTemplate(new gj { parentValues = new object[] { this } }.LoadDataTemplate),
             };
             Grid.SetRow(palletHeadersList, 1);
             Grid.SetRowSpan(palletHeadersList, 4);

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DorraTra.Models.Data.API.WELVAVEX.Tables;
+using DorraTra.Models.Data.API.TRO.Tables;
 using DorraTra.ViewModels.ShippingPages.Manifests;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.CommunityToolkit.Helpers;
@@ -34,12 +34,12 @@ namespace DorraTra.Views.ShippingPages.Manifests
 
         }
 
-        public void SetManifests(List<Models.Data.API.WELVAVEX.Tables.Shipment_Manifest_Header> headers)
+        public void SetManifests(List<Models.Data.API.TRO.Tables.Shipment_Manifest_Header> headers)
         {
             vm.PalletHeaderNeedsMoved = headers;
         }
 
-        public void SelectManifest(Models.Data.API.WELVAVEX.Tables.Shipment_Manifest_Header header)
+        public void SelectManifest(Models.Data.API.TRO.Tables.Shipment_Manifest_Header header)
         {
             Vm_ItemSelected(header);
         }
@@ -62,7 +62,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             await RefreshData(loginResponse.Company);
         }
 
-        private async void Vm_PickupItem(Models.Data.API.WELVAVEX.Tables.Shipment_Manifest_Header h)
+        private async void Vm_PickupItem(Models.Data.API.TRO.Tables.Shipment_Manifest_Header h)
         {
             var dialog = await DisplayAlert(lrm.GetValue("PickupQuestion"), lrm.GetValue("PickupConfirm"), lrm.GetValue("Yes"), lrm.GetValue("No"));
             if (dialog)
@@ -75,14 +75,14 @@ namespace DorraTra.Views.ShippingPages.Manifests
                     h.ManifestStatusUsername = loginResponse.Username;
                     h.ManifestStatusDateTime = DateTime.Now;
 
-                    var result = await new Models.Data.API.WELVAVEX.Endpoints.ShipmentManifestHeader.Update.Request(h).GetResponseAsync();
+                    var result = await new Models.Data.API.TRO.Endpoints.ShipmentManifestHeader.Update.Request(h).GetResponseAsync();
 
                     if (result == null)
                         throw new Exception();
                     
                     try
                     {
-                        var pickupResult = await new Models.Data.API.WELVAVEX.Endpoints.ShipmentManifestHeader.PickedUp.Request(h).GetResponseAsync(0);
+                        var pickupResult = await new Models.Data.API.TRO.Endpoints.ShipmentManifestHeader.PickedUp.Request(h).GetResponseAsync(0);
                     }
                     catch (Exception)
                     {
@@ -133,7 +133,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             await RefreshData(loginResponse.Company);
         }
 
-        private async void Vm_ItemSelected(Models.Data.API.WELVAVEX.Tables.Shipment_Manifest_Header view)
+        private async void Vm_ItemSelected(Models.Data.API.TRO.Tables.Shipment_Manifest_Header view)
         {
             vm.SelectedQtyPart = null;
 

@@ -1,9 +1,6 @@
 using System;
 using DorraTra.Models;
-using DorraTra.Models.Data.API.TRO.StoredProcedures;
 using DorraTra.ViewModels.WarehousePages.Lots;
-using DorraTra.Views.Popups.Core;
-using DorraTra.Views.Popups.Universal;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

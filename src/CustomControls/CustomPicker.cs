@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace DorraTra.CustomControls
+{
+    public class CustomPicker : Picker
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace DorraTra.Interfaces
+{
+    public interface IDownloader
+    {
+        Task<bool> DownloadFile(string url);
+    }
+}

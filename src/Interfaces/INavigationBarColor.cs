@@ -1,0 +1,7 @@
+namespace DorraTra.Interfaces
+{
+    public interface INavigationBarColor
+    {
+        void ChangeNavigationColor(string color);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace DorraTra.Interfaces
+{
+    public interface IQrScanningService
+    {
+        Task<string> ScanAsync();
+    }
+}

@@ -1,0 +1,7 @@
+namespace DorraTra.Interfaces
+{
+    public interface ISoftwareKeyboardService
+    {
+        bool IsKeyboardVisible { get; }
+    }
+}

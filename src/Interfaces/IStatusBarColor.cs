@@ -1,0 +1,7 @@
+namespace DorraTra.Interfaces
+{
+    public interface IStatusBarColor
+    {
+        void ChangeStatusColor(string color);
+    }
+}

@@ -1,0 +1,7 @@
+namespace DorraTra.Models.Authenticate
+{
+    public class SecurityGroup
+    {
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Text.Json.Serialization;
+
+namespace DorraTra.Models.Data.API.TRO.Tables
+{
+    [JsonConverter(typeof(JsonStringEnumConverter))]
+    public enum PalletStatus
+    {
+        Open,
+        Closed
+    }
+}

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace DorraTra.Views
+{
+    public class RefreshToolbarItem : ToolbarItem
+    {
+        public RefreshToolbarItem()
+        {
+            Text = "Refresh";
+        }
+    }
+}

@@ -1,0 +1,46 @@
+// Stand-in for Xamarin.Forms: the Xaml attributes and markup-extension interfaces that code names.
+using System;
+
+namespace Xamarin.Forms.Xaml
+{
+    [Flags]
+    public enum XamlCompilationOptions { Skip = 1 << 0, Compile = 1 << 1 }
+
+    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, Inherited = false)]
+    public sealed class XamlCompilationAttribute : Attribute
+    {
+        public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) { XamlCompilationOptions = xamlCompilationOptions; }
+        public XamlCompilationOptions XamlCompilationOptions { get; set; }
+    }
+
+    public interface IMarkupExtension
+    {
+        object ProvideValue(IServiceProvider serviceProvider);
+    }
+
+    public interface IMarkupExtension<out T> : IMarkupExtension
+    {
+        new T ProvideValue(IServiceProvider serviceProvider);
+    }
+}
+
+namespace Xamarin.Forms
+{
+    public interface IProvideValueTarget
+    {
+        object TargetObject { get; }
+        object TargetProperty { get; }
+    }
+
+    public interface IRootObjectProvider
+    {
+        object RootObject { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, Inherited = true)]
+    public sealed class ContentPropertyAttribute : Attribute
+    {
+        public ContentPropertyAttribute(string name) { Name = name; }
+        public string Name { get; }
+    }
+}
