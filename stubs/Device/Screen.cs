@@ -39,7 +39,9 @@ static class Screen
             if (Phone.Bars.Status != null) bars.Add("status bar " + Phone.Bars.Status);
             if (Phone.Bars.Navigation != null) bars.Add("navigation bar " + Phone.Bars.Navigation);
             if (Phone.Keyboard.IsKeyboardVisible) bars.Add("keyboard shown");
-            Line("==== " + (Clean(page.Title) ?? page.GetType().Name) + " ====" + (bars.Count > 0 ? "   (" + string.Join(", ", bars) + ")" : ""));
+            // The navigation bar shows the title of its NavigationPage's current page (a TabbedPage's own title, not its tab's).
+            var titled = chain.OfType<NavigationPage>().LastOrDefault()?.CurrentPage ?? page;
+            Line("==== " + (Clean(titled.Title) ?? titled.GetType().Name) + " ====" + (bars.Count > 0 ? "   (" + string.Join(", ", bars) + ")" : ""));
 
             var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
             if (popup == null)
@@ -127,19 +129,16 @@ static class Screen
         foreach (var c in e.LogicalChildren.ToList()) if (c != null) Walk(c, quiet);
     }
 
+    // The texts a row or a tappable view shows on its line (its touchable parts get their own lines).
     static IEnumerable<string> Texts(Element e)
     {
         if (e is VisualElement v && !v.IsVisible) yield break;
         string s = null;
         switch (e)
         {
-            case OverviewViewTile t: s = Clean(t.Title); break;
             case Label l: s = Clean(LabelText(l)); break;
-            case Entry en: s = EntryText(en); break;
-            case Button b: s = Clean(b.Text); break;
             case TextCell tc: s = string.Join(" | ", new[] { Clean(tc.Text), Clean(tc.Detail) }.Where(x => !string.IsNullOrEmpty(x))); break;
-            case Picker p: s = p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? Clean(p.Items[p.SelectedIndex]) : Clean(p.Title); break;
-            case ImageButton _: case Image _: case AnimationView _: yield break;
+            case OverviewViewTile _: case Entry _: case Button _: case Picker _: case ImageButton _: case Image _: case AnimationView _: yield break;
         }
         if (s != null) { if (s != "") yield return s; yield break; }
         foreach (var c in e.LogicalChildren.ToList())

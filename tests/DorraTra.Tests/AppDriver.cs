@@ -22,6 +22,7 @@ namespace DorraTra.Tests
 
         public AppDriver()
         {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             api = ApiServer.Start("http://127.0.0.1:0");
             Environment.SetEnvironmentVariable("DORRATRA_API", ApiServer.Address(api));
             ui = MainThreadContext.Install();
@@ -33,21 +34,69 @@ namespace DorraTra.Tests
 
         public Page Page => App.TopPage;
 
+        // The page the user sees: the top popup, else the current page of the current tab / navigation stack.
+        public Page Screen
+        {
+            get
+            {
+                var popups = Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack;
+                if (popups.Count > 0) return popups[popups.Count - 1];
+                var page = App.TopPage;
+                while (page?.VisiblePage != null) page = page.VisiblePage;
+                return page;
+            }
+        }
+
+        public T Showing<T>() where T : Page => Assert.IsType<T>(Screen);
+
         // Answers the next dialogs in order (button text, or a prompt's text).
         public AppDriver Answer(params string[] texts) { foreach (var t in texts) answers.Enqueue(t); return this; }
 
         public void Idle() => Assert.True(ui.RunUntilIdle(TimeSpan.FromSeconds(30)), "the app did not become idle");
 
         public T Find<T>(Page page, string name) where T : Element => page.FindByName<T>(name);
+        public T Find<T>(string name) where T : Element => Assert.IsAssignableFrom<T>(Screen.FindByName(name));
 
-        public void Type(Entry entry, string text) { entry.Text = text; Idle(); }
-        public void Enter(Entry entry) { entry.SendCompleted(); Idle(); }
-        public void Tap(Button button) { button.SendClicked(); Idle(); }
+        public void Type(string entry, string text) { Find<Entry>(entry).Text = text; Idle(); }
+        public void Enter(string entry) { Find<Entry>(entry).SendCompleted(); Idle(); }
+
+        // Taps a button, image button, toolbar item or a view with a tap gesture, found by x:Name on the screen.
+        public void Tap(string name) => Tap(Find<Element>(name));
+
+        public void Tap(Element element)
+        {
+            switch (element)
+            {
+                case Button b: b.SendClicked(); break;
+                case ImageButton i: i.SendClicked(); break;
+                case ToolbarItem t: t.Activate(); break;
+                case View v: foreach (var g in v.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) g.SendTapped(v); break;
+            }
+            Idle();
+        }
+
+        // Taps the screen's toolbar item whose type is T (AddToolbarItem, RefreshToolbarItem...).
+        public void TapToolbar<T>() where T : ToolbarItem => Tap(Screen.ToolbarItems.OfType<T>().First());
+
+        public void Select(string list, int row) { Find<ListView>(list).NotifyRowTapped(row); Idle(); }
+        public void Select(ListView list, int row) { list.NotifyRowTapped(row); Idle(); }
+
+        public void Back() { if (!App.SendBackButtonPressed()) Screen.Navigation.PopAsync(); Idle(); }
+
+        // Logs in from the login page with a password.
+        public AppDriver LogIn(string user, string password)
+        {
+            Type("txtUsername", user);
+            Type("txtPassword", password);
+            Tap("btnLogin");
+            return this;
+        }
 
         public void Dispose()
         {
             PlatformHost.Dialog = null;
             Application.Current = null;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             api.StopAsync().GetAwaiter().GetResult();
         }
     }
