@@ -20,7 +20,8 @@ internal class Db
         var db = new Db { Name = name, Data = new JsonObject(Options) };
         foreach (var (k, v) in seed) if (k != "live" && k != "test") db.Data[k] = v.DeepClone();
         foreach (var (k, v) in seed[name]?.AsObject() ?? new JsonObject()) db.Data[k] = v.DeepClone();
-        foreach (var (k, v) in db.Data["Files"]?.AsObject() ?? new JsonObject()) db.Files[k] = System.Text.Encoding.UTF8.GetBytes(v.ToString());
+        // a file's text, or its bytes written "base64:..."
+        foreach (var (k, v) in db.Data["Files"]?.AsObject() ?? new JsonObject()) db.Files[k] = v.ToString().StartsWith("base64:") ? Convert.FromBase64String(v.ToString().Substring(7)) : System.Text.Encoding.UTF8.GetBytes(v.ToString());
         return db;
     }
 

@@ -76,7 +76,7 @@ static class Phone
         {
             try
             {
-                var dir = Environment.GetEnvironmentVariable("DORRATRA_DOWNLOADS") ?? "downloads";
+                var dir = Environment.GetEnvironmentVariable("DORRATRA_DOWNLOADS") ?? Path.Combine(Path.GetTempPath(), "DorraTra-downloads");
                 Directory.CreateDirectory(dir);
                 var path = Path.GetFullPath(Path.Combine(dir, Path.GetFileName(new Uri(url).LocalPath)));
                 using (var http = new HttpClient())

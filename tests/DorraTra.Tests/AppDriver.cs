@@ -34,6 +34,9 @@ namespace DorraTra.Tests
 
         public Page Page => App.TopPage;
 
+        // The API stand-in behind the app, e.g. ApiServer.Data(app.Api, "live").
+        public WebApplication Api => api;
+
         // The page the user sees: the top popup, else the current page of the current tab / navigation stack.
         public Page Screen
         {

@@ -319,6 +319,19 @@ namespace DorraTra.Views.ShippingPages.Manifests
                                     }
                                 },
                                 0, 7
+                            },
+                            {
+                                WithBinding(WithBinding(new Button
+                                {
+                                    Text = "\uF044",
+                                    FontSize = large,
+                                    TextColor = Color.Yellow,
+                                    BackgroundColor = Color.Transparent,
+                                    HorizontalOptions = LayoutOptions.End,
+                                    FontFamily = "Font Awesome 5 Free-Solid-900.otf#Font Awesome 5 Free Solid"
+                                }, Button.CommandProperty, new Binding("BindingContext.EditManifestCommand", source: OpenManifests)),
+                                Button.CommandParameterProperty, new Binding(".")),
+                                0, 0
                             }
                         }
                     }
