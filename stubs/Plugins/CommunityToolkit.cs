@@ -60,7 +60,7 @@ namespace Xamarin.CommunityToolkit.Extensions
     {
         public static async Task DisplayToastAsync(this VisualElement visualElement, ToastOptions toastOptions)
         {
-            await PlatformHost.RequestAsync(new DialogRequest { Kind = "Toast", Page = PageOf(visualElement), Message = toastOptions.MessageOptions?.Message });
+            await PlatformHost.RequestAsync(new DialogRequest { Kind = "Toast", Message = toastOptions.MessageOptions?.Message });
         }
 
         public static async Task<bool> DisplaySnackBarAsync(this VisualElement visualElement, SnackBarOptions snackBarOptions)
@@ -69,7 +69,6 @@ namespace Xamarin.CommunityToolkit.Extensions
             var answer = await PlatformHost.RequestAsync(new DialogRequest
             {
                 Kind = "Snackbar",
-                Page = PageOf(visualElement),
                 Message = snackBarOptions.MessageOptions?.Message,
                 Buttons = actions.Select(a => a.Text).ToList()
             });
@@ -78,13 +77,6 @@ namespace Xamarin.CommunityToolkit.Extensions
                 return false;
             await action.Action();
             return true;
-        }
-
-        static Page PageOf(Element element)
-        {
-            while (element != null && !(element is Page))
-                element = element.Parent;
-            return (Page)element;
         }
     }
 }

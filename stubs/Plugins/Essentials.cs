@@ -10,7 +10,7 @@ namespace Xamarin.Essentials
         public static string Manufacturer { get; set; } = "Generic";
     }
 
-    public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted }
+    public enum PermissionStatus { Granted }
 
     public static class Permissions
     {

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 
 namespace Lottie.Forms
 {
-    public enum RepeatMode { Restart, Reverse }
+    public enum RepeatMode { Reverse }
 
     public class AnimationView : View
     {

@@ -22,7 +22,6 @@ namespace Plugin.NFC
         public event NdefMessageReceivedEventHandler OnMessageReceived;
 
         public void StartListening() => IsListening = true;
-        public void StopListening() => IsListening = false;
 
         // Called by the device stand-in: a tag with this serial number is held to the phone.
         // Returns false when the app is not listening (the tag goes unnoticed).

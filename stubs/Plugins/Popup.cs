@@ -31,7 +31,7 @@ namespace Rg.Plugins.Popup.Animations
 {
     public interface IPopupAnimation { }
 
-    public enum MoveAnimationOptions { Center, Left, Right, Top, Bottom }
+    public enum MoveAnimationOptions { Center, Top, Bottom }
 
     public class ScaleAnimation : IPopupAnimation
     {
@@ -88,7 +88,5 @@ namespace Rg.Plugins.Popup.Extensions
     {
         public static Task PushPopupAsync(this INavigation sender, PopupPage page, bool animate = true) => PopupNavigation.Instance.PushAsync(page, animate);
         public static Task PopPopupAsync(this INavigation sender, bool animate = true) => PopupNavigation.Instance.PopAsync(animate);
-        public static Task PopAllPopupAsync(this INavigation sender, bool animate = true) => PopupNavigation.Instance.PopAllAsync(animate);
-        public static Task RemovePopupPageAsync(this INavigation sender, PopupPage page, bool animate = true) => PopupNavigation.Instance.RemovePageAsync(page, animate);
     }
 }

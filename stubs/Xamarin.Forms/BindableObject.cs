@@ -6,13 +6,11 @@ using System.Runtime.CompilerServices;
 
 namespace Xamarin.Forms
 {
-    public enum BindingMode { Default, TwoWay, OneWay, OneWayToSource, OneTime }
+    public enum BindingMode { Default, TwoWay, OneWay }
 
     public sealed class BindableProperty
     {
         public delegate void BindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue);
-        public delegate void BindingPropertyChangingDelegate(BindableObject bindable, object oldValue, object newValue);
-        public delegate bool ValidateValueDelegate(BindableObject bindable, object value);
         public delegate object CoerceValueDelegate(BindableObject bindable, object value);
         public delegate object CreateDefaultValueDelegate(BindableObject bindable);
 
@@ -21,17 +19,13 @@ namespace Xamarin.Forms
         public Type DeclaringType { get; private set; }
         public object DefaultValue { get; private set; }
         public BindingMode DefaultBindingMode { get; private set; }
-        public bool IsAttached { get; private set; }
-        public bool IsReadOnly => false;
         internal BindingPropertyChangedDelegate Changed;
-        internal BindingPropertyChangingDelegate Changing;
-        internal ValidateValueDelegate Validate;
         internal CoerceValueDelegate Coerce;
         internal CreateDefaultValueDelegate DefaultCreator;
 
         public static BindableProperty Create(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
-            BindingMode defaultBindingMode = BindingMode.OneWay, ValidateValueDelegate validateValue = null,
-            BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
+            BindingMode defaultBindingMode = BindingMode.OneWay,
+            BindingPropertyChangedDelegate propertyChanged = null,
             CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
         {
             if (defaultValue == null && returnType.IsValueType && Nullable.GetUnderlyingType(returnType) == null)
@@ -40,17 +34,16 @@ namespace Xamarin.Forms
             {
                 PropertyName = propertyName, ReturnType = returnType, DeclaringType = declaringType, DefaultValue = defaultValue,
                 DefaultBindingMode = defaultBindingMode == BindingMode.Default ? BindingMode.OneWay : defaultBindingMode,
-                Validate = validateValue, Changed = propertyChanged, Changing = propertyChanging, Coerce = coerceValue, DefaultCreator = defaultValueCreator
+                Changed = propertyChanged, Coerce = coerceValue, DefaultCreator = defaultValueCreator
             };
         }
 
         public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
-            BindingMode defaultBindingMode = BindingMode.OneWay, ValidateValueDelegate validateValue = null,
-            BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
+            BindingMode defaultBindingMode = BindingMode.OneWay,
+            BindingPropertyChangedDelegate propertyChanged = null,
             CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
         {
-            var p = Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged, propertyChanging, coerceValue, defaultValueCreator);
-            p.IsAttached = true;
+            var p = Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, propertyChanged, coerceValue, defaultValueCreator);
             return p;
         }
 
@@ -73,8 +66,6 @@ namespace Xamarin.Forms
         bool contextIsInherited = true;
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public event PropertyChangingEventHandler PropertyChanging;
-        public event EventHandler BindingContextChanged;
 
         public object BindingContext
         {
@@ -107,15 +98,13 @@ namespace Xamarin.Forms
 
         public object GetValue(BindableProperty property) => Effective(property, GetSlot(property, false));
 
-        public bool IsSet(BindableProperty property) { var s = GetSlot(property, false); return s != null && s.IsSet; }
-
         public void SetValue(BindableProperty property, object value)
         {
             var s = GetSlot(property, false);
             if (s?.Binding != null)
             {
                 var mode = s.Binding.Mode;
-                if (mode == BindingMode.OneWay || mode == BindingMode.OneTime) RemoveBinding(property);
+                if (mode == BindingMode.OneWay) RemoveBinding(property);
             }
             SetValueCore(property, value, true);
         }
@@ -123,7 +112,6 @@ namespace Xamarin.Forms
         internal void SetValueCore(BindableProperty property, object value, bool fromTarget)
         {
             value = BindingExpression.ConvertTo(value, property.ReturnType, property.DefaultValue);
-            if (property.Validate != null && !property.Validate(this, value)) throw new ArgumentException("Value is invalid", property.PropertyName);
             if (property.Coerce != null) value = property.Coerce(this, value);
             var s = GetSlot(property, true);
             var old = Effective(property, s);
@@ -137,18 +125,8 @@ namespace Xamarin.Forms
             change();
             var now = Effective(property, s);
             if (ReferenceEquals(old, now) || (property != BindingContextProperty && Equals(old, now))) return;
-            property.Changing?.Invoke(this, old, now);
-            OnPropertyChanging(property.PropertyName);
             property.Changed?.Invoke(this, old, now);
             OnPropertyChanged(property.PropertyName);
-        }
-
-        public void ClearValue(BindableProperty property)
-        {
-            var s = GetSlot(property, false);
-            if (s == null || !s.IsSet) return;
-            var old = Effective(property, s);
-            ApplyChange(property, s, old, () => { s.IsSet = false; s.Value = null; });
         }
 
         internal void SetStyleValue(BindableProperty property, object value, bool set)
@@ -192,8 +170,6 @@ namespace Xamarin.Forms
             s.Binding = null;
         }
 
-        public BindingBase GetBinding(BindableProperty property) => GetSlot(property, false)?.Binding?.Binding;
-
         internal object InheritedContext;
 
         public static void SetInheritedBindingContext(BindableObject bindable, object value)
@@ -217,21 +193,12 @@ namespace Xamarin.Forms
             foreach (var kv in new List<KeyValuePair<BindableProperty, Slot>>(slots))
                 if (kv.Value.Binding != null && kv.Key != BindingContextProperty && kv.Value.Binding.Binding is Binding b && b.Source == null) kv.Value.Binding.Apply();
             PropagateBindingContext();
-            OnBindingContextChanged();
         }
 
         internal virtual void PropagateBindingContext() { }
 
-        protected virtual void OnBindingContextChanged()
-        {
-            BindingContextChanged?.Invoke(this, EventArgs.Empty);
-        }
-
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
             => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-
-        protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null)
-            => PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
 
         internal void SetDynamicKey(BindableProperty property, string key) => GetSlot(property, true).DynamicKey = key;
 
@@ -243,8 +210,7 @@ namespace Xamarin.Forms
 
     public static class BindableObjectExtensions
     {
-        public static void SetBinding(this BindableObject self, BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default,
-            IValueConverter converter = null, string stringFormat = null)
-            => self.SetBinding(targetProperty, new Binding(path, mode, converter, stringFormat: stringFormat));
+        public static void SetBinding(this BindableObject self, BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default)
+            => self.SetBinding(targetProperty, new Binding(path, mode));
     }
 }

@@ -16,22 +16,18 @@ namespace Xamarin.Forms
     public abstract class BindingBase
     {
         public BindingMode Mode { get; set; }
-        public string StringFormat { get; set; }
-        public object FallbackValue { get; set; }
-        public object TargetNullValue { get; set; }
     }
 
     public sealed class Binding : BindingBase
     {
         public const string SelfPath = ".";
         public Binding() { }
-        public Binding(string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null, object converterParameter = null, string stringFormat = null, object source = null)
+        public Binding(string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null, object source = null)
         {
-            Path = path; Mode = mode; Converter = converter; ConverterParameter = converterParameter; StringFormat = stringFormat; Source = source;
+            Path = path; Mode = mode; Converter = converter; Source = source;
         }
         public string Path { get; set; } = SelfPath;
         public IValueConverter Converter { get; set; }
-        public object ConverterParameter { get; set; }
         public object Source { get; set; }
     }
 
@@ -89,15 +85,12 @@ namespace Xamarin.Forms
                 if (!TryGet(cur, name, out cur)) { resolved = false; cur = null; break; }
                 if (cur == null && i < parts.Count - 1) resolved = false;
             }
-            if (Mode == BindingMode.OneWayToSource) { PushBack(); return; }
             object value;
-            if (!resolved) value = Binding.FallbackValue ?? property.DefaultValue;
+            if (!resolved) value = property.DefaultValue;
             else
             {
                 value = cur;
-                if (b.Converter != null) value = b.Converter.Convert(value, property.ReturnType, b.ConverterParameter, CultureInfo.CurrentUICulture);
-                if (value == null && Binding.TargetNullValue != null) value = Binding.TargetNullValue;
-                if (Binding.StringFormat != null && value != null) value = string.Format(CultureInfo.CurrentUICulture, Binding.StringFormat, value);
+                if (b.Converter != null) value = b.Converter.Convert(value, property.ReturnType, null, CultureInfo.CurrentUICulture);
             }
             updating = true;
             try { target.SetValueFromBinding(property, value); }
@@ -108,12 +101,12 @@ namespace Xamarin.Forms
         {
             if (updating || leafOwner == null || leafName == null) return;
             var m = Mode;
-            if (m != BindingMode.TwoWay && m != BindingMode.OneWayToSource) return;
+            if (m != BindingMode.TwoWay) return;
             var b = (Binding)Binding;
             var value = target.GetValue(property);
             var pi = FindProperty(leafOwner.GetType(), leafName);
             if (pi == null || !pi.CanWrite) return;
-            if (b.Converter != null) value = b.Converter.ConvertBack(value, pi.PropertyType, b.ConverterParameter, CultureInfo.CurrentUICulture);
+            if (b.Converter != null) value = b.Converter.ConvertBack(value, pi.PropertyType, null, CultureInfo.CurrentUICulture);
             updating = true;
             try
             {
@@ -130,7 +123,7 @@ namespace Xamarin.Forms
 
         void Subscribe(object obj, string name)
         {
-            if (!(obj is INotifyPropertyChanged npc) || Mode == BindingMode.OneTime) return;
+            if (!(obj is INotifyPropertyChanged npc)) return;
             bool indexer = name.StartsWith("[");
             PropertyChangedEventHandler h = (s, e) =>
             {

@@ -29,8 +29,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty HorizontalTextAlignmentProperty = P.Create<Label, TextAlignment>(nameof(HorizontalTextAlignment));
         public static readonly BindableProperty VerticalTextAlignmentProperty = P.Create<Label, TextAlignment>(nameof(VerticalTextAlignment));
         public static readonly BindableProperty TextTransformProperty = P.Create<Label, TextTransform>(nameof(TextTransform), TextTransform.Default);
-        public static readonly BindableProperty MaxLinesProperty = P.Create<Label, int>(nameof(MaxLines), -1);
-        public static readonly BindableProperty PaddingProperty = P.Create<Label, Thickness>(nameof(Padding));
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public FormattedString FormattedText { get => (FormattedString)GetValue(FormattedTextProperty); set => SetValue(FormattedTextProperty, value); }
@@ -42,8 +40,6 @@ namespace Xamarin.Forms
         public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty); set => SetValue(HorizontalTextAlignmentProperty, value); }
         public TextAlignment VerticalTextAlignment { get => (TextAlignment)GetValue(VerticalTextAlignmentProperty); set => SetValue(VerticalTextAlignmentProperty, value); }
         public TextTransform TextTransform { get => (TextTransform)GetValue(TextTransformProperty); set => SetValue(TextTransformProperty, value); }
-        public int MaxLines { get => (int)GetValue(MaxLinesProperty); set => SetValue(MaxLinesProperty, value); }
-        public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
         public override IEnumerable<Element> LogicalChildren { get { if (FormattedText != null) yield return FormattedText; } }
     }
 
@@ -62,102 +58,55 @@ namespace Xamarin.Forms
         public IList<Span> Spans => spans;
         public override IEnumerable<Element> LogicalChildren => spans.ToList();
         public override string ToString() => string.Concat(spans.Select(s => s.Text));
-        public static implicit operator FormattedString(string text) => new FormattedString { Spans = { new Span { Text = text } } };
     }
 
     [ContentProperty("Text")]
     public class Span : Element
     {
         public static readonly BindableProperty TextProperty = P.Create<Span, string>(nameof(Text), "");
-        public static readonly BindableProperty TextColorProperty = P.Create<Span, Color>(nameof(TextColor), Color.Default);
         public static readonly BindableProperty ForegroundColorProperty = P.Create<Span, Color>(nameof(ForegroundColor), Color.Default);
-        public static readonly BindableProperty BackgroundColorProperty = P.Create<Span, Color>(nameof(BackgroundColor), Color.Default);
         public static readonly BindableProperty FontSizeProperty = P.Create<Span, double>(nameof(FontSize), 14d);
         public static readonly BindableProperty FontAttributesProperty = P.Create<Span, FontAttributes>(nameof(FontAttributes));
-        public static readonly BindableProperty FontFamilyProperty = P.Create<Span, string>(nameof(FontFamily));
-        public static readonly BindableProperty StyleProperty = P.Create<Span, Style>(nameof(Style));
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
-        public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
         public Color ForegroundColor { get => (Color)GetValue(ForegroundColorProperty); set => SetValue(ForegroundColorProperty, value); }
-        public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
-        public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
-        public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
-        public IList<IGestureRecognizer> GestureRecognizers { get; } = new List<IGestureRecognizer>();
-    }
-
-    public class TextChangedEventArgs : EventArgs
-    {
-        public TextChangedEventArgs(string oldTextValue, string newTextValue) { OldTextValue = oldTextValue; NewTextValue = newTextValue; }
-        public string OldTextValue { get; }
-        public string NewTextValue { get; }
     }
 
     public class InputView : View
     {
-        public static readonly BindableProperty TextProperty = P.Create<InputView, string>(nameof(Text), null, BindingMode.TwoWay,
-            (b, o, n) => ((InputView)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)o, (string)n)));
+        public static readonly BindableProperty TextProperty = P.Create<InputView, string>(nameof(Text), null, BindingMode.TwoWay);
         public static readonly BindableProperty PlaceholderProperty = P.Create<InputView, string>(nameof(Placeholder));
         public static readonly BindableProperty PlaceholderColorProperty = P.Create<InputView, Color>(nameof(PlaceholderColor), Color.Default);
         public static readonly BindableProperty TextColorProperty = P.Create<InputView, Color>(nameof(TextColor), Color.Default);
         public static readonly BindableProperty KeyboardProperty = P.Create<InputView, Keyboard>(nameof(Keyboard), Keyboard.Default);
-        public static readonly BindableProperty IsReadOnlyProperty = P.Create<InputView, bool>(nameof(IsReadOnly));
-        public static readonly BindableProperty MaxLengthProperty = P.Create<InputView, int>(nameof(MaxLength), int.MaxValue);
-        public static readonly BindableProperty IsSpellCheckEnabledProperty = P.Create<InputView, bool>(nameof(IsSpellCheckEnabled), true);
-        public static readonly BindableProperty TextTransformProperty = P.Create<InputView, TextTransform>(nameof(TextTransform), TextTransform.Default);
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public string Placeholder { get => (string)GetValue(PlaceholderProperty); set => SetValue(PlaceholderProperty, value); }
         public Color PlaceholderColor { get => (Color)GetValue(PlaceholderColorProperty); set => SetValue(PlaceholderColorProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
         public Keyboard Keyboard { get => (Keyboard)GetValue(KeyboardProperty); set => SetValue(KeyboardProperty, value); }
-        public bool IsReadOnly { get => (bool)GetValue(IsReadOnlyProperty); set => SetValue(IsReadOnlyProperty, value); }
-        public int MaxLength { get => (int)GetValue(MaxLengthProperty); set => SetValue(MaxLengthProperty, value); }
-        public bool IsSpellCheckEnabled { get => (bool)GetValue(IsSpellCheckEnabledProperty); set => SetValue(IsSpellCheckEnabledProperty, value); }
-        public TextTransform TextTransform { get => (TextTransform)GetValue(TextTransformProperty); set => SetValue(TextTransformProperty, value); }
-        public event EventHandler<TextChangedEventArgs> TextChanged;
     }
 
     public class Entry : InputView
     {
         public static readonly BindableProperty IsPasswordProperty = P.Create<Entry, bool>(nameof(IsPassword));
         public static readonly BindableProperty FontSizeProperty = P.Create<Entry, double>(nameof(FontSize), 14d);
-        public static readonly BindableProperty FontAttributesProperty = P.Create<Entry, FontAttributes>(nameof(FontAttributes));
-        public static readonly BindableProperty FontFamilyProperty = P.Create<Entry, string>(nameof(FontFamily));
         public static readonly BindableProperty HorizontalTextAlignmentProperty = P.Create<Entry, TextAlignment>(nameof(HorizontalTextAlignment));
-        public static readonly BindableProperty VerticalTextAlignmentProperty = P.Create<Entry, TextAlignment>(nameof(VerticalTextAlignment), TextAlignment.Center);
-        public static readonly BindableProperty ReturnTypeProperty = P.Create<Entry, ReturnType>(nameof(ReturnType));
-        public static readonly BindableProperty ReturnCommandProperty = P.Create<Entry, ICommand>(nameof(ReturnCommand));
-        public static readonly BindableProperty ReturnCommandParameterProperty = P.Create<Entry, object>(nameof(ReturnCommandParameter));
-        public static readonly BindableProperty ClearButtonVisibilityProperty = P.Create<Entry, ClearButtonVisibility>(nameof(ClearButtonVisibility));
-        public static readonly BindableProperty IsTextPredictionEnabledProperty = P.Create<Entry, bool>(nameof(IsTextPredictionEnabled), true);
-        public static readonly BindableProperty CursorPositionProperty = P.Create<Entry, int>(nameof(CursorPosition));
 
         public bool IsPassword { get => (bool)GetValue(IsPasswordProperty); set => SetValue(IsPasswordProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
-        public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
-        public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
         public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty); set => SetValue(HorizontalTextAlignmentProperty, value); }
-        public TextAlignment VerticalTextAlignment { get => (TextAlignment)GetValue(VerticalTextAlignmentProperty); set => SetValue(VerticalTextAlignmentProperty, value); }
-        public ReturnType ReturnType { get => (ReturnType)GetValue(ReturnTypeProperty); set => SetValue(ReturnTypeProperty, value); }
-        public ICommand ReturnCommand { get => (ICommand)GetValue(ReturnCommandProperty); set => SetValue(ReturnCommandProperty, value); }
-        public object ReturnCommandParameter { get => GetValue(ReturnCommandParameterProperty); set => SetValue(ReturnCommandParameterProperty, value); }
-        public ClearButtonVisibility ClearButtonVisibility { get => (ClearButtonVisibility)GetValue(ClearButtonVisibilityProperty); set => SetValue(ClearButtonVisibilityProperty, value); }
-        public bool IsTextPredictionEnabled { get => (bool)GetValue(IsTextPredictionEnabledProperty); set => SetValue(IsTextPredictionEnabledProperty, value); }
-        public int CursorPosition { get => (int)GetValue(CursorPositionProperty); set => SetValue(CursorPositionProperty, value); }
         public event EventHandler Completed;
 
         public void SendCompleted()
         {
             if (!IsEnabled) return;
             Completed?.Invoke(this, EventArgs.Empty);
-            var cmd = ReturnCommand;
-            if (cmd != null && cmd.CanExecute(ReturnCommandParameter)) cmd.Execute(ReturnCommandParameter);
         }
     }
 
-    // Button and ImageButton: Command (IsEnabled follows CanExecute), Clicked.
+    // Button: Command (IsEnabled follows CanExecute), Clicked.
     static class Clickable
     {
         public static readonly object CommandOwner = new object();
@@ -172,7 +121,7 @@ namespace Xamarin.Forms
         static readonly System.Runtime.CompilerServices.ConditionalWeakTable<VisualElement, EventHandler> Handlers = new System.Runtime.CompilerServices.ConditionalWeakTable<VisualElement, EventHandler>();
         public static void Update(VisualElement ve)
         {
-            var (cmd, par) = ve is Button bt ? (bt.Command, bt.CommandParameter) : ve is ImageButton ib ? (ib.Command, ib.CommandParameter) : (null, null);
+            var (cmd, par) = ve is Button bt ? (bt.Command, bt.CommandParameter) : (null, null);
             ve.PopOverride(CommandOwner, VisualElement.IsEnabledProperty);
             if (cmd != null && !cmd.CanExecute(par)) ve.PushOverride(CommandOwner, VisualElement.IsEnabledProperty, false);
         }
@@ -187,10 +136,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty FontFamilyProperty = P.Create<Button, string>(nameof(FontFamily));
         public static readonly BindableProperty BorderColorProperty = P.Create<Button, Color>(nameof(BorderColor), Color.Default);
         public static readonly BindableProperty BorderWidthProperty = P.Create<Button, double>(nameof(BorderWidth), -1d);
-        public static readonly BindableProperty CornerRadiusProperty = P.Create<Button, int>(nameof(CornerRadius), -1);
         public static readonly BindableProperty PaddingProperty = P.Create<Button, Thickness>(nameof(Padding));
-        public static readonly BindableProperty TextTransformProperty = P.Create<Button, TextTransform>(nameof(TextTransform), TextTransform.Default);
-        public static readonly BindableProperty ImageSourceProperty = P.Create<Button, ImageSource>(nameof(ImageSource));
         public static readonly BindableProperty CommandProperty = P.Create<Button, ICommand>(nameof(Command), changed: Clickable.CommandChanged);
         public static readonly BindableProperty CommandParameterProperty = P.Create<Button, object>(nameof(CommandParameter), changed: (b, o, n) => Clickable.Update((VisualElement)b));
 
@@ -201,15 +147,10 @@ namespace Xamarin.Forms
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
         public Color BorderColor { get => (Color)GetValue(BorderColorProperty); set => SetValue(BorderColorProperty, value); }
         public double BorderWidth { get => (double)GetValue(BorderWidthProperty); set => SetValue(BorderWidthProperty, value); }
-        public int CornerRadius { get => (int)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public TextTransform TextTransform { get => (TextTransform)GetValue(TextTransformProperty); set => SetValue(TextTransformProperty, value); }
-        public ImageSource ImageSource { get => (ImageSource)GetValue(ImageSourceProperty); set => SetValue(ImageSourceProperty, value); }
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public event EventHandler Clicked;
-        public event EventHandler Pressed;
-        public event EventHandler Released;
 
         public void SendClicked()
         {
@@ -218,38 +159,20 @@ namespace Xamarin.Forms
             if (cmd != null && cmd.CanExecute(CommandParameter)) cmd.Execute(CommandParameter);
             Clicked?.Invoke(this, EventArgs.Empty);
         }
-        public void SendPressed() { if (IsEnabled) Pressed?.Invoke(this, EventArgs.Empty); }
-        public void SendReleased() { if (IsEnabled) Released?.Invoke(this, EventArgs.Empty); }
     }
 
     public class ImageButton : View
     {
         public static readonly BindableProperty SourceProperty = P.Create<ImageButton, ImageSource>(nameof(Source));
         public static readonly BindableProperty AspectProperty = P.Create<ImageButton, Aspect>(nameof(Aspect));
-        public static readonly BindableProperty BorderColorProperty = P.Create<ImageButton, Color>(nameof(BorderColor), Color.Default);
-        public static readonly BindableProperty BorderWidthProperty = P.Create<ImageButton, double>(nameof(BorderWidth), -1d);
-        public static readonly BindableProperty CornerRadiusProperty = P.Create<ImageButton, int>(nameof(CornerRadius), -1);
-        public static readonly BindableProperty PaddingProperty = P.Create<ImageButton, Thickness>(nameof(Padding));
-        public static readonly BindableProperty CommandProperty = P.Create<ImageButton, ICommand>(nameof(Command), changed: Clickable.CommandChanged);
-        public static readonly BindableProperty CommandParameterProperty = P.Create<ImageButton, object>(nameof(CommandParameter), changed: (b, o, n) => Clickable.Update((VisualElement)b));
 
         public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
         public Aspect Aspect { get => (Aspect)GetValue(AspectProperty); set => SetValue(AspectProperty, value); }
-        public Color BorderColor { get => (Color)GetValue(BorderColorProperty); set => SetValue(BorderColorProperty, value); }
-        public double BorderWidth { get => (double)GetValue(BorderWidthProperty); set => SetValue(BorderWidthProperty, value); }
-        public int CornerRadius { get => (int)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
-        public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public event EventHandler Clicked;
-        public event EventHandler Pressed;
-        public event EventHandler Released;
 
         public void SendClicked()
         {
             if (!IsEnabled) return;
-            var cmd = Command;
-            if (cmd != null && cmd.CanExecute(CommandParameter)) cmd.Execute(CommandParameter);
             Clicked?.Invoke(this, EventArgs.Empty);
         }
     }
@@ -257,19 +180,7 @@ namespace Xamarin.Forms
     public class Image : View
     {
         public static readonly BindableProperty SourceProperty = P.Create<Image, ImageSource>(nameof(Source));
-        public static readonly BindableProperty AspectProperty = P.Create<Image, Aspect>(nameof(Aspect));
-        public static readonly BindableProperty IsOpaqueProperty = P.Create<Image, bool>(nameof(IsOpaque));
         public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
-        public Aspect Aspect { get => (Aspect)GetValue(AspectProperty); set => SetValue(AspectProperty, value); }
-        public bool IsOpaque { get => (bool)GetValue(IsOpaqueProperty); set => SetValue(IsOpaqueProperty, value); }
-    }
-
-    public class ActivityIndicator : View
-    {
-        public static readonly BindableProperty IsRunningProperty = P.Create<ActivityIndicator, bool>(nameof(IsRunning));
-        public static readonly BindableProperty ColorProperty = P.Create<ActivityIndicator, Color>(nameof(Color), Color.Default);
-        public bool IsRunning { get => (bool)GetValue(IsRunningProperty); set => SetValue(IsRunningProperty, value); }
-        public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
     }
 
     public class Picker : View
@@ -277,11 +188,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TitleProperty = P.Create<Picker, string>(nameof(Title));
         public static readonly BindableProperty TitleColorProperty = P.Create<Picker, Color>(nameof(TitleColor), Color.Default);
         public static readonly BindableProperty TextColorProperty = P.Create<Picker, Color>(nameof(TextColor), Color.Default);
-        public static readonly BindableProperty FontSizeProperty = P.Create<Picker, double>(nameof(FontSize), 14d);
-        public static readonly BindableProperty FontAttributesProperty = P.Create<Picker, FontAttributes>(nameof(FontAttributes));
-        public static readonly BindableProperty FontFamilyProperty = P.Create<Picker, string>(nameof(FontFamily));
         public static readonly BindableProperty HorizontalTextAlignmentProperty = P.Create<Picker, TextAlignment>(nameof(HorizontalTextAlignment));
-        public static readonly BindableProperty VerticalTextAlignmentProperty = P.Create<Picker, TextAlignment>(nameof(VerticalTextAlignment), TextAlignment.Center);
         public static readonly BindableProperty ItemsSourceProperty = P.Create<Picker, IList>(nameof(ItemsSource), changed: (b, o, n) => ((Picker)b).OnItemsSourceChanged((IList)o, (IList)n));
         public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(Picker), -1, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((Picker)b).OnSelectedIndexChanged(), coerceValue: (b, v) => ((Picker)b).Clamp((int)v));
@@ -300,18 +207,13 @@ namespace Xamarin.Forms
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public Color TitleColor { get => (Color)GetValue(TitleColorProperty); set => SetValue(TitleColorProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
-        public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
-        public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
-        public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
         public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty); set => SetValue(HorizontalTextAlignmentProperty, value); }
-        public TextAlignment VerticalTextAlignment { get => (TextAlignment)GetValue(VerticalTextAlignmentProperty); set => SetValue(VerticalTextAlignmentProperty, value); }
         public IList ItemsSource { get => (IList)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         // The texts shown: Items itself, or one per ItemsSource item through ItemDisplayBinding.
         public IList<string> Items => items;
         public BindingBase ItemDisplayBinding { get => itemDisplayBinding; set { itemDisplayBinding = value; ResetItems(); } }
-        public event EventHandler SelectedIndexChanged;
 
         int Clamp(int i) => i < -1 ? -1 : i >= items.Count ? items.Count - 1 : i;
 
@@ -342,7 +244,7 @@ namespace Xamarin.Forms
             if (itemDisplayBinding == null || item == null) return item?.ToString();
             var b = (Binding)itemDisplayBinding;
             var h = new DisplayHolder();
-            h.SetBinding(DisplayHolder.TextProperty, new Binding(b.Path, BindingMode.OneWay, b.Converter, b.ConverterParameter, b.StringFormat, item));
+            h.SetBinding(DisplayHolder.TextProperty, new Binding(b.Path, BindingMode.OneWay, b.Converter, item));
             return (string)h.GetValue(DisplayHolder.TextProperty);
         }
 
@@ -356,7 +258,6 @@ namespace Xamarin.Forms
             var i = SelectedIndex;
             var src = ItemsSource;
             SelectedItem = i < 0 ? null : src != null ? src[i] : items[i];
-            SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
         }
 
         void OnSelectedItemChanged(object item)
@@ -369,16 +270,6 @@ namespace Xamarin.Forms
 
     public class Cell : Element
     {
-        public static readonly BindableProperty IsEnabledProperty = P.Create<Cell, bool>(nameof(IsEnabled), true);
-        public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
-        public double Height { get; set; } = -1;
-        public IList<MenuItem> ContextActions { get; } = new List<MenuItem>();
-        public event EventHandler Tapped;
-        public event EventHandler Appearing;
-        public event EventHandler Disappearing;
-        protected internal virtual void OnTapped() => Tapped?.Invoke(this, EventArgs.Empty);
-        protected virtual void OnAppearing() => Appearing?.Invoke(this, EventArgs.Empty);
-        internal void SendAppearing() => OnAppearing();
     }
 
     [ContentProperty("View")]
@@ -397,84 +288,39 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty TextProperty = P.Create<TextCell, string>(nameof(Text));
         public static readonly BindableProperty DetailProperty = P.Create<TextCell, string>(nameof(Detail));
-        public static readonly BindableProperty TextColorProperty = P.Create<TextCell, Color>(nameof(TextColor), Color.Default);
-        public static readonly BindableProperty DetailColorProperty = P.Create<TextCell, Color>(nameof(DetailColor), Color.Default);
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public string Detail { get => (string)GetValue(DetailProperty); set => SetValue(DetailProperty, value); }
-        public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
-        public Color DetailColor { get => (Color)GetValue(DetailColorProperty); set => SetValue(DetailColorProperty, value); }
     }
 
     public class ItemTappedEventArgs : EventArgs
     {
-        public ItemTappedEventArgs(object group, object item, int itemIndex) { Group = group; Item = item; ItemIndex = itemIndex; }
-        public object Group { get; }
-        public object Item { get; }
-        public int ItemIndex { get; }
-    }
-
-    public class SelectedItemChangedEventArgs : EventArgs
-    {
-        public SelectedItemChangedEventArgs(object selectedItem, int selectedItemIndex) { SelectedItem = selectedItem; SelectedItemIndex = selectedItemIndex; }
-        public object SelectedItem { get; }
-        public int SelectedItemIndex { get; }
     }
 
     public class ListView : View
     {
         public static readonly BindableProperty ItemsSourceProperty = P.Create<ListView, IEnumerable>(nameof(ItemsSource), changed: (b, o, n) => ((ListView)b).OnItemsSourceChanged((IEnumerable)o, (IEnumerable)n));
         public static readonly BindableProperty ItemTemplateProperty = P.Create<ListView, DataTemplate>(nameof(ItemTemplate), changed: (b, o, n) => ((ListView)b).Realize());
-        public static readonly BindableProperty SelectedItemProperty = P.Create<ListView, object>(nameof(SelectedItem), null, BindingMode.TwoWay,
-            (b, o, n) => ((ListView)b).OnSelectedItemChanged(n));
+        public static readonly BindableProperty SelectedItemProperty = P.Create<ListView, object>(nameof(SelectedItem), null, BindingMode.TwoWay);
         public static readonly BindableProperty SelectionModeProperty = P.Create<ListView, ListViewSelectionMode>(nameof(SelectionMode), ListViewSelectionMode.Single);
         public static readonly BindableProperty HasUnevenRowsProperty = P.Create<ListView, bool>(nameof(HasUnevenRows));
-        public static readonly BindableProperty RowHeightProperty = P.Create<ListView, int>(nameof(RowHeight), -1);
         public static readonly BindableProperty IsPullToRefreshEnabledProperty = P.Create<ListView, bool>(nameof(IsPullToRefreshEnabled));
-        public static readonly BindableProperty IsRefreshingProperty = P.Create<ListView, bool>(nameof(IsRefreshing), false, BindingMode.TwoWay);
-        public static readonly BindableProperty RefreshCommandProperty = P.Create<ListView, ICommand>(nameof(RefreshCommand));
-        public static readonly BindableProperty SeparatorVisibilityProperty = P.Create<ListView, SeparatorVisibility>(nameof(SeparatorVisibility));
-        public static readonly BindableProperty SeparatorColorProperty = P.Create<ListView, Color>(nameof(SeparatorColor), Color.Default);
-        public static readonly BindableProperty HeaderProperty = P.Create<ListView, object>(nameof(Header));
-        public static readonly BindableProperty FooterProperty = P.Create<ListView, object>(nameof(Footer));
 
         readonly List<Cell> rows = new List<Cell>();
 
         public ListView() { }
-        public ListView(ListViewCachingStrategy cachingStrategy) { CachingStrategy = cachingStrategy; }
 
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public ListViewSelectionMode SelectionMode { get => (ListViewSelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
         public bool HasUnevenRows { get => (bool)GetValue(HasUnevenRowsProperty); set => SetValue(HasUnevenRowsProperty, value); }
-        public int RowHeight { get => (int)GetValue(RowHeightProperty); set => SetValue(RowHeightProperty, value); }
         public bool IsPullToRefreshEnabled { get => (bool)GetValue(IsPullToRefreshEnabledProperty); set => SetValue(IsPullToRefreshEnabledProperty, value); }
-        public bool IsRefreshing { get => (bool)GetValue(IsRefreshingProperty); set => SetValue(IsRefreshingProperty, value); }
-        public ICommand RefreshCommand { get => (ICommand)GetValue(RefreshCommandProperty); set => SetValue(RefreshCommandProperty, value); }
-        public SeparatorVisibility SeparatorVisibility { get => (SeparatorVisibility)GetValue(SeparatorVisibilityProperty); set => SetValue(SeparatorVisibilityProperty, value); }
-        public Color SeparatorColor { get => (Color)GetValue(SeparatorColorProperty); set => SetValue(SeparatorColorProperty, value); }
-        public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
-        public object Footer { get => GetValue(FooterProperty); set => SetValue(FooterProperty, value); }
-        public ListViewCachingStrategy CachingStrategy { get; }
 
         // One realised cell per item of ItemsSource (BindingContext = the item), in order.
         public IReadOnlyList<Cell> Rows => rows.ToList();
         public override IEnumerable<Element> LogicalChildren => rows.ToList();
 
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
-        public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
-        public event EventHandler Refreshing;
-
-        public void BeginRefresh() { IsRefreshing = true; SendRefreshing(); }
-        public void EndRefresh() => IsRefreshing = false;
-        public void ScrollTo(object item, ScrollToPosition position, bool animated) { }
-
-        public void SendRefreshing()
-        {
-            var cmd = RefreshCommand;
-            if (cmd != null && cmd.CanExecute(null)) cmd.Execute(null);
-            Refreshing?.Invoke(this, EventArgs.Empty);
-        }
 
         // What the platform calls when the user taps row `index`.
         public void NotifyRowTapped(int index)
@@ -483,8 +329,7 @@ namespace Xamarin.Forms
             var cell = rows[index];
             var item = cell.BindingContext;
             if (SelectionMode != ListViewSelectionMode.None) SetValueCore(SelectedItemProperty, item, true);
-            cell.OnTapped();
-            ItemTapped?.Invoke(this, new ItemTappedEventArgs(ItemsSource, item, index));
+            ItemTapped?.Invoke(this, new ItemTappedEventArgs());
         }
 
         void OnItemsSourceChanged(IEnumerable o, IEnumerable n)
@@ -510,13 +355,6 @@ namespace Xamarin.Forms
                 rows.Add(cell);
                 AddChild(cell);
             }
-        }
-
-        void OnSelectedItemChanged(object item)
-        {
-            var index = -1;
-            if (item != null && ItemsSource != null) index = ItemsSource.Cast<object>().ToList().IndexOf(item);
-            ItemSelected?.Invoke(this, new SelectedItemChangedEventArgs(item, index));
         }
     }
 }

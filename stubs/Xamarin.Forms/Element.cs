@@ -9,13 +9,8 @@ namespace Xamarin.Forms
 {
     public abstract class Element : BindableObject
     {
-        public static readonly BindableProperty AutomationIdProperty = BindableProperty.Create(nameof(AutomationId), typeof(string), typeof(Element));
-        public static readonly BindableProperty ClassIdProperty = BindableProperty.Create(nameof(ClassId), typeof(string), typeof(Element));
-
         Element parent;
 
-        public string AutomationId { get => (string)GetValue(AutomationIdProperty); set => SetValue(AutomationIdProperty, value); }
-        public string ClassId { get => (string)GetValue(ClassIdProperty); set => SetValue(ClassIdProperty, value); }
         public string StyleId { get; set; }
 
         public Element Parent
@@ -24,11 +19,9 @@ namespace Xamarin.Forms
             set
             {
                 if (parent == value) return;
-                OnPropertyChanging(nameof(Parent));
                 parent = value;
                 if (value != null) SetInheritedBindingContext(this, value.BindingContext);
                 RefreshDynamicResources();
-                OnParentSet();
                 OnPropertyChanged(nameof(Parent));
             }
         }
@@ -45,12 +38,8 @@ namespace Xamarin.Forms
             }
         }
 
-        public event EventHandler<ElementEventArgs> ChildAdded;
-        public event EventHandler<ElementEventArgs> ChildRemoved;
-
-        protected virtual void OnParentSet() { }
-        protected virtual void OnChildAdded(Element child) { child.Parent = this; ChildAdded?.Invoke(this, new ElementEventArgs(child)); }
-        protected virtual void OnChildRemoved(Element child) { if (child.Parent == this) child.Parent = null; ChildRemoved?.Invoke(this, new ElementEventArgs(child)); }
+        protected virtual void OnChildAdded(Element child) { child.Parent = this; }
+        protected virtual void OnChildRemoved(Element child) { if (child.Parent == this) child.Parent = null; }
 
         internal void AddChild(Element child) { if (child != null) OnChildAdded(child); }
         internal void RemoveChild(Element child) { if (child != null) OnChildRemoved(child); }
@@ -101,12 +90,6 @@ namespace Xamarin.Forms
         }
     }
 
-    public class ElementEventArgs : EventArgs
-    {
-        public ElementEventArgs(Element element) { Element = element; }
-        public Element Element { get; }
-    }
-
     public static class NameScopeExtensions
     {
         public static T FindByName<T>(this Element element, string name) => (T)element.FindByName(name);
@@ -115,7 +98,6 @@ namespace Xamarin.Forms
     public class ResourceDictionary : IDictionary<string, object>
     {
         readonly Dictionary<string, object> inner = new Dictionary<string, object>();
-        public ICollection<ResourceDictionary> MergedDictionaries { get; } = new List<ResourceDictionary>();
 
         public object this[string key]
         {
@@ -131,8 +113,6 @@ namespace Xamarin.Forms
         public int Count => inner.Count;
         public bool IsReadOnly => false;
         public void Add(string key, object value) => inner.Add(key, value);
-        public void Add(Style style) => inner[style.Class ?? style.TargetType?.FullName ?? ""] = style;
-        public void Add(ResourceDictionary mergedResourceDictionary) => MergedDictionaries.Add(mergedResourceDictionary);
         public void Add(KeyValuePair<string, object> item) => inner.Add(item.Key, item.Value);
         public void Clear() => inner.Clear();
         public bool Contains(KeyValuePair<string, object> item) => ((ICollection<KeyValuePair<string, object>>)inner).Contains(item);
@@ -144,11 +124,7 @@ namespace Xamarin.Forms
         IEnumerator IEnumerable.GetEnumerator() => inner.GetEnumerator();
         public bool TryGetValue(string key, out object value)
         {
-            if (inner.TryGetValue(key, out value)) return true;
-            foreach (var m in MergedDictionaries.Reverse())
-                if (m.TryGetValue(key, out value)) return true;
-            value = null;
-            return false;
+            return inner.TryGetValue(key, out value);
         }
     }
 
@@ -156,21 +132,10 @@ namespace Xamarin.Forms
     {
         public DataTemplate() { }
         public DataTemplate(Func<object> loadTemplate) { LoadTemplate = loadTemplate; }
-        public DataTemplate(Type type) { LoadTemplate = () => Activator.CreateInstance(type); }
         public Func<object> LoadTemplate { get; set; }
-        public IDictionary<BindableProperty, BindingBase> Bindings { get; } = new Dictionary<BindableProperty, BindingBase>();
-        public IDictionary<BindableProperty, object> Values { get; } = new Dictionary<BindableProperty, object>();
-        public void SetBinding(BindableProperty property, BindingBase binding) => Bindings[property] = binding;
-        public void SetValue(BindableProperty property, object value) => Values[property] = value;
         public object CreateContent()
         {
-            var o = LoadTemplate?.Invoke();
-            if (o is BindableObject b)
-            {
-                foreach (var kv in Values) b.SetValue(kv.Key, kv.Value);
-                foreach (var kv in Bindings) b.SetBinding(kv.Key, kv.Value);
-            }
-            return o;
+            return LoadTemplate?.Invoke();
         }
     }
 }
@@ -181,7 +146,6 @@ namespace Xamarin.Forms.Internals
     {
         object FindByName(string name);
         void RegisterName(string name, object scopedElement);
-        void UnregisterName(string name);
     }
 
     public class NameScope : INameScope
@@ -198,6 +162,5 @@ namespace Xamarin.Forms.Internals
             if (names.ContainsKey(name)) throw new ArgumentException($"An element with the name \"{name}\" already exists in this NameScope");
             names[name] = scopedElement;
         }
-        public void UnregisterName(string name) => names.Remove(name);
     }
 }

@@ -10,10 +10,7 @@ namespace Xamarin.Forms
     public abstract class Layout : View
     {
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness));
-        public static readonly BindableProperty IsClippedToBoundsProperty = BindableProperty.Create(nameof(IsClippedToBounds), typeof(bool), typeof(Layout), false);
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public bool IsClippedToBounds { get => (bool)GetValue(IsClippedToBoundsProperty); set => SetValue(IsClippedToBoundsProperty, value); }
-        public void ForceLayout() { }
     }
 
     [ContentProperty("Children")]
@@ -46,7 +43,6 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty HeightProperty = BindableProperty.Create(nameof(Height), typeof(GridLength), typeof(RowDefinition), GridLength.Star);
         public RowDefinition() { }
-        public RowDefinition(GridLength height) { Height = height; }
         public GridLength Height { get => (GridLength)GetValue(HeightProperty); set => SetValue(HeightProperty, value); }
     }
 
@@ -54,7 +50,6 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty WidthProperty = BindableProperty.Create(nameof(Width), typeof(GridLength), typeof(ColumnDefinition), GridLength.Star);
         public ColumnDefinition() { }
-        public ColumnDefinition(GridLength width) { Width = width; }
         public GridLength Width { get => (GridLength)GetValue(WidthProperty); set => SetValue(WidthProperty, value); }
     }
 
@@ -68,7 +63,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty RowSpanProperty = BindableProperty.CreateAttached("RowSpan", typeof(int), typeof(Grid), 1);
         public static readonly BindableProperty ColumnSpanProperty = BindableProperty.CreateAttached("ColumnSpan", typeof(int), typeof(Grid), 1);
         public static readonly BindableProperty RowSpacingProperty = BindableProperty.Create(nameof(RowSpacing), typeof(double), typeof(Grid), 6d);
-        public static readonly BindableProperty ColumnSpacingProperty = BindableProperty.Create(nameof(ColumnSpacing), typeof(double), typeof(Grid), 6d);
         public static readonly BindableProperty RowDefinitionsProperty = BindableProperty.Create(nameof(RowDefinitions), typeof(RowDefinitionCollection), typeof(Grid), null,
             defaultValueCreator: b => new RowDefinitionCollection());
         public static readonly BindableProperty ColumnDefinitionsProperty = BindableProperty.Create(nameof(ColumnDefinitions), typeof(ColumnDefinitionCollection), typeof(Grid), null,
@@ -80,23 +74,15 @@ namespace Xamarin.Forms
         public RowDefinitionCollection RowDefinitions { get => (RowDefinitionCollection)GetValue(RowDefinitionsProperty); set => SetValue(RowDefinitionsProperty, value); }
         public ColumnDefinitionCollection ColumnDefinitions { get => (ColumnDefinitionCollection)GetValue(ColumnDefinitionsProperty); set => SetValue(ColumnDefinitionsProperty, value); }
         public double RowSpacing { get => (double)GetValue(RowSpacingProperty); set => SetValue(RowSpacingProperty, value); }
-        public double ColumnSpacing { get => (double)GetValue(ColumnSpacingProperty); set => SetValue(ColumnSpacingProperty, value); }
 
-        public static int GetRow(BindableObject bindable) => (int)bindable.GetValue(RowProperty);
         public static void SetRow(BindableObject bindable, int value) => bindable.SetValue(RowProperty, value);
-        public static int GetColumn(BindableObject bindable) => (int)bindable.GetValue(ColumnProperty);
         public static void SetColumn(BindableObject bindable, int value) => bindable.SetValue(ColumnProperty, value);
-        public static int GetRowSpan(BindableObject bindable) => (int)bindable.GetValue(RowSpanProperty);
         public static void SetRowSpan(BindableObject bindable, int value) => bindable.SetValue(RowSpanProperty, value);
-        public static int GetColumnSpan(BindableObject bindable) => (int)bindable.GetValue(ColumnSpanProperty);
         public static void SetColumnSpan(BindableObject bindable, int value) => bindable.SetValue(ColumnSpanProperty, value);
 
         public interface IGridList<T> : IList<T> where T : View
         {
             void Add(View view, int left, int top);
-            void Add(View view, int left, int right, int top, int bottom);
-            void AddHorizontal(View view);
-            void AddVertical(View view);
         }
 
         sealed class GridElements : IGridList<View>
@@ -104,12 +90,6 @@ namespace Xamarin.Forms
             readonly IList<View> inner;
             public GridElements(IList<View> inner) { this.inner = inner; }
             public void Add(View view, int left, int top) { SetColumn(view, left); SetRow(view, top); inner.Add(view); }
-            public void Add(View view, int left, int right, int top, int bottom)
-            {
-                SetColumn(view, left); SetRow(view, top); SetColumnSpan(view, right - left); SetRowSpan(view, bottom - top); inner.Add(view);
-            }
-            public void AddHorizontal(View view) { SetColumn(view, inner.Count == 0 ? 0 : inner.Max(v => GetColumn(v) + GetColumnSpan(v))); inner.Add(view); }
-            public void AddVertical(View view) { SetRow(view, inner.Count == 0 ? 0 : inner.Max(v => GetRow(v) + GetRowSpan(v))); inner.Add(view); }
             public View this[int index] { get => inner[index]; set => inner[index] = value; }
             public int Count => inner.Count;
             public bool IsReadOnly => false;
@@ -151,11 +131,7 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ScrollView), null,
             propertyChanged: (b, o, n) => { ((Element)b).RemoveChild((Element)o); ((Element)b).AddChild((Element)n); });
-        public static readonly BindableProperty OrientationProperty = BindableProperty.Create(nameof(Orientation), typeof(ScrollOrientation), typeof(ScrollView), ScrollOrientation.Vertical);
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
-        public ScrollOrientation Orientation { get => (ScrollOrientation)GetValue(OrientationProperty); set => SetValue(OrientationProperty, value); }
         public override IEnumerable<Element> LogicalChildren { get { if (Content != null) yield return Content; } }
-        public Task ScrollToAsync(double x, double y, bool animated) => Task.CompletedTask;
-        public Task ScrollToAsync(Element element, ScrollToPosition position, bool animated) => Task.CompletedTask;
     }
 }

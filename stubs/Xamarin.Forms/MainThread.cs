@@ -82,7 +82,5 @@ namespace Xamarin.Forms
                 signal.WaitOne(left < TimeSpan.FromMilliseconds(50) ? left : TimeSpan.FromMilliseconds(50));
             }
         }
-
-        public static bool RunUntilIdleOnCurrent(TimeSpan timeout) => Current == null || Current.RunUntilIdle(timeout);
     }
 }

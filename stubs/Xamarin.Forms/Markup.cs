@@ -4,13 +4,12 @@ using System;
 namespace Xamarin.Forms.Xaml
 {
     [Flags]
-    public enum XamlCompilationOptions { Skip = 1 << 0, Compile = 1 << 1 }
+    public enum XamlCompilationOptions { Compile = 1 << 1 }
 
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, Inherited = false)]
     public sealed class XamlCompilationAttribute : Attribute
     {
-        public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) { XamlCompilationOptions = xamlCompilationOptions; }
-        public XamlCompilationOptions XamlCompilationOptions { get; set; }
+        public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) { }
     }
 
     public interface IMarkupExtension
@@ -26,17 +25,6 @@ namespace Xamarin.Forms.Xaml
 
 namespace Xamarin.Forms
 {
-    public interface IProvideValueTarget
-    {
-        object TargetObject { get; }
-        object TargetProperty { get; }
-    }
-
-    public interface IRootObjectProvider
-    {
-        object RootObject { get; }
-    }
-
     [AttributeUsage(AttributeTargets.Class, Inherited = true)]
     public sealed class ContentPropertyAttribute : Attribute
     {

@@ -7,19 +7,8 @@ namespace Xamarin.Forms
 {
     public interface INavigation
     {
-        IReadOnlyList<Page> NavigationStack { get; }
-        IReadOnlyList<Page> ModalStack { get; }
-        void InsertPageBefore(Page page, Page before);
         Task<Page> PopAsync();
-        Task<Page> PopAsync(bool animated);
-        Task<Page> PopModalAsync();
-        Task<Page> PopModalAsync(bool animated);
-        Task PopToRootAsync();
-        Task PopToRootAsync(bool animated);
         Task PushAsync(Page page);
-        Task PushAsync(Page page, bool animated);
-        Task PushModalAsync(Page page);
-        Task PushModalAsync(Page page, bool animated);
         void RemovePage(Page page);
     }
 
@@ -38,19 +27,11 @@ namespace Xamarin.Forms
 
         static Application App => Application.Current;
 
-        public IReadOnlyList<Page> NavigationStack => Nav()?.NavigationStack ?? (IReadOnlyList<Page>)(App?.ModalStack ?? new List<Page>());
-        public IReadOnlyList<Page> ModalStack => App?.ModalStack ?? new List<Page>();
-
-        public void InsertPageBefore(Page p, Page before) => Nav().InsertPageBefore(p, before);
         public Task<Page> PopAsync() => PopAsync(true);
         public Task<Page> PopAsync(bool animated) { var n = Nav(); return n != null ? n.PopAsync(animated) : PopModalAsync(animated); }
-        public Task<Page> PopModalAsync() => PopModalAsync(true);
         public Task<Page> PopModalAsync(bool animated) => Task.FromResult(App?.PopModal());
-        public Task PopToRootAsync() => PopToRootAsync(true);
-        public Task PopToRootAsync(bool animated) { var n = Nav(); return n != null ? n.PopToRootAsync(animated) : Task.CompletedTask; }
         public Task PushAsync(Page p) => PushAsync(p, true);
         public Task PushAsync(Page p, bool animated) { var n = Nav(); return n != null ? n.PushAsync(p, animated) : PushModalAsync(p, animated); }
-        public Task PushModalAsync(Page p) => PushModalAsync(p, true);
         public Task PushModalAsync(Page p, bool animated) => App.PushModal(p);
 
         public void RemovePage(Page p)

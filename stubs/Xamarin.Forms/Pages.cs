@@ -5,17 +5,13 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Windows.Input;
 
 namespace Xamarin.Forms
 {
     public class Page : VisualElement
     {
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Page));
-        public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(Page));
         public static readonly BindableProperty BackgroundImageSourceProperty = BindableProperty.Create(nameof(BackgroundImageSource), typeof(ImageSource), typeof(Page));
-        public static readonly BindableProperty IsBusyProperty = BindableProperty.Create(nameof(IsBusy), typeof(bool), typeof(Page), false);
-        public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Page), default(Thickness));
 
         readonly ObservableCollection<ToolbarItem> toolbarItems = new ObservableCollection<ToolbarItem>();
         bool hasAppeared;
@@ -30,10 +26,7 @@ namespace Xamarin.Forms
         }
 
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
-        public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
         public ImageSource BackgroundImageSource { get => (ImageSource)GetValue(BackgroundImageSourceProperty); set => SetValue(BackgroundImageSourceProperty, value); }
-        public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
-        public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
         public IList<ToolbarItem> ToolbarItems => toolbarItems;
         public INavigation Navigation => new NavigationProxy(this);
         public bool HasAppeared => hasAppeared;
@@ -75,20 +68,20 @@ namespace Xamarin.Forms
         }
 
         public Task DisplayAlert(string title, string message, string cancel)
-            => PlatformHost.RequestAsync(new DialogRequest { Kind = "Alert", Page = this, Title = title, Message = message, Cancel = cancel });
+            => PlatformHost.RequestAsync(new DialogRequest { Kind = "Alert", Title = title, Message = message, Cancel = cancel });
 
         public async Task<bool> DisplayAlert(string title, string message, string accept, string cancel)
         {
-            var answer = await PlatformHost.RequestAsync(new DialogRequest { Kind = "Alert", Page = this, Title = title, Message = message, Accept = accept, Cancel = cancel });
+            var answer = await PlatformHost.RequestAsync(new DialogRequest { Kind = "Alert", Title = title, Message = message, Accept = accept, Cancel = cancel });
             return answer != null && answer == accept;
         }
 
         public Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons)
-            => PlatformHost.RequestAsync(new DialogRequest { Kind = "ActionSheet", Page = this, Title = title, Cancel = cancel, Destruction = destruction, Buttons = buttons?.ToList() ?? new List<string>() });
+            => PlatformHost.RequestAsync(new DialogRequest { Kind = "ActionSheet", Title = title, Cancel = cancel, Destruction = destruction, Buttons = buttons?.ToList() ?? new List<string>() });
 
         public Task<string> DisplayPromptAsync(string title, string message, string accept = "OK", string cancel = "Cancel", string placeholder = null,
             int maxLength = -1, Keyboard keyboard = default(Keyboard), string initialValue = "")
-            => PlatformHost.RequestAsync(new DialogRequest { Kind = "Prompt", Page = this, Title = title, Message = message, Accept = accept, Cancel = cancel, InitialValue = initialValue });
+            => PlatformHost.RequestAsync(new DialogRequest { Kind = "Prompt", Title = title, Message = message, Accept = accept, Cancel = cancel, InitialValue = initialValue });
     }
 
     [ContentProperty("Content")]
@@ -103,33 +96,14 @@ namespace Xamarin.Forms
 
     public class NavigationPage : Page
     {
-        public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create(nameof(BarBackgroundColor), typeof(Color), typeof(NavigationPage), Color.Default);
-        public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(NavigationPage), Color.Default);
-        public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
-        public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
-
         readonly List<Page> stack = new List<Page>();
 
-        public NavigationPage() { }
         public NavigationPage(Page root) { Push(root); }
 
-        public Color BarBackgroundColor { get => (Color)GetValue(BarBackgroundColorProperty); set => SetValue(BarBackgroundColorProperty, value); }
-        public Color BarTextColor { get => (Color)GetValue(BarTextColorProperty); set => SetValue(BarTextColorProperty, value); }
-        public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
-        public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
-        public static bool GetHasBackButton(BindableObject page) => (bool)page.GetValue(HasBackButtonProperty);
-        public static void SetHasBackButton(BindableObject page, bool value) => page.SetValue(HasBackButtonProperty, value);
-
-        public IReadOnlyList<Page> NavigationStack => stack.ToList();
         public Page CurrentPage => stack.LastOrDefault();
         public Page RootPage => stack.FirstOrDefault();
-        public int StackDepth => stack.Count;
         public override Page VisiblePage => CurrentPage;
         public override IEnumerable<Element> LogicalChildren => stack.ToList();
-
-        public event EventHandler<NavigationEventArgs> Pushed;
-        public event EventHandler<NavigationEventArgs> Popped;
-        public event EventHandler<NavigationEventArgs> PoppedToRoot;
 
         void Push(Page page)
         {
@@ -138,14 +112,12 @@ namespace Xamarin.Forms
             AddChild(page);
         }
 
-        public Task PushAsync(Page page) => PushAsync(page, true);
         public Task PushAsync(Page page, bool animated)
         {
             var old = CurrentPage;
             if (HasAppeared) old?.SendDisappearing();
             Push(page);
             if (HasAppeared) page.SendAppearing();
-            Pushed?.Invoke(this, new NavigationEventArgs(page));
             return Task.CompletedTask;
         }
 
@@ -158,20 +130,7 @@ namespace Xamarin.Forms
             stack.Remove(page);
             RemoveChild(page);
             if (HasAppeared) CurrentPage?.SendAppearing();
-            Popped?.Invoke(this, new NavigationEventArgs(page));
             return Task.FromResult(page);
-        }
-
-        public Task PopToRootAsync() => PopToRootAsync(true);
-        public Task PopToRootAsync(bool animated)
-        {
-            if (stack.Count <= 1) return Task.CompletedTask;
-            var top = CurrentPage;
-            if (HasAppeared) top.SendDisappearing();
-            foreach (var p in stack.Skip(1).ToList()) { stack.Remove(p); RemoveChild(p); }
-            if (HasAppeared) CurrentPage.SendAppearing();
-            PoppedToRoot?.Invoke(this, new NavigationEventArgs(CurrentPage));
-            return Task.CompletedTask;
         }
 
         public void RemovePage(Page page)
@@ -182,26 +141,12 @@ namespace Xamarin.Forms
             RemoveChild(page);
         }
 
-        public void InsertPageBefore(Page page, Page before)
-        {
-            int i = stack.IndexOf(before);
-            if (i < 0) throw new ArgumentException("before must be a child of the NavigationPage", nameof(before));
-            stack.Insert(i, page);
-            AddChild(page);
-        }
-
         protected override bool OnBackButtonPressed()
         {
             if (CurrentPage != null && CurrentPage.SendBackButtonPressed()) return true;
             if (stack.Count > 1) { PopAsync(); return true; }
             return false;
         }
-    }
-
-    public class NavigationEventArgs : EventArgs
-    {
-        public NavigationEventArgs(Page page) { Page = page; }
-        public Page Page { get; }
     }
 
     [ContentProperty("Children")]
@@ -231,13 +176,11 @@ namespace Xamarin.Forms
             {
                 if (current == value) return;
                 var old = current;
-                OnPropertyChanging(nameof(CurrentPage));
                 if (HasAppeared) old?.SendDisappearing();
                 current = value;
                 if (HasAppeared) value?.SendAppearing();
                 OnPropertyChanged(nameof(CurrentPage));
                 OnPropertyChanged(nameof(SelectedItem));
-                OnCurrentPageChanged();
                 CurrentPageChanged?.Invoke(this, EventArgs.Empty);
             }
         }
@@ -249,21 +192,12 @@ namespace Xamarin.Forms
         }
 
         public event EventHandler CurrentPageChanged;
-        protected virtual void OnCurrentPageChanged() { }
 
         protected override bool OnBackButtonPressed() => current != null && current.SendBackButtonPressed();
     }
 
     public class TabbedPage : MultiPage<Page>
     {
-        public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create(nameof(BarBackgroundColor), typeof(Color), typeof(TabbedPage), Color.Default);
-        public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(TabbedPage), Color.Default);
-        public static readonly BindableProperty SelectedTabColorProperty = BindableProperty.Create(nameof(SelectedTabColor), typeof(Color), typeof(TabbedPage), Color.Default);
-        public static readonly BindableProperty UnselectedTabColorProperty = BindableProperty.Create(nameof(UnselectedTabColor), typeof(Color), typeof(TabbedPage), Color.Default);
-        public Color BarBackgroundColor { get => (Color)GetValue(BarBackgroundColorProperty); set => SetValue(BarBackgroundColorProperty, value); }
-        public Color BarTextColor { get => (Color)GetValue(BarTextColorProperty); set => SetValue(BarTextColorProperty, value); }
-        public Color SelectedTabColor { get => (Color)GetValue(SelectedTabColorProperty); set => SetValue(SelectedTabColorProperty, value); }
-        public Color UnselectedTabColor { get => (Color)GetValue(UnselectedTabColorProperty); set => SetValue(UnselectedTabColorProperty, value); }
     }
 
     public class Application : Element
@@ -302,16 +236,9 @@ namespace Xamarin.Forms
         // The page on screen: the top modal page, else MainPage.
         public Page TopPage => modalStack.Count > 0 ? modalStack[modalStack.Count - 1] : mainPage;
 
-        public Task SavePropertiesAsync() => Task.CompletedTask;
-
-        protected virtual void OnStart() { }
-        protected virtual void OnSleep() { }
-        protected virtual void OnResume() { }
-
-        // What the platform calls: start shows MainPage (Appearing), sleep/resume hide and show it again.
-        public void SendStart() { started = true; OnStart(); TopPage?.SendAppearing(); }
-        public void SendSleep() { OnSleep(); TopPage?.SendDisappearing(); }
-        public void SendResume() { OnResume(); TopPage?.SendAppearing(); }
+        // What the platform calls: start shows MainPage (Appearing), sleep hides it.
+        public void SendStart() { started = true; TopPage?.SendAppearing(); }
+        public void SendSleep() { TopPage?.SendDisappearing(); }
 
         public bool SendBackButtonPressed()
         {
@@ -346,23 +273,14 @@ namespace Xamarin.Forms
     public class MenuItem : Element
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(MenuItem));
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(MenuItem));
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(MenuItem));
-        public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(MenuItem));
         public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(MenuItem), true);
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
-        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-        public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
-        public bool IsDestructive { get; set; }
         public event EventHandler Clicked;
 
         public void Activate()
         {
-            var cmd = Command;
-            if (cmd != null && cmd.CanExecute(CommandParameter)) cmd.Execute(CommandParameter);
             OnClicked();
         }
 
@@ -372,19 +290,11 @@ namespace Xamarin.Forms
     public class ToolbarItem : MenuItem
     {
         public ToolbarItem() { }
-        public ToolbarItem(string name, string icon, Action activated, ToolbarItemOrder order = ToolbarItemOrder.Default, int priority = 0)
-        {
-            Text = name; IconImageSource = icon; Order = order; Priority = priority;
-            if (activated != null) Clicked += (s, e) => activated();
-        }
-        public ToolbarItemOrder Order { get; set; }
-        public int Priority { get; set; }
     }
 
     public sealed class DialogRequest
     {
         public string Kind; // "Alert", "ActionSheet", "Prompt", "Toast", "Snackbar"
-        public Page Page;
         public string Title;
         public string Message;
         public string Accept;

@@ -1,10 +1,7 @@
 // Stand-in for Xamarin.Forms: value types and enums (Color, Thickness, LayoutOptions, GridLength, fonts, images ...).
 using System;
 using System.Globalization;
-using System.IO;
 using System.Reflection;
-using System.Threading;
-using System.Threading.Tasks;
 
 namespace Xamarin.Forms
 {
@@ -18,20 +15,12 @@ namespace Xamarin.Forms
 
         Color(double r, double g, double b, double a, bool isDefault) { R = r; G = g; B = b; A = a; this.isDefault = isDefault; }
         public Color(double r, double g, double b, double a) : this(Clamp(r), Clamp(g), Clamp(b), Clamp(a), false) { }
-        public Color(double r, double g, double b) : this(r, g, b, 1) { }
-        public Color(double value) : this(value, value, value, 1) { }
         static double Clamp(double v) => v < 0 ? 0 : v > 1 ? 1 : v;
 
-        public bool IsDefault => isDefault;
         public static Color Default => new Color(-1, -1, -1, -1, true);
-        public static Color Accent { get; set; } = FromRgb(0x33, 0x99, 0xFF);
 
-        public static Color FromRgba(double r, double g, double b, double a) => new Color(r, g, b, a);
-        public static Color FromRgb(double r, double g, double b) => new Color(r, g, b, 1);
         public static Color FromRgba(int r, int g, int b, int a) => new Color(r / 255d, g / 255d, b / 255d, a / 255d);
         public static Color FromRgb(int r, int g, int b) => FromRgba(r, g, b, 255);
-        public Color MultiplyAlpha(double alpha) => new Color(R, G, B, A * alpha);
-        public Color WithAlpha(double alpha) => new Color(R, G, B, alpha);
 
         public static Color FromHex(string hex)
         {
@@ -72,8 +61,6 @@ namespace Xamarin.Forms
         public bool Equals(Color o) => isDefault == o.isDefault && (isDefault || (R == o.R && G == o.G && B == o.B && A == o.A));
         public override bool Equals(object obj) => obj is Color c && Equals(c);
         public override int GetHashCode() => HashCode.Combine(R, G, B, A, isDefault);
-        public static bool operator ==(Color a, Color b) => a.Equals(b);
-        public static bool operator !=(Color a, Color b) => !a.Equals(b);
         public override string ToString() => isDefault ? "Default" : $"[Color: A={A}, R={R}, G={G}, B={B}]";
 
         public static readonly Color Transparent = FromRgba(255, 255, 255, 0);
@@ -81,47 +68,20 @@ namespace Xamarin.Forms
         public static readonly Color White = FromRgb(255, 255, 255);
         public static readonly Color Red = FromRgb(255, 0, 0);
         public static readonly Color DarkRed = FromRgb(139, 0, 0);
-        public static readonly Color Green = FromRgb(0, 128, 0);
-        public static readonly Color DarkGreen = FromRgb(0, 100, 0);
-        public static readonly Color LightGreen = FromRgb(144, 238, 144);
         public static readonly Color Lime = FromRgb(0, 255, 0);
         public static readonly Color Blue = FromRgb(0, 0, 255);
-        public static readonly Color DarkBlue = FromRgb(0, 0, 139);
-        public static readonly Color LightBlue = FromRgb(173, 216, 230);
-        public static readonly Color Navy = FromRgb(0, 0, 128);
         public static readonly Color Yellow = FromRgb(255, 255, 0);
-        public static readonly Color Orange = FromRgb(255, 165, 0);
-        public static readonly Color Gray = FromRgb(128, 128, 128);
-        public static readonly Color DarkGray = FromRgb(169, 169, 169);
         public static readonly Color LightGray = FromRgb(211, 211, 211);
-        public static readonly Color Silver = FromRgb(192, 192, 192);
-        public static readonly Color WhiteSmoke = FromRgb(245, 245, 245);
-        public static readonly Color Gainsboro = FromRgb(220, 220, 220);
-        public static readonly Color Maroon = FromRgb(128, 0, 0);
-        public static readonly Color Purple = FromRgb(128, 0, 128);
-        public static readonly Color Pink = FromRgb(255, 192, 203);
-        public static readonly Color Brown = FromRgb(165, 42, 42);
-        public static readonly Color Aqua = FromRgb(0, 255, 255);
-        public static readonly Color Fuchsia = FromRgb(255, 0, 255);
-        public static readonly Color Teal = FromRgb(0, 128, 128);
-        public static readonly Color Olive = FromRgb(128, 128, 0);
-        public static readonly Color Crimson = FromRgb(220, 20, 60);
-        public static readonly Color Firebrick = FromRgb(178, 34, 34);
-        public static readonly Color Gold = FromRgb(255, 215, 0);
     }
 
     public abstract class Brush : BindableObject
     {
         public static Brush Transparent => new SolidColorBrush(Color.Transparent);
-        public static Brush Default => null;
     }
 
     public class SolidColorBrush : Brush
     {
-        public static readonly BindableProperty ColorProperty = BindableProperty.Create(nameof(Color), typeof(Color), typeof(SolidColorBrush), Color.Default);
-        public SolidColorBrush() { }
-        public SolidColorBrush(Color color) { Color = color; }
-        public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
+        public SolidColorBrush(Color color) { }
     }
 
     public struct Thickness : IEquatable<Thickness>
@@ -133,14 +93,10 @@ namespace Xamarin.Forms
         public Thickness(double uniformSize) : this(uniformSize, uniformSize, uniformSize, uniformSize) { }
         public Thickness(double horizontalSize, double verticalSize) : this(horizontalSize, verticalSize, horizontalSize, verticalSize) { }
         public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-        public double HorizontalThickness => Left + Right;
-        public double VerticalThickness => Top + Bottom;
         public static implicit operator Thickness(double uniformSize) => new Thickness(uniformSize);
         public bool Equals(Thickness o) => Left == o.Left && Top == o.Top && Right == o.Right && Bottom == o.Bottom;
         public override bool Equals(object obj) => obj is Thickness t && Equals(t);
         public override int GetHashCode() => HashCode.Combine(Left, Top, Right, Bottom);
-        public static bool operator ==(Thickness a, Thickness b) => a.Equals(b);
-        public static bool operator !=(Thickness a, Thickness b) => !a.Equals(b);
         public static Thickness Parse(string s)
         {
             var p = s.Split(',');
@@ -177,9 +133,6 @@ namespace Xamarin.Forms
         public GridLength(double value, GridUnitType type) { Value = value; GridUnitType = type; }
         public double Value { get; }
         public GridUnitType GridUnitType { get; }
-        public bool IsAbsolute => GridUnitType == GridUnitType.Absolute;
-        public bool IsAuto => GridUnitType == GridUnitType.Auto;
-        public bool IsStar => GridUnitType == GridUnitType.Star;
         public static readonly GridLength Auto = new GridLength(1, GridUnitType.Auto);
         public static readonly GridLength Star = new GridLength(1, GridUnitType.Star);
         public static implicit operator GridLength(double absoluteValue) => new GridLength(absoluteValue);
@@ -197,34 +150,20 @@ namespace Xamarin.Forms
     }
 
     public enum StackOrientation { Vertical, Horizontal }
-    [Flags] public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
-    public enum NamedSize { Default, Micro, Small, Medium, Large, Body, Header, Title, Subtitle, Caption }
+    [Flags] public enum FontAttributes { None = 0, Bold = 1 }
+    public enum NamedSize { Small, Medium, Large }
     public enum TextAlignment { Start, Center, End }
-    public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation }
-    public enum TextTransform { None, Default, Lowercase, Uppercase }
-    public enum Aspect { AspectFit, AspectFill, Fill }
-    public enum ReturnType { Default, Done, Go, Next, Search, Send }
-    public enum ClearButtonVisibility { Never, WhileEditing }
+    public enum LineBreakMode { NoWrap, WordWrap }
+    public enum TextTransform { None, Default, Uppercase }
+    public enum Aspect { AspectFit }
     public enum ListViewSelectionMode { None, Single }
-    public enum ListViewCachingStrategy { RetainElement, RecycleElement, RecycleElementAndDataTemplate }
-    public enum SeparatorVisibility { Default, None }
-    public enum ToolbarItemOrder { Default, Primary, Secondary }
-    public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
-    public enum ScrollToPosition { MakeVisible, Start, Center, End }
 
     public class Keyboard
     {
         readonly string name;
         Keyboard(string name) { this.name = name; }
         public static Keyboard Default { get; } = new Keyboard("Default");
-        public static Keyboard Plain { get; } = new Keyboard("Plain");
-        public static Keyboard Text { get; } = new Keyboard("Text");
         public static Keyboard Numeric { get; } = new Keyboard("Numeric");
-        public static Keyboard Telephone { get; } = new Keyboard("Telephone");
-        public static Keyboard Email { get; } = new Keyboard("Email");
-        public static Keyboard Url { get; } = new Keyboard("Url");
-        public static Keyboard Chat { get; } = new Keyboard("Chat");
-        public static Keyboard Create(KeyboardFlags flags) => new Keyboard("Custom");
         public override string ToString() => name;
         public static Keyboard FromName(string name)
         {
@@ -233,28 +172,19 @@ namespace Xamarin.Forms
         }
     }
 
-    [Flags] public enum KeyboardFlags { None = 0, CapitalizeSentence = 1, Spellcheck = 2, Suggestions = 4, CapitalizeWord = 8, CapitalizeCharacter = 16, CapitalizeNone = 32, All = -1 }
-
     public abstract class ImageSource : Element
     {
         public static ImageSource FromFile(string file) => new FileImageSource { File = file };
         public static ImageSource FromUri(Uri uri) => new UriImageSource { Uri = uri };
-        public static ImageSource FromStream(Func<Stream> stream) => new StreamImageSource { Stream = _ => Task.FromResult(stream()) };
-        public static ImageSource FromResource(string resource, Assembly sourceAssembly = null) => new FileImageSource { File = resource };
         public static implicit operator ImageSource(string source)
             => source == null ? null : Uri.TryCreate(source, UriKind.Absolute, out var u) && u.Scheme.StartsWith("http") ? FromUri(u) : FromFile(source);
-        public static implicit operator ImageSource(Uri uri) => uri == null ? null : FromUri(uri);
-        public virtual bool IsEmpty => false;
     }
 
     public sealed class FileImageSource : ImageSource
     {
         public static readonly BindableProperty FileProperty = BindableProperty.Create(nameof(File), typeof(string), typeof(FileImageSource));
         public string File { get => (string)GetValue(FileProperty); set => SetValue(FileProperty, value); }
-        public override bool IsEmpty => string.IsNullOrEmpty(File);
         public override string ToString() => "File: " + File;
-        public static implicit operator FileImageSource(string file) => (FileImageSource)FromFile(file);
-        public static implicit operator string(FileImageSource file) => file?.File;
     }
 
     public sealed class UriImageSource : ImageSource
@@ -263,28 +193,6 @@ namespace Xamarin.Forms
         public Uri Uri { get => (Uri)GetValue(UriProperty); set => SetValue(UriProperty, value); }
         public bool CachingEnabled { get; set; } = true;
         public TimeSpan CacheValidity { get; set; } = TimeSpan.FromDays(1);
-        public override bool IsEmpty => Uri == null;
         public override string ToString() => "Uri: " + Uri;
-    }
-
-    public class StreamImageSource : ImageSource
-    {
-        public static readonly BindableProperty StreamProperty = BindableProperty.Create(nameof(Stream), typeof(Func<CancellationToken, Task<Stream>>), typeof(StreamImageSource));
-        public Func<CancellationToken, Task<Stream>> Stream { get => (Func<CancellationToken, Task<Stream>>)GetValue(StreamProperty); set => SetValue(StreamProperty, value); }
-        public override bool IsEmpty => Stream == null;
-        public override string ToString() => "Stream";
-    }
-
-    public class FontImageSource : ImageSource
-    {
-        public static readonly BindableProperty GlyphProperty = BindableProperty.Create(nameof(Glyph), typeof(string), typeof(FontImageSource));
-        public static readonly BindableProperty FontFamilyProperty = BindableProperty.Create(nameof(FontFamily), typeof(string), typeof(FontImageSource));
-        public static readonly BindableProperty ColorProperty = BindableProperty.Create(nameof(Color), typeof(Color), typeof(FontImageSource), Color.Default);
-        public static readonly BindableProperty SizeProperty = BindableProperty.Create(nameof(Size), typeof(double), typeof(FontImageSource), 30d);
-        public string Glyph { get => (string)GetValue(GlyphProperty); set => SetValue(GlyphProperty, value); }
-        public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
-        public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
-        public double Size { get => (double)GetValue(SizeProperty); set => SetValue(SizeProperty, value); }
-        public override string ToString() => "Glyph: " + Glyph;
     }
 }

@@ -10,7 +10,6 @@ namespace Xamarin.Forms
     {
         public BindableProperty Property { get; set; }
         public object Value { get; set; }
-        public string TargetName { get; set; }
 
         internal void Apply(BindableObject target, object owner)
         {
@@ -30,16 +29,11 @@ namespace Xamarin.Forms
     {
         public Style(Type targetType) { TargetType = targetType; }
         public Type TargetType { get; }
-        public Style BasedOn { get; set; }
-        public string BaseResourceKey { get; set; }
-        public bool ApplyToDerivedTypes { get; set; }
-        public bool CanCascade { get; set; }
-        public string Class { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
         public IList<TriggerBase> Triggers { get; } = new List<TriggerBase>();
 
-        IEnumerable<Setter> AllSetters() => (BasedOn?.AllSetters() ?? Enumerable.Empty<Setter>()).Concat(Setters);
-        IEnumerable<TriggerBase> AllTriggers() => (BasedOn?.AllTriggers() ?? Enumerable.Empty<TriggerBase>()).Concat(Triggers);
+        IEnumerable<Setter> AllSetters() => Setters;
+        IEnumerable<TriggerBase> AllTriggers() => Triggers;
 
         internal void Apply(VisualElement target)
         {
@@ -62,7 +56,6 @@ namespace Xamarin.Forms
     {
         public Type TargetType { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
-        public bool IsSealed { get; set; }
 
         // Per attached element: one watcher per condition and whether the setters are applied.
         class State { public List<Watcher> Watchers = new List<Watcher>(); public bool Active; }
@@ -82,10 +75,6 @@ namespace Xamarin.Forms
                 {
                     SetInheritedBindingContext(w, element.BindingContext);
                     w.SetBinding(Watcher.ValueProperty, c.binding);
-                }
-                else if (c.property != null)
-                {
-                    w.SetBinding(Watcher.ValueProperty, new Binding(c.property.PropertyName, source: element));
                 }
                 st.Watchers.Add(w);
             }
@@ -147,15 +136,6 @@ namespace Xamarin.Forms
     }
 
     [ContentProperty("Setters")]
-    public sealed class Trigger : TriggerBase
-    {
-        public Trigger(Type targetType) { TargetType = targetType; }
-        public BindableProperty Property { get; set; }
-        public object Value { get; set; }
-        internal override IEnumerable<(BindingBase, BindableProperty, object)> ConditionList() { yield return (null, Property, Value); }
-    }
-
-    [ContentProperty("Setters")]
     public sealed class MultiTrigger : TriggerBase
     {
         public MultiTrigger(Type targetType) { TargetType = targetType; }
@@ -165,7 +145,6 @@ namespace Xamarin.Forms
             foreach (var c in ((MultiTrigger)this).Conditions)
             {
                 if (c is BindingCondition bc) yield return (bc.Binding, null, bc.Value);
-                else if (c is PropertyCondition pc) yield return (null, pc.Property, pc.Value);
             }
         }
     }
@@ -175,12 +154,6 @@ namespace Xamarin.Forms
     public sealed class BindingCondition : Condition
     {
         public BindingBase Binding { get; set; }
-        public object Value { get; set; }
-    }
-
-    public sealed class PropertyCondition : Condition
-    {
-        public BindableProperty Property { get; set; }
         public object Value { get; set; }
     }
 }

@@ -37,6 +37,10 @@ namespace DorraTra.Tests
         // The API stand-in behind the app, e.g. ApiServer.Data(app.Api, "live").
         public WebApplication Api => api;
 
+        // The login page's ten-minute lock timer (a test may shorten its Interval).
+        public System.Timers.Timer LockTimer => (System.Timers.Timer)typeof(DorraTra.Views.LoginPage).GetField("timer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .GetValue(typeof(App).GetField("loginPage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(App));
+
         // The page the user sees: the top popup, else the current page of the current tab / navigation stack.
         public Page Screen
         {
@@ -97,6 +101,10 @@ namespace DorraTra.Tests
 
         public void Dispose()
         {
+            // Nothing of this app may reach the next one: its lock timer, popups and NFC listeners.
+            LockTimer.Stop();
+            Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync();
+            App.SendSleep();
             PlatformHost.Dialog = null;
             Application.Current = null;
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);

@@ -1,6 +1,5 @@
 // Stand-in for Xamarin.Forms.Xaml: the reader behind LoadFromXaml (elements, properties, content, templates, names).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -20,8 +19,6 @@ namespace Xamarin.Forms.Xaml
         readonly INameScope scope = new NameScope();
         readonly XamlLoader outer;              // the page's loader, when this one builds a DataTemplate's content
         List<object> ancestors;                 // the objects being built, outermost first (for StaticResource)
-        readonly List<Action> deferred = new List<Action>();
-        bool finishing;
 
         public XamlLoader(object root, Assembly assembly, XamlLoader outer = null, List<object> ancestors = null)
         {
@@ -34,19 +31,7 @@ namespace Xamarin.Forms.Xaml
             if (root is BindableObject b)
                 NameScope.SetNameScope(b, scope);
             Apply(root, xaml);
-            Finish();
         }
-
-        // Runs what waited for a name defined further down (x:Reference).
-        void Finish()
-        {
-            finishing = true;
-            foreach (var a in deferred)
-                a();
-            deferred.Clear();
-        }
-
-        sealed class Unresolved : Exception { }
 
         static bool Ignored(XName name)
         {
@@ -67,21 +52,13 @@ namespace Xamarin.Forms.Xaml
             var text = el.HasElements ? "" : el.Value.Trim();
             if (text.Length > 0 && ContentProperty(type) == null && !el.Attributes().Any(a => !a.IsNamespaceDeclaration && !Ignored(a.Name)))
             {
-                var v = ConvertString(text, type, el, null);
-                var vn = (string)el.Attribute(X + "Name");
-                if (vn != null)
-                    scope.RegisterName(vn, v);
-                return v;
+                return ConvertString(text, type, el, null);
             }
             var used = new HashSet<string>();
             object obj;
             try { obj = Create(type, el, used); }
             catch (Exception e) when (!(e is XamlParseException)) { throw Error(el, $"cannot create {type.FullName}: {(e.InnerException ?? e).Message}", e); }
             Apply(obj, el, used);
-            if (text.Length > 0 && ContentProperty(type) is string cp)
-                SetMember(obj, cp, text, el);
-            if (obj is IMarkupExtension me)
-                return me.ProvideValue(new ServiceProvider(root, ancestors.LastOrDefault()));
             return obj;
         }
 
@@ -105,17 +82,11 @@ namespace Xamarin.Forms.Xaml
             throw Error(el, $"{type.Name} has no constructor the attributes can fill");
         }
 
-        // <OnPlatform x:TypeArguments="T" Android="..."/> or <On Platform="Android" Value="..."/>: the Android value.
+        // <OnPlatform x:TypeArguments="T" Android="..."/>: the Android value.
         object OnPlatform(XElement el)
         {
             var type = TypeByName(el.Attribute(X + "TypeArguments")?.Value ?? "x:Object", el);
             string value = (string)el.Attribute("Android");
-            foreach (var on in el.Elements().Where(e => e.Name.LocalName == "On"))
-                if (((string)on.Attribute("Platform") ?? "").Split(',').Any(p => p.Trim() == "Android"))
-                    value = (string)on.Attribute("Value");
-            value ??= (string)el.Attribute("Default");
-            if (value == null)
-                return type.IsValueType ? Activator.CreateInstance(type) : null;
             return Value(value, type, el);
         }
 
@@ -140,7 +111,6 @@ namespace Xamarin.Forms.Xaml
                 var o = inner.Build(content[0]);
                 if (o is BindableObject b)
                     NameScope.SetNameScope(b, inner.scope);
-                inner.Finish();
                 return o;
             });
         }
@@ -173,37 +143,23 @@ namespace Xamarin.Forms.Xaml
 
         void Attribute(object obj, XElement el, XName name, string text)
         {
-            try
+            var local = name.LocalName;
+            var dot = local.IndexOf('.');
+            if (dot > 0)
             {
-                var local = name.LocalName;
-                var dot = local.IndexOf('.');
-                if (dot > 0)
-                {
-                    var ns = name.NamespaceName == "" ? el.GetDefaultNamespace() : name.Namespace;
-                    var owner = ResolveType(ns + local.Substring(0, dot), el);
-                    var bp = Bindable(owner, local.Substring(dot + 1)) ?? throw Error(el, $"{owner.Name} has no attached property {local}");
-                    SetBindable((BindableObject)obj, bp, ParseValue(text, el), el);
-                    return;
-                }
-                var ev = obj.GetType().GetEvent(local);
-                if (ev != null)
-                {
-                    AddHandler(obj, ev, text, el);
-                    return;
-                }
-                SetMember(obj, local, ParseValue(text, el), el);
+                var ns = name.NamespaceName == "" ? el.GetDefaultNamespace() : name.Namespace;
+                var owner = ResolveType(ns + local.Substring(0, dot), el);
+                var bp = Bindable(owner, local.Substring(dot + 1)) ?? throw Error(el, $"{owner.Name} has no attached property {local}");
+                SetBindable((BindableObject)obj, bp, ParseValue(text, el), el);
+                return;
             }
-            catch (Unresolved) when (!finishing)
+            var ev = obj.GetType().GetEvent(local);
+            if (ev != null)
             {
-                var snapshot = new List<object>(ancestors);
-                deferred.Add(() =>
-                {
-                    var keep = ancestors;
-                    ancestors = snapshot;
-                    try { Attribute(obj, el, name, text); }
-                    finally { ancestors = keep; }
-                });
+                AddHandler(obj, ev, text, el);
+                return;
             }
+            SetMember(obj, local, ParseValue(text, el), el);
         }
 
         // Clicked="Button_Clicked": the root's (the page's) method of that name.
@@ -225,21 +181,7 @@ namespace Xamarin.Forms.Xaml
         {
             var local = pe.Name.LocalName;
             var dot = local.IndexOf('.');
-            var owner = ResolveType(pe.Name.Namespace + local.Substring(0, dot), pe);
             var prop = local.Substring(dot + 1);
-            if (!owner.IsInstanceOfType(obj))
-            {
-                // attached property in element form: <Grid.Row>1</Grid.Row>
-                var bp = Bindable(owner, prop) ?? throw Error(pe, $"{owner.Name} has no attached property {prop}");
-                var items = pe.Elements().ToList();
-                SetBindable((BindableObject)obj, bp, items.Count > 0 ? Build(items[0]) : pe.Value.Trim(), pe);
-                return;
-            }
-            if (!pe.HasElements)
-            {
-                SetMember(obj, prop, pe.Value.Trim(), pe);
-                return;
-            }
             foreach (var c in pe.Elements().Where(c => !Ignored(c.Name)))
                 SetOrAdd(obj, prop, c);
         }
@@ -264,9 +206,7 @@ namespace Xamarin.Forms.Xaml
             var ptype = pi?.PropertyType ?? bp?.ReturnType ?? throw Error(c, $"{type.Name} has no property {prop}");
             var current = pi != null && pi.CanRead && pi.GetIndexParameters().Length == 0 ? pi.GetValue(obj) : bp != null ? ((BindableObject)obj).GetValue(bp) : null;
             var value = Build(c);
-            if (current is ResourceDictionary rd && !(value is ResourceDictionary))
-                AddResource(rd, c, value);
-            else if (value == null || value is string || value is BindingBase || value is DynamicResourceKey || ptype.IsInstanceOfType(value))
+            if (value == null || value is string || value is BindingBase || value is DynamicResourceKey || ptype.IsInstanceOfType(value))
                 SetMember(obj, prop, value, c);
             else if (current != null)
                 Add(current, value, c);
@@ -280,8 +220,6 @@ namespace Xamarin.Forms.Xaml
                 .FirstOrDefault(m => m.Name == "Add" && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType.IsInstanceOfType(item));
             if (add != null)
                 add.Invoke(collection, new[] { item });
-            else if (collection is IList list)
-                list.Add(item);
             else
                 throw Error(el, $"cannot add a {item.GetType().Name} to {collection.GetType().Name}");
         }
@@ -291,10 +229,6 @@ namespace Xamarin.Forms.Xaml
             var key = (string)el.Attribute(X + "Key");
             if (key != null)
                 rd.Add(key, value);
-            else if (value is Style style)
-                rd.Add(style);
-            else if (value is ResourceDictionary merged)
-                rd.Add(merged);
             else
                 throw Error(el, "a resource needs an x:Key");
         }
@@ -316,8 +250,6 @@ namespace Xamarin.Forms.Xaml
             }
             if (pi == null || !pi.CanWrite)
                 throw Error(el, $"{type.Name} has no settable property {name}");
-            if (value is DynamicResourceKey dk)
-                value = Resource(dk.Key, el);
             var ptype = pi.PropertyType;
             if (obj is Setter setter && name == nameof(Setter.Value) && setter.Property != null)
                 ptype = setter.Property.ReturnType;
@@ -329,12 +261,7 @@ namespace Xamarin.Forms.Xaml
             if (value is BindingBase binding && !typeof(BindingBase).IsAssignableFrom(bp.ReturnType))
                 obj.SetBinding(bp, binding);
             else if (value is DynamicResourceKey dk)
-            {
-                if (obj is Element e)
-                    e.SetDynamicResource(bp, dk.Key);
-                else
-                    obj.SetValue(bp, Resource(dk.Key, el));
-            }
+                ((Element)obj).SetDynamicResource(bp, dk.Key);
             else
                 obj.SetValue(bp, value is string s ? ConvertString(s, bp.ReturnType, el, obj) : value);
         }
@@ -372,8 +299,6 @@ namespace Xamarin.Forms.Xaml
                 if (o != null)
                     return o;
             }
-            if (!finishing)
-                throw new Unresolved();
             throw Error(el, $"x:Reference {name} names nothing");
         }
 
@@ -405,12 +330,8 @@ namespace Xamarin.Forms.Xaml
             public string Key;
         }
 
-        sealed class ServiceProvider : IServiceProvider, IProvideValueTarget, IRootObjectProvider
+        sealed class ServiceProvider : IServiceProvider
         {
-            public ServiceProvider(object root, object target) { RootObject = root; TargetObject = target; }
-            public object RootObject { get; }
-            public object TargetObject { get; }
-            public object TargetProperty => null;
             public object GetService(Type serviceType) => serviceType.IsInstanceOfType(this) ? this : null;
         }
     }

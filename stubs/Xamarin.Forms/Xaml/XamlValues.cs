@@ -90,8 +90,6 @@ namespace Xamarin.Forms.Xaml
 
         object ParseValue(string text, XElement el)
         {
-            if (text.StartsWith("{}", StringComparison.Ordinal))
-                return text.Substring(2);
             if (!text.StartsWith("{", StringComparison.Ordinal))
                 return text;
             var i = 0;
@@ -165,10 +163,7 @@ namespace Xamarin.Forms.Xaml
             {
                 switch (local)
                 {
-                    case "Null": return null;
                     case "Reference": return Lookup(arg, el);
-                    case "Type": return TypeByName(arg, el);
-                    case "Static": return Static(arg, el);
                 }
             }
             if (ns.NamespaceName == FormsNs && local == "StaticResource")
@@ -187,20 +182,7 @@ namespace Xamarin.Forms.Xaml
                 b.Path = b.Path == Binding.SelfPath ? inner.Path : inner.Path + "." + b.Path;
                 b.Source = inner.Source;
             }
-            return obj is IMarkupExtension me ? me.ProvideValue(new ServiceProvider(root, ancestors.LastOrDefault())) : obj;
-        }
-
-        // x:Static prefix:Type.Member
-        object Static(string member, XElement el)
-        {
-            var dot = member.LastIndexOf('.');
-            var type = TypeByName(member.Substring(0, dot), el);
-            var name = member.Substring(dot + 1);
-            var f = type.GetField(name, BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy);
-            if (f != null)
-                return f.GetValue(null);
-            var p = type.GetProperty(name, BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy) ?? throw Error(el, $"x:Static {member} not found");
-            return p.GetValue(null);
+            return obj is IMarkupExtension me ? me.ProvideValue(new ServiceProvider()) : obj;
         }
 
         // Setter Property="IsVisible": the property of the enclosing trigger's or style's TargetType (or Owner.Name).
@@ -235,10 +217,6 @@ namespace Xamarin.Forms.Xaml
                     return TypeByName(t, el);
                 if (u == typeof(BindableProperty))
                     return SetterProperty(t, el);
-                if (u == typeof(Uri))
-                    return new Uri(t, UriKind.RelativeOrAbsolute);
-                if (u == typeof(TimeSpan))
-                    return TimeSpan.Parse(t, CultureInfo.InvariantCulture);
                 if (u == typeof(Thickness))
                     return Thickness.Parse(t);
                 if (u == typeof(GridLength))
