@@ -6,8 +6,8 @@ namespace Xamarin.Essentials
 {
     public static class DeviceInfo
     {
-        // The device stand-in sets the phone's maker.
-        public static string Manufacturer { get; set; } = "Generic";
+        // A maker other than Honeywell or Chainway: the phone has a camera for scanning.
+        public static string Manufacturer => "Generic";
     }
 
     public enum PermissionStatus { Granted }
@@ -30,7 +30,7 @@ namespace Xamarin.Essentials
     public static class VersionTracking
     {
         // The app's version name and build (Android versionName / versionCode); the one place the app's version is set.
-        public static string CurrentVersion { get; set; } = "1.0";
-        public static string CurrentBuild { get; set; } = "1";
+        public static string CurrentVersion => "1.0";
+        public static string CurrentBuild => "1";
     }
 }

@@ -15,8 +15,8 @@ namespace Plugin.NFC
 
     public class NFCImplementation
     {
-        public bool IsAvailable { get; set; } = true;
-        public bool IsEnabled { get; set; } = true;
+        public bool IsAvailable => true;
+        public bool IsEnabled => true;
         public bool IsListening { get; private set; }
 
         public event NdefMessageReceivedEventHandler OnMessageReceived;
