@@ -37,6 +37,9 @@ namespace DorraTra.Tests
         // The API stand-in behind the app, e.g. ApiServer.Data(app.Api, "live").
         public WebApplication Api => api;
 
+        // The servers become unreachable.
+        public void StopServer() => Task.Run(() => api.StopAsync()).GetAwaiter().GetResult();
+
         // The login page's ten-minute lock timer (a test may shorten its Interval).
         public System.Timers.Timer LockTimer => (System.Timers.Timer)typeof(DorraTra.Views.LoginPage).GetField("timer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
             .GetValue(typeof(App).GetField("loginPage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(App));

@@ -75,6 +75,23 @@ namespace DorraTra.Tests
         }
 
         [Fact]
+        public void M2_a_second_tap_on_create_while_the_first_is_pending_creates_one_manifest()
+        {
+            using var app = Manifests(0, 1);
+            app.TapToolbar<AddToolbarItem>();
+            var picker = All(app.Showing<NewManifestPage>()).OfType<Picker>().First();
+            picker.SelectedItem = picker.ItemsSource.Cast<DorraTra.Models.Data.API.Navision.Tables.AlmeviaRomania.Customer>().First(c => c.No_ == "C30000");
+            var create = app.Find<View>("ContinueButton");
+            var tap = create.GestureRecognizers.OfType<TapGestureRecognizer>().First();
+            tap.SendTapped(create);
+            tap.SendTapped(create);
+            app.Idle();
+            Assert.Equal("SM000006", app.Showing<PalletsPage>().Title);
+            Assert.DoesNotContain(app.Dialogs, d => d.Kind == "Alert");
+            Assert.Equal(6, ApiServer.Data(app.Api, "live")["Manifests"].AsArray().Count);
+        }
+
+        [Fact]
         public void M3_adds_a_pallet_and_a_box_opens_one_and_completes_a_manifest_whose_pallets_are_closed()
         {
             using var app = OpenManifest("SM000001");
@@ -112,6 +129,17 @@ namespace DorraTra.Tests
             app.Tap("CompleteButton");
             Assert.Equal(("Cannot complete manifest", "All pallets must be closed first."), (app.Dialogs.Last().Title, app.Dialogs.Last().Message));
             Assert.Equal("Rejected", S(Manifest(app, "SM000002"), "ManifestStatus"));
+        }
+
+        [Fact]
+        public void M3_a_pallet_reopened_while_the_server_is_unreachable_gives_the_error_alert()
+        {
+            using var app = OpenManifest("SM000002");
+            app.StopServer();
+            app.Answer("Yes");
+            app.Tap(All(Rows(app)[0]).OfType<Button>().First(b => b.IsVisible));
+            Assert.Equal("Error reopening the pallet.", app.Dialogs.Last().Message);
+            Assert.Equal(PalletStatus.Closed, ((Shipment_Pallet_Header)Rows(app)[0].BindingContext).PalletStatus);
         }
 
         [Fact]

@@ -35,16 +35,30 @@ namespace DorraTra.Tests
             Assert.DoesNotContain(ApiServer.Data(app.Api, "live")["Pallets"].AsArray(), p => S(p, "DocumentNo") == "PAL000001");
         }
 
-        [Fact]
-        public void M4_a_quantity_above_what_can_be_added_is_refused()
+        [Theory]
+        [InlineData("31")]
+        [InlineData("-5")]
+        public void M4_a_quantity_above_what_can_be_added_or_below_zero_is_refused(string quantity)
         {
             using var app = OpenPallet(0);
             app.TapToolbar<AddToolbarItem>();
-            app.Answer("31");
+            app.Answer(quantity);
             app.Select(List(app), 1); // FG-1001: 30 on hand
             Assert.Equal("Invalid quantity.", app.Dialogs.Last().Message);
             app.Showing<AddItemsPage>();
             Assert.Single(Lines(app, "PAL000001"));
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void M4_a_line_removed_while_the_server_is_unreachable_gives_the_error_alert(bool oldPage)
+        {
+            using var app = oldPage ? OpenOld() : OpenPallet(0);
+            app.StopServer();
+            app.Answer("Yes");
+            app.Tap(All(Rows(app)[0]).OfType<Button>().First());
+            Assert.Contains(app.Dialogs, d => d.Message == "Error deleting the line.");
         }
 
         [Fact]
@@ -66,6 +80,27 @@ namespace DorraTra.Tests
             app.Answer("SHIP-ZEBRA-01");
             app.Tap("ReprintButton");
             Assert.Equal("SHIP-ZEBRA-01", S(Prints(app, 2).Last(), "PrinterName"));
+        }
+
+        [Fact]
+        public void M5_a_print_the_server_refuses_gives_the_error_alert_on_completing_and_on_reprinting()
+        {
+            using var app = OpenPallet(0);
+            // Each printer chosen is taken off the server before the print reaches it.
+            var printers = ApiServer.Data(app.Api, "live")["Printers"].AsArray();
+            var answer = PlatformHost.Dialog;
+            PlatformHost.Dialog = r => { var a = answer(r); if (r.Title == "Choose printer") printers.Remove(printers.First(p => S(p, "PrinterName") == a.Result)); return a; };
+            app.Tap("CompleteButton");
+            Fill(app, 0, "120", "80", "100", "180");
+            app.Answer("Yes", "SHIP-LASER-02");
+            app.Tap("ContinueButton");
+            Assert.Equal("Error printing the pallet manifest.", app.Dialogs.Last().Message);
+
+            app.Select(List(app), 0);
+            app.Answer("SHIP-ZEBRA-01");
+            app.Tap("ReprintButton");
+            Assert.Equal("Error printing the pallet manifest.", app.Dialogs.Last().Message);
+            Assert.Equal(0, ApiServer.Data(app.Api, "live")["Prints"]?.AsArray().Count ?? 0);
         }
 
         [Theory]
@@ -120,6 +155,20 @@ namespace DorraTra.Tests
             app.Tap(All(Rows(app)[0]).OfType<Button>().First());
             Assert.Equal("Invalid quantity.", app.Dialogs.Last().Message);
             Assert.Equal("30", All(Rows(app)[0]).OfType<Button>().First().Text);
+        }
+
+        [Fact]
+        public void M8_lines_the_server_does_not_add_are_reported_and_the_results_stay()
+        {
+            using var app = OpenOld();
+            app.Type("searchEntry", "fg-1");
+            app.Enter("searchEntry");
+            app.Tap("SelectAllButton");
+            app.StopServer();
+            app.Answer("Yes");
+            app.Tap("CompleteButton");
+            Assert.Equal("Error adding the item to the pallet.", app.Dialogs.Last().Message);
+            app.Showing<SearchResultsPage>();
         }
 
         // Logs in as ana and opens pallet `row` of the open manifest SM000001: Shipping > Shipment manifest > Manifests > SM000001.

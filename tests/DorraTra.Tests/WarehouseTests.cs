@@ -48,6 +48,24 @@ namespace DorraTra.Tests
             Assert.Equal("FG-1001", ((ItemLookupViewModel)app.Showing<ItemLookupPage>().BindingContext).Item.No_);
         }
 
+        [Fact]
+        public void W1_a_search_that_clears_the_item_while_its_image_loads_leaves_no_image()
+        {
+            using var app = LoggedIn();
+            app.Tap("ItemLookup");
+            var vm = (ItemLookupViewModel)app.Screen.BindingContext;
+            var entry = app.Find<Entry>("searchEntry");
+            entry.Text = "FG-2000";
+            entry.SendCompleted();
+            // The item is shown; its image is still being asked for.
+            for (var i = 0; i < 1000 && vm.Item == null; i++) { if (!MainThreadContext.Current.RunOne()) System.Threading.Thread.Sleep(10); }
+            entry.Text = "NOPE-42";
+            entry.SendCompleted();
+            app.Idle();
+            Assert.Equal("NO RESULTS", app.Dialogs.Last().Title);
+            Assert.False(vm.HasImage);
+        }
+
         [Theory]
         [InlineData("ItemLookup", "Item not found.")]
         [InlineData("LotLookup", "Lot not found.")]
@@ -135,6 +153,18 @@ namespace DorraTra.Tests
             Assert.Equal("Are you sure you want to delete this image?", app.Dialogs.Last().Message);
             Assert.False(Image(app).IsVisible);
             Assert.Equal(System.Net.HttpStatusCode.NotFound, Get(shown[0]).StatusCode);
+        }
+
+        [Fact]
+        public void W3_an_image_deleted_while_the_server_is_unreachable_gives_the_server_error_alert()
+        {
+            using var app = LoggedIn();
+            app.Tap("ItemLookup");
+            app.Type("searchEntry", "FG-2000");
+            app.Enter("searchEntry");
+            app.StopServer();
+            app.Answer("YES").Tap(Button(app, "DeleteImage"));
+            Assert.Equal("Server error", app.Dialogs.Last().Message);
         }
 
         [Theory]
@@ -232,6 +262,21 @@ namespace DorraTra.Tests
             app.Answer("Remove").Select(List(app), 0);
             Assert.Equal(new[] { "Lot Added!", "Lot Added!", "Lot Already Selected!" }, app.Dialogs.Select(d => d.Message));
             Assert.Empty(vm.SelectedLots);
+        }
+
+        [Fact]
+        public void W5_enter_on_the_empty_search_and_a_lot_searched_after_the_lots_failed_to_load()
+        {
+            using var app = LoggedIn();
+            app.Tap("MoveLots");
+            app.Enter("searchEntry");
+            app.Select(List(app), 0);
+            app.StopServer();
+            app.Tap("MoveLotsButton");
+            Assert.Equal("Error getting the lot.", app.Dialogs.Last().Message);
+            app.Type("searchEntry", "PRD0002");
+            app.Enter("searchEntry");
+            Assert.Equal("Lot PRD0002 is not in the list.", app.Dialogs.Last().Message);
         }
 
         static AppDriver LoggedIn()

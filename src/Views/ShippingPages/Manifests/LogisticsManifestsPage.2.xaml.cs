@@ -68,6 +68,10 @@ namespace DorraTra.Views.ShippingPages.Manifests
                             {
                                 Height = GridLength.Auto
                             },
+                            new RowDefinition
+                            {
+                                Height = GridLength.Auto
+                            },
                         },
                         Children =
                         {

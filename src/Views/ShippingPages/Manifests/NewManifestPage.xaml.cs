@@ -115,7 +115,11 @@ namespace DorraTra.Views.ShippingPages.Manifests
                 }
             }
 
-            //create new manifest then go to pallets page
+            //create new manifest then go to pallets page, once: a second tap while it is busy does nothing
+            if (vm.IsBusy)
+            {
+                return;
+            }
             vm.IsBusy = true;
 
             try

@@ -151,6 +151,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
                 {
                     await DisplayAlert(lrm.GetValue("Error"), lrm.GetValue("FailedToUpdateBox"), lrm.GetValue("Ok"));
                 }
+                Shipment_Pallet_Header.PalletStatus = PalletStatus.Open;
                 vm.IsBusy = false;
                 return;
             }
@@ -201,7 +202,10 @@ namespace DorraTra.Views.ShippingPages.Manifests
             try
             {
                 // Print Pallet Manifest
-                new Models.Data.API.TRO.Endpoints.ShipmentPalletHeader.Print.Request(Shipment_Pallet_Header, LoginResponse.Username.ToUpper(), printerName).GetResponseAsync();
+                if (!await new Models.Data.API.TRO.Endpoints.ShipmentPalletHeader.Print.Request(Shipment_Pallet_Header, LoginResponse.Username.ToUpper(), printerName).GetResponseAsync())
+                {
+                    throw new Exception();
+                }
             }
             catch (Exception)
             {
@@ -274,7 +278,10 @@ namespace DorraTra.Views.ShippingPages.Manifests
                 try
                 {
                     // Print Pallet Manifest
-                    new Models.Data.API.TRO.Endpoints.ShipmentPalletHeader.Print.Request(Shipment_Pallet_Header, LoginResponse.Username.ToUpper(), printerName).GetResponseAsync();
+                    if (!await new Models.Data.API.TRO.Endpoints.ShipmentPalletHeader.Print.Request(Shipment_Pallet_Header, LoginResponse.Username.ToUpper(), printerName).GetResponseAsync())
+                    {
+                        throw new Exception();
+                    }
 
                     MessageOptions messageOptions = new MessageOptions
                     {
@@ -318,6 +325,10 @@ namespace DorraTra.Views.ShippingPages.Manifests
             else if (Shipment_Pallet_Header.HeaderType == HeaderType.Box)
             {
                 x = await DisplayAlert(lrm.GetValue("DeleteQuestion"), lrm.GetValue("DeleteBoxConfirm"), lrm.GetValue("Yes"), lrm.GetValue("No"));
+            }
+            else
+            {
+                x = await DisplayAlert(lrm.GetValue("Confirm"), lrm.GetValue("DeleteQuestion"), lrm.GetValue("Yes"), lrm.GetValue("No"));
             }
 
             if (!x)
@@ -393,7 +404,12 @@ namespace DorraTra.Views.ShippingPages.Manifests
             if (x)
             {
                 Models.Data.API.TRO.Endpoints.ShipmentPalletLine.Delete.Request shipmentPalletLineDeleteRequest = new Models.Data.API.TRO.Endpoints.ShipmentPalletLine.Delete.Request(h);
-                var response = await shipmentPalletLineDeleteRequest.GetResponseAsync();
+                var response = false;
+                try
+                {
+                    response = await shipmentPalletLineDeleteRequest.GetResponseAsync();
+                }
+                catch (Exception) { }
                 if (!response)
                 {
                     await DisplayAlert(lrm.GetValue("Error"), lrm.GetValue("ErrorDeletingLine"), lrm.GetValue("Ok"));

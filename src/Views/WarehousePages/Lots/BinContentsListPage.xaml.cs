@@ -201,7 +201,7 @@ namespace DorraTra.Views.WarehousePages.Lots
 
         private async void searchEntry_Completed(object sender, EventArgs e)
         {
-            vm.SearchText = vm.SearchText.Trim();
+            vm.SearchText = (vm.SearchText ?? "").Trim();
             var barcode = vm.SearchText;
             if (vm.SearchText.Length == 0)
             {

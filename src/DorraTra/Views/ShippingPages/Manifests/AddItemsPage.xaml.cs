@@ -127,7 +127,7 @@ public partial class AddItemsPage : ContentPage
         {
             try
             {
-                if (Convert.ToDecimal(answer) > maxQuantity) { throw new Exception(); }
+                if (Convert.ToDecimal(answer) > maxQuantity || Convert.ToDecimal(answer) < 0) { throw new Exception(); }
                 quantity = Convert.ToDecimal(answer);
             }
             catch (Exception)

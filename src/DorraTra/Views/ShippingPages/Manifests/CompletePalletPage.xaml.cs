@@ -125,6 +125,8 @@ namespace DorraTra.Views.ShippingPages.Manifests
             { result = await DisplayAlert(lrm.GetValue("CompleteQuestion"), lrm.GetValue("CompletePalletConfirm"), lrm.GetValue("Yes"), lrm.GetValue("No")); }
             else if (HeaderType == HeaderType.Box)
             { result = await DisplayAlert(lrm.GetValue("CompleteQuestion"), lrm.GetValue("CompleteBoxConfirm"), lrm.GetValue("Yes"), lrm.GetValue("No")); }
+            else
+            { result = await DisplayAlert(lrm.GetValue("Confirm"), lrm.GetValue("CompleteQuestion"), lrm.GetValue("Yes"), lrm.GetValue("No")); }
 
             if (result == false)
             { return; }

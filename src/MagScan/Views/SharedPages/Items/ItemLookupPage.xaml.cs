@@ -202,7 +202,15 @@ namespace DorraTra.Views.SharedPages.Items
         {
             // Delete image
             Request deleteImageRequest = new Request(((LoginResponse)App.Current.Properties["loginResponse"]).Username, vm.Item.No_ + ".jpg");
-            await deleteImageRequest.GetResponseAsync(0);
+            try
+            {
+                await deleteImageRequest.GetResponseAsync(0);
+            }
+            catch (Exception)
+            {
+                await DisplayAlert(lrm.GetValue("Error"), lrm.GetValue("ServerError"), lrm.GetValue("Ok"));
+                return;
+            }
 
             // Refresh item image
             vm.SearchText = vm.Item.No_;

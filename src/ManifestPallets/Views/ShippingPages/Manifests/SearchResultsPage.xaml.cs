@@ -161,6 +161,12 @@ namespace DorraTra.Views.ShippingPages.Manifests
                 }
             }
 
+            if (someErrors)
+                await DisplayAlert(lrm.GetValue("Error"), lrm.GetValue(HeaderType == HeaderType.Box ? "ErrorAddingToBox" : "ErrorAddingToPallet"), lrm.GetValue("Ok"));
+
+            if (allErrors)
+                return;
+
             await Navigation.PopAsync();
         }
         private async Task SelectAllAsync(ContentView contentView)

@@ -143,10 +143,15 @@ namespace DorraTra.ViewModels.SharedPages.Items
         {
             CanDeleteImage = false;
             
-            ImageUrl = await this.Item.GetItemImageUrlAsync();
+            var item = this.Item;
+            string imageUrl = null;
+            try { imageUrl = await item.GetItemImageUrlAsync(); } catch (Exception) { }
+            if (item != this.Item)
+                return;
+            ImageUrl = imageUrl;
             if (ImageUrl != null && ImageUrl.Length > 0)
             {
-                if (ImageUrl.ToLower().Contains(Item.No_.ToLower()))
+                if (ImageUrl.ToLower().Contains(item.No_.ToLower()))
                 {
                     if ((Application.Current.Properties["loginResponse"] as Response).SecurityGroups.Where(s => s.Name.ToLower() == "scanner_modifyimages_allow" || s.Name.ToLower() == "scanner_admin_allow").Count() > 0)
                     {
@@ -306,7 +311,7 @@ namespace DorraTra.ViewModels.SharedPages.Items
                 byte[] img = null;
                 using (var memoryStream = new MemoryStream())
                 {
-                    photo.GetStream().CopyTo(memoryStream);
+                    using (var photoStream = photo.GetStream()) { photoStream.CopyTo(memoryStream); }
                     File.Delete(photo.Path); //delete from cameraroll
                     photo.Dispose();
 
@@ -321,6 +326,7 @@ namespace DorraTra.ViewModels.SharedPages.Items
             }
             catch (Exception)
             {
+                photo.Dispose();
                 return lrm.GetValue("ErrorUploadingImage");
             }
             finally

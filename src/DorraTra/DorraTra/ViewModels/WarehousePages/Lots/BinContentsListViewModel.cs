@@ -219,7 +219,7 @@ namespace DorraTra.ViewModels.WarehousePages.Lots
             var itemToSearch = SearchText;
             SearchText = "";
 
-            if (PalletHeaderNeedsMoved.Any(p => p.DocumentNo.ToUpper() == itemToSearch.ToUpper()))
+            if (PalletHeaderNeedsMoved != null && PalletHeaderNeedsMoved.Any(p => p.DocumentNo.ToUpper() == itemToSearch.ToUpper()))
             {
                 return PalletHeaderNeedsMoved.Where(p => p.DocumentNo.ToUpper() == itemToSearch.ToUpper()).First();
             }

@@ -89,6 +89,10 @@ namespace DorraTra.Views.ShippingPages.Manifests
             {
                 UserAcceptDialog = await DisplayAlert(lrm.GetValue("CompleteQuestion"), lrm.GetValue("CompleteBoxConfirm"), lrm.GetValue("Yes"), lrm.GetValue("No"));
             }
+            else
+            {
+                UserAcceptDialog = await DisplayAlert(lrm.GetValue("Confirm"), lrm.GetValue("CompleteQuestion"), lrm.GetValue("Yes"), lrm.GetValue("No"));
+            }
 
             if (!UserAcceptDialog)
                 return;
@@ -109,6 +113,10 @@ namespace DorraTra.Views.ShippingPages.Manifests
             else if (Shipment_Pallet_Header.HeaderType == HeaderType.Box)
             {
                 UserAcceptDialog = await DisplayAlert(lrm.GetValue("DeleteQuestion"), lrm.GetValue("DeleteBoxConfirm"), lrm.GetValue("Yes"), lrm.GetValue("No"));
+            }
+            else
+            {
+                UserAcceptDialog = await DisplayAlert(lrm.GetValue("Confirm"), lrm.GetValue("DeleteQuestion"), lrm.GetValue("Yes"), lrm.GetValue("No"));
             }
 
             if (!UserAcceptDialog)
@@ -193,7 +201,12 @@ namespace DorraTra.Views.ShippingPages.Manifests
             }
             else
             {
-                var request = await new Models.Data.API.TRO.Endpoints.ShipmentPalletLine.Delete.Request(h).GetResponseAsync();
+                var request = false;
+                try
+                {
+                    request = await new Models.Data.API.TRO.Endpoints.ShipmentPalletLine.Delete.Request(h).GetResponseAsync();
+                }
+                catch (Exception) { }
 
                 if (request == false)
                 {

@@ -88,7 +88,8 @@ namespace DorraTra.Views.ShippingPages.Manifests
             }
             catch (Exception)
             {
-                throw;
+                h.PalletStatus = Models.Data.API.TRO.Tables.PalletStatus.Closed;
+                await DisplayAlert(lrm.GetValue("Error"), lrm.GetValue("ErrorReopeningPallet"), lrm.GetValue("Ok"));
             }
         }
 
@@ -313,7 +314,8 @@ namespace DorraTra.Views.ShippingPages.Manifests
         private async void AddToolbarItem_Clicked(object sender, EventArgs e)
         {
             await CreateNewPallet();
-            await RefreshData();
+            if (!firstShow) // else a new lines page opened, and this page refreshes when it shows again
+                await RefreshData();
         }
     }
 }
