@@ -1,102 +1,124 @@
 using System;
-using Plugin.NFC;
-using Xamarin.Essentials;
+using System.Collections.Generic;
+using System.Linq;
 using Xamarin.Forms;
-using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
-
-using Xamarin.CommunityToolkit.Extensions;
-using Rg.Plugins.Popup.Services;
+using DorraTra.ViewModels.ShippingPages.Manifests;
+using Xamarin.CommunityToolkit.Helpers;
+using System.Threading.Tasks;
+using DorraTra.Models.Data.API.TRO.Tables;
+using DorraTra.Models.Authenticate;
 
 namespace DorraTra.Views.ShippingPages.Manifests
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LogisticsManifestsPage : ContentPage
     {
-        private LogisticsManifestsPage OpenManifests;
+        private readonly LogisticsManifestsViewModel vm;
+        private readonly LocalizationResourceManager lrm = LocalizationResourceManager.Current;
+        private bool firstShow = true;
+        private readonly Response loginResponse = (Response)Application.Current.Properties["loginResponse"];
 
-        private void InitializeComponent()
+        public LogisticsManifestsPage()
         {
-            var nameScope = NameScope.GetNameScope(this) ?? new NameScope();
-            NameScope.SetNameScope(this, nameScope);
-            nameScope.RegisterName("OpenManifests", this);
-            if (StyleId == null)
-                StyleId = "OpenManifests";
-            OpenManifests = this;
+            InitializeComponent();
 
-            BackgroundColor = Color.Black;
-            SetBinding(TitleProperty, Translate("Logistics"));
+            BackgroundImageSource = "Abstract_black_background_1920x1080.jpg";
 
-            var refreshItem = new RefreshToolbarItem();
-            refreshItem.Clicked += RefreshToolbarItem_Clicked;
-            ToolbarItems.Add(refreshItem);
+            vm = new LogisticsManifestsViewModel();
+            BindingContext = vm;
 
-            var grid = new Grid();
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(20) });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(20) });
-            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(5) });
-            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(40) });
-            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
-            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(40) });
-            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(5) });
+            Appearing += BomComponentsListPage_Appearing;
+            Disappearing += BinContentsListPage_Disappearing;
 
-            var manifestsList = new ListView();
-            Grid.SetRow(manifestsList, 1);
-            Grid.SetRowSpan(manifestsList, 4);
-            Grid.SetColumn(manifestsList, 1);
-            manifestsList.SetBinding(ListView.ItemsSourceProperty, "PalletHeaderNeedsMoved");
-            manifestsList.SetBinding(ListView.SelectedItemProperty, "SelectedQtyPart", BindingMode.TwoWay);
-            manifestsList.HasUnevenRows = true;
+        }
 
-            var templateLoader = new ManifestTemplate { root = this };
-            var manifestTemplate = LoadDataTemplate();
-            templateLoader.parentValues = new object[] { manifestTemplate, manifestsList, grid, this };
-            manifestsList.ItemTemplate = manifestTemplate;
-            grid.Children.Add(manifestsList);
+        public void SetManifests(List<Shipment_Manifest_Header> headers)
+        {
+            vm.PalletHeaderNeedsMoved = headers;
+        }
 
-            var noItemsLabel = new Label();
-            Grid.SetColumn(noItemsLabel, 1);
-            Grid.SetRow(noItemsLabel, 2);
-            noItemsLabel.SetBinding(VisualElement.IsVisibleProperty, "NoItems");
-            noItemsLabel.SetBinding(Label.TextProperty, Translate("NoLogisticsManifests"));
-            noItemsLabel.TextColor = Color.White;
-            noItemsLabel.VerticalOptions = LayoutOptions.Center;
-            noItemsLabel.HorizontalOptions = LayoutOptions.Center;
-            noItemsLabel.FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label));
-            noItemsLabel.HorizontalTextAlignment = TextAlignment.Center;
-            grid.Children.Add(noItemsLabel);
+        public void SelectManifest(Shipment_Manifest_Header header)
+        {
+            // Skip the tap event and initialze selecting the manifest
+            Vm_ItemSelected(header);
+        }
 
-            var busyLayout = new StackLayout
+        private void BinContentsListPage_Disappearing(object sender, EventArgs e)
+        {
+            vm.ItemSelected -= Vm_ItemSelected;
+            vm.EditItem -= Vm_EditItem;
+        }
+
+        private async void BomComponentsListPage_Appearing(object sender, EventArgs e)
+        {
+            vm.ItemSelected += Vm_ItemSelected;
+            vm.EditItem += Vm_EditItem;
+
+            if (firstShow)
             {
-                Orientation = StackOrientation.Vertical,
-                HorizontalOptions = LayoutOptions.CenterAndExpand,
-                VerticalOptions = LayoutOptions.CenterAndExpand
-            };
-            Grid.SetRow(busyLayout, 1);
-            Grid.SetRowSpan(busyLayout, 3);
-            Grid.SetColumn(busyLayout, 1);
+                firstShow = false;
+            }
 
-            var loader = new Loader
+            await RefreshData(loginResponse.Company);
+        }
+
+
+        private async void Vm_EditItem(Shipment_Manifest_Header h)
+        {
+            this.firstShow = true;
+            EditManifestPage page = new EditManifestPage(h);
+            await Navigation.PushAsync(page);
+            return;
+        }
+
+        private async Task RefreshData(string company)
+        {
+            try
             {
-                VerticalOptions = LayoutOptions.CenterAndExpand,
-                HorizontalOptions = LayoutOptions.CenterAndExpand
-            };
-            loader.SetBinding(VisualElement.IsVisibleProperty, "IsBusy");
-            busyLayout.Children.Add(loader);
-            grid.Children.Add(busyLayout);
-
-            Content = grid;
+                vm.IsBusy = true;
+                await vm.SearchBinAsync(company);
+            }
+            catch (Exception)
+            {
+                await DisplayAlert(lrm.GetValue("Error"), lrm.GetValue("CouldNotLoadManifests"), lrm.GetValue("Ok"));
+                await Navigation.PopAsync();
+            }
+            finally
+            {
+                vm.IsBusy = false;
+            }
         }
 
-        private static BindingBase Translate(string key)
+
+        private async void RefreshToolbarItem_Clicked(object sender, EventArgs e)
         {
-            return ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = key }).ProvideValue(null);
+            await RefreshData(loginResponse.Company);
         }
 
-        private sealed partial class ManifestTemplate
+        private async void Vm_ItemSelected(Shipment_Manifest_Header view)
         {
-            internal object[] parentValues;
-            internal LogisticsManifestsPage root;
+            vm.SelectedQtyPart = null;
+
+            PalletsPage page = new PalletsPage(view, null);
+
+            this.firstShow = true;
+            await Navigation.PushAsync(page);
         }
+
+        private async void AddToolbarItem_Clicked(object sender, EventArgs e)
+        {
+            //Get distinct list of customers on pallet headers to remind user if they need another new one with new id, plus any others dependant on that existing id
+            List<string> customersList = new List<string>();
+            if (vm.PalletHeaderNeedsMoved != null && vm.PalletHeaderNeedsMoved.Any())
+            {
+                customersList = vm.PalletHeaderNeedsMoved.Select(p => p.CustomerNo).Distinct().ToList();
+            }
+
+            NewManifestPage page = new NewManifestPage(customersList);
+            this.firstShow = true;
+            await Navigation.PushAsync(page);
+        }
+
     }
 }

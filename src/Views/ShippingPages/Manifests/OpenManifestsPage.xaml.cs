@@ -1,178 +1,188 @@
-using Xamarin.CommunityToolkit.Extensions;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using DorraTra.Models.Authenticate;
+using DorraTra.Models.Data.API.TRO.Tables;
+using DorraTra.ViewModels.ShippingPages.Manifests;
 
 namespace DorraTra.Views.ShippingPages.Manifests
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OpenManifestsPage : ContentPage
     {
-        private const string AwesomeSolidFont = "Font Awesome 5 Free-Solid-900.otf#Font Awesome 5 Free Solid";
+        #region Private Variables
+        /// <summary>
+        /// View Model
+        /// </summary>
+        readonly OpenManifestsViewModel vm;
 
-        private ViewCell CreateManifestCell()
+        /// <summary>
+        /// If the screen has shown once
+        /// </summary>
+        bool firstShow = true;
+
+        /// <summary>
+        /// Login response object
+        /// </summary>
+        readonly Response loginResponse = (Response)Application.Current.Properties["loginResponse"];
+
+        /// <summary>
+        /// An instance of the localization resource manager
+        /// </summary>
+        readonly LocalizationResourceManager lrm = LocalizationResourceManager.Current;
+        #endregion
+
+        #region General Events And Methods
+
+        /// <summary>
+        /// Main method
+        /// </summary>
+        public OpenManifestsPage()
         {
-            var grid = new Grid();
-            grid.ColumnDefinitions.Add(new ColumnDefinition());
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = 10 });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = 50 });
-            for (int row = 0; row < 7; row++)
-                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            InitializeComponent();
+            manifestsList.ItemTemplate = new DataTemplate(CreateManifestCell);
 
-            var documentNoLabel = new Label
+            BackgroundImageSource = "Abstract_black_background_1920x1080.jpg";
+
+            // Create view model
+            vm = new OpenManifestsViewModel();
+            BindingContext = vm;
+
+            // Events
+            Appearing += BomComponentsListPage_Appearing;
+            Disappearing += BinContentsListPage_Disappearing;
+        }
+
+        /// <summary>
+        /// Set the manifests
+        /// </summary>
+        /// <param name="headers">Manifest header list</param>
+        public void SetManifests(List<Shipment_Manifest_Header> headers)
+        {
+            vm.PalletHeaderNeedsMoved = headers;
+        }
+
+        /// <summary>
+        /// Select a manifest
+        /// </summary>
+        /// <param name="header">Manifest to select</param>
+        public void SelectManifest(Shipment_Manifest_Header header)
+        {
+            Vm_ItemSelected(header);
+        }
+
+        /// <summary>
+        /// Fires when the screen disappears
+        /// </summary>
+        /// <param name="sender">The sender object</param>
+        /// <param name="e">The event args</param>
+        void BinContentsListPage_Disappearing(object sender, EventArgs e)
+        {
+            vm.ItemSelected -= Vm_ItemSelected;
+            vm.EditItem -= Vm_EditItem;
+        }
+
+        /// <summary>
+        /// Fires when the screen appears
+        /// </summary>
+        /// <param name="sender">The sender object</param>
+        /// <param name="e">The event args</param>
+        async void BomComponentsListPage_Appearing(object sender, EventArgs e)
+        {
+            vm.ItemSelected += Vm_ItemSelected;
+            vm.EditItem += Vm_EditItem;
+
+            if (firstShow)
             {
-                Margin = new Thickness(0, 0, 0, 0),
-                TextColor = Color.White,
-                FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label)),
-                FontAttributes = FontAttributes.Bold
-            };
-            documentNoLabel.SetBinding(Label.TextProperty, "DocumentNo");
-            grid.Children.Add(documentNoLabel, 0, 0);
+                firstShow = false;
+            }
 
-            var customerLabel = new Label
+            await RefreshData(loginResponse.Company);
+        }
+
+        /// <summary>
+        /// Edit item
+        /// </summary>
+        /// <param name="h">Manifest header</param>
+        async void Vm_EditItem(Shipment_Manifest_Header h)
+        {
+            firstShow = true;
+            EditManifestPage editPage = new EditManifestPage(h);
+            await Navigation.PushAsync(editPage);
+        }
+
+        #endregion
+
+        #region Async Methods
+
+        /// <summary>
+        /// Refreshes the screen data
+        /// </summary>
+        /// <returns>A task</returns>
+        async System.Threading.Tasks.Task RefreshData(string company)
+        {
+            try
             {
-                Margin = new Thickness(5, 0, 0, 0),
-                TextColor = Color.Red,
-                FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
-                FontAttributes = FontAttributes.Bold
-            };
-            customerLabel.SetBinding(Label.TextProperty, "CustomerName");
-            grid.Children.Add(customerLabel, 0, 1);
+                vm.IsBusy = true;
 
-            var shipToGrid = CreateDetailGrid();
-            shipToGrid.Children.Add(CreateCaptionLabel("ShipToCode", false), 0, 0);
-            shipToGrid.Children.Add(CreateSeparatorLabel(), 1, 0);
-            shipToGrid.Children.Add(CreateValueLabel("ShipToCode"), 2, 0);
-            grid.Children.Add(shipToGrid, 0, 2);
-
-            var addressGrid = CreateDetailGrid();
-            addressGrid.Children.Add(CreateCaptionLabel("Address", true), 0, 0);
-            addressGrid.Children.Add(CreateSeparatorLabel(), 1, 0);
-            addressGrid.Children.Add(CreateValueLabel("ShipToAddress"), 2, 0);
-            grid.Children.Add(addressGrid, 0, 3);
-
-            var stringToIsVisible = FindConverter("StringToIsVisibleConverter");
-            var noteGrid = CreateDetailGrid();
-            noteGrid.SetBinding(VisualElement.IsVisibleProperty, new Binding("ManifestNote", converter: stringToIsVisible));
-            var noteCaption = CreateCaptionLabel("Note", true);
-            noteCaption.SetBinding(VisualElement.IsVisibleProperty, new Binding("ManifestNote", converter: stringToIsVisible));
-            noteGrid.Children.Add(noteCaption, 0, 0);
-            var noteSeparator = CreateSeparatorLabel();
-            noteSeparator.SetBinding(VisualElement.IsVisibleProperty, new Binding("ManifestNote", converter: stringToIsVisible));
-            noteGrid.Children.Add(noteSeparator, 1, 0);
-            var noteValue = CreateValueLabel("ManifestNote");
-            noteValue.SetBinding(VisualElement.IsVisibleProperty, new Binding("ManifestNote", converter: stringToIsVisible));
-            noteGrid.Children.Add(noteValue, 2, 0);
-            grid.Children.Add(noteGrid, 0, 4);
-
-            var createdStack = new StackLayout
+                await vm.SearchBinAsync(company);
+            }
+            catch (Exception)
             {
-                Margin = new Thickness(5, 0, 0, 0),
-                Orientation = StackOrientation.Horizontal
-            };
-            createdStack.Children.Add(CreateCaptionLabel("DateCreated", false));
-            createdStack.Children.Add(CreateSeparatorLabel());
-            var createdValue = CreateSmallLabel();
-            createdValue.SetBinding(Label.TextProperty, new Binding("CreatedDateTime", converter: FindConverter("DateTimeToDateStringConverter")));
-            createdStack.Children.Add(createdValue);
-            grid.Children.Add(createdStack, 0, 5);
-
-            var userGrid = CreateDetailGrid();
-            userGrid.Children.Add(CreateCaptionLabel("Username", true), 0, 0);
-            userGrid.Children.Add(CreateSeparatorLabel(), 1, 0);
-            var userValue = CreateValueLabel("CreatedUsername");
-            userValue.TextTransform = TextTransform.Uppercase;
-            userGrid.Children.Add(userValue, 2, 0);
-            grid.Children.Add(userGrid, 0, 6);
-            Grid.SetColumnSpan(userGrid, 3);
-
-            var editButton = CreateIconButton("\uF044", Color.Yellow);
-            editButton.VerticalOptions = LayoutOptions.Center;
-            editButton.SetBinding(Button.CommandProperty, new Binding("BindingContext.EditManifestCommand", source: this.FindByName<Element>("OpenManifests")));
-            editButton.SetBinding(Button.CommandParameterProperty, new Binding("."));
-            grid.Children.Add(editButton, 2, 0);
-            Grid.SetRowSpan(editButton, 7);
-
-            var rejectedButton = CreateIconButton("\uF071", Color.Red);
-            rejectedButton.VerticalOptions = LayoutOptions.StartAndExpand;
-            rejectedButton.IsVisible = false;
-            var rejectedTrigger = new MultiTrigger(typeof(Button));
-            rejectedTrigger.Conditions.Add(new BindingCondition { Binding = new Binding("ManifestStatus"), Value = "Rejected" });
-            rejectedTrigger.Setters.Add(new Setter { Property = VisualElement.IsVisibleProperty, Value = true });
-            rejectedButton.Triggers.Add(rejectedTrigger);
-            grid.Children.Add(rejectedButton, 2, 0);
-            Grid.SetRowSpan(rejectedButton, 2);
-
-            var frame = new Frame
+                await DisplayAlert(lrm.GetValue("Error"), lrm.GetValue("CouldNotLoadManifests"), lrm.GetValue("Ok"));
+                await Navigation.PopAsync();
+            }
+            finally 
             {
-                HasShadow = true,
-                CornerRadius = 20,
-                BackgroundColor = Color.FromHex("#7F000000"),
-                Margin = new Thickness(0, 5, 0, 0),
-                Content = grid
-            };
-
-            return new ViewCell { View = frame };
+                vm.IsBusy = false;
+            }
         }
 
-        private static Grid CreateDetailGrid()
+        /// <summary>
+        /// Refresh clicked
+        /// </summary>
+        /// <param name="sender">The sender object</param>
+        /// <param name="e">The event args</param>
+        private async void RefreshToolbarItem_Clicked(object sender, EventArgs e)
         {
-            var grid = new Grid { Margin = new Thickness(5, 0, 0, 0) };
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-            return grid;
+            await RefreshData(loginResponse.Company);
+        }
+        
+        /// <summary>
+        /// Item selected, opens the pallets of the manifest
+        /// </summary>
+        /// <param name="view">The currently selected item</param>
+        async void Vm_ItemSelected(Shipment_Manifest_Header view)
+        {
+            vm.SelectedQtyPart = null;
+            PalletsPage PalletsPage = new PalletsPage(view, null);
+            firstShow = true;
+
+            await Navigation.PushAsync(PalletsPage);
         }
 
-        private static Label CreateSmallLabel()
+        /// <summary>
+        /// Add clicked
+        /// </summary>
+        /// <param name="sender">The sender object</param>
+        /// <param name="e">The event args</param>
+        private async void AddToolbarItem_Clicked(object sender, EventArgs e)
         {
-            return new Label
+            List<string> customers = new List<string>();
+
+            if (vm.PalletHeaderNeedsMoved != null && vm.PalletHeaderNeedsMoved.Any())
             {
-                TextColor = Color.White,
-                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label))
-            };
-        }
+                customers = vm.PalletHeaderNeedsMoved.Select(p => p.CustomerNo).Distinct().ToList();
+            }
 
-        private static Label CreateCaptionLabel(string translationKey, bool noWrap)
-        {
-            var label = CreateSmallLabel();
-            label.FontAttributes = FontAttributes.Bold;
-            label.SetBinding(Label.TextProperty, new TranslateExtension { Text = translationKey }.ProvideValue(null));
-            if (noWrap)
-                label.LineBreakMode = LineBreakMode.NoWrap;
-            return label;
-        }
+            NewManifestPage newManifestPage = new NewManifestPage(customers);
+            firstShow = true;
 
-        private static Label CreateSeparatorLabel()
-        {
-            var label = CreateSmallLabel();
-            label.Text = " - ";
-            return label;
+            await Navigation.PushAsync(newManifestPage);
         }
-
-        private static Label CreateValueLabel(string path)
-        {
-            var label = CreateSmallLabel();
-            label.SetBinding(Label.TextProperty, path);
-            return label;
-        }
-
-        private static Button CreateIconButton(string icon, Color textColor)
-        {
-            return new Button
-            {
-                Text = icon,
-                FontAttributes = FontAttributes.Bold,
-                FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Button)),
-                Background = new SolidColorBrush(Color.Transparent),
-                TextColor = textColor,
-                FontFamily = AwesomeSolidFont
-            };
-        }
-
-        private IValueConverter FindConverter(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out object value))
-                return (IValueConverter)value;
-            return (IValueConverter)Application.Current.Resources[key];
-        }
+        #endregion
     }
 }

@@ -1,3 +1,4 @@
+using DorraTra.ViewModels.WarehousePages.Lots;
 using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Collections.Generic;
@@ -5,13 +6,14 @@ using System.Threading.Tasks;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace DorraTra.Views.WarehousePages.Lots
 {
-    [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LotLookupPage : ContentPage
     {
-        ViewModels.WarehousePages.Lots.LotLookupViewModel vm = new ViewModels.WarehousePages.Lots.LotLookupViewModel();
+        LotLookupViewModel vm = new LotLookupViewModel();
         readonly App app = (App)Application.Current;
         readonly LocalizationResourceManager lrm = LocalizationResourceManager.Current;
         Interfaces.ISoftwareKeyboardService _softwarekeyboardservice;
@@ -59,7 +61,7 @@ namespace DorraTra.Views.WarehousePages.Lots
 
         private async void Vm_MultipleResults(List<Models.Data.API.WELVAVEX.StoredProcedures.LotHeader> Lots)
         {
-            ViewModels.WarehousePages.Lots.LotListViewModel lvm = new ViewModels.WarehousePages.Lots.LotListViewModel(Lots);
+            LotListViewModel lvm = new LotListViewModel(Lots);
             lvm.ItemSelected += _vm_ItemSelected;
             await Navigation.PushAsync(new WarehousePages.Lots.LotListPage(lvm, ""));
         }
