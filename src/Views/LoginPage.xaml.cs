@@ -132,7 +132,7 @@ namespace DorraTra.Views
             }
         }
 
-        private async void Button_Clicked(object sender, EventArgs e)
+        private async void btnLogin_Clicked(object sender, EventArgs e)
         {
             await Helper.VibrateButtonClick(sender);
 
@@ -144,7 +144,7 @@ namespace DorraTra.Views
             }
         }
 
-        private async void Button_Clicked_1(object sender, EventArgs e)
+        private async void btnCamera_Clicked(object sender, EventArgs e)
         {
             try
             {

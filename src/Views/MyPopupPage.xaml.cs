@@ -41,8 +41,8 @@ namespace DorraTra.Views
             apiConnection = App.Current.Properties["apiConnection"] as ApiConnection;
 
             //event handlers for when page appears/disappears
-            this.Appearing += LoginPage_Appearing;
-            this.Disappearing += LoginPage_Disappearing;
+            this.Appearing += MyPopupPage_Appearing;
+            this.Disappearing += MyPopupPage_Disappearing;
 
             lblCurrentlyLoggedInAs.Text = lrm.GetValue("CurrentlyLoggedInAs")+" "+loginResponse.Username;
 
@@ -51,7 +51,7 @@ namespace DorraTra.Views
 
         }
 
-        void LoginPage_Disappearing(object sender, EventArgs e)
+        void MyPopupPage_Disappearing(object sender, EventArgs e)
         {
             try
             {
@@ -67,7 +67,7 @@ namespace DorraTra.Views
             }
         }
 
-        async void LoginPage_Appearing(object sender, EventArgs e)
+        async void MyPopupPage_Appearing(object sender, EventArgs e)
         {
             //Check Permissions
 

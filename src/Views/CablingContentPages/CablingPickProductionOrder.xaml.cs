@@ -43,7 +43,7 @@ namespace DorraTra.Views.CablingContentPages
             
         }
 
-        void Button_Clicked(object sender, EventArgs e)
+        void RemoveButton_Clicked(object sender, EventArgs e)
         {
            
         }
@@ -57,7 +57,7 @@ namespace DorraTra.Views.CablingContentPages
             
         }
 
-        private void Button_Clicked_1(object sender, EventArgs e)
+        private void SwitchVisibilityButton_Clicked(object sender, EventArgs e)
         {
             vm.SwitchVisibility.Execute(null);
 

@@ -19,7 +19,7 @@ namespace DorraTra.Views.CablingContentPages
             InitializeComponent();
         }
 
-        private async void CablingPickProductionOrder_Appearing(object sender, EventArgs e)
+        private async void CablingPickProductionOrderItem_Appearing(object sender, EventArgs e)
         {
             ((vm)).IsBusy = true;
 
@@ -49,7 +49,7 @@ namespace DorraTra.Views.CablingContentPages
 
         }
 
-        private void Button_Clicked_1(object sender, EventArgs e)
+        private void SwitchVisibilityButton_Clicked(object sender, EventArgs e)
         {
             vm.SwitchVisibility.Execute(null);
             

@@ -131,11 +131,11 @@ namespace DorraTra.Views.SharedPages.Items
         private async void Vm_MultipleResults(List<Item> Items)
         {
             ItemListViewModel vm = new ItemListViewModel(Items);
-            vm.ItemSelected += _vm_ItemSelected;
+            vm.ItemSelected += ItemList_ItemSelected;
             await Navigation.PushAsync(new ItemListPage(vm, ""));
         }
 
-        private async void _vm_ItemSelected(Item Item)
+        private async void ItemList_ItemSelected(Item Item)
         {
             // Set scan text to returned item position nr. and initiate new search
             this.vm.SearchText = Item.No_;
@@ -222,7 +222,7 @@ namespace DorraTra.Views.SharedPages.Items
             await Helper.VibrateButtonClick(contentView);
 
             ItemListViewModel vm = new ItemListViewModel(this.vm.Item.No_);
-            vm.ItemSelected += _vm_ItemSelected;
+            vm.ItemSelected += ItemList_ItemSelected;
             await Navigation.PushAsync(new ItemListPage(vm, lrm.GetValue("WhereUsed") + " - " + this.vm.Item.No_));
         }
 
@@ -238,7 +238,7 @@ namespace DorraTra.Views.SharedPages.Items
             }
 
             BomComponentListViewModel vm = new BomComponentListViewModel(this.vm.Item.ProductionBomNo_);
-            vm.ItemSelected += _vm_ItemSelected1;
+            vm.ItemSelected += BomComponentList_ItemSelected;
             await Navigation.PushAsync(new BomComponentsListPage(vm));
         }
 
@@ -256,7 +256,7 @@ namespace DorraTra.Views.SharedPages.Items
             await Navigation.PushAsync(new BulkDetailsPage(this.vm.Item.BulkCodeDetails));
         }
 
-        private async void _vm_ItemSelected1(Production_BOM_Line Component)
+        private async void BomComponentList_ItemSelected(Production_BOM_Line Component)
         {
             // Set scan text to returned item position nr. and initiate new search
             this.vm.SearchText = Component.No_;
@@ -289,7 +289,7 @@ namespace DorraTra.Views.SharedPages.Items
             searchEntry.Focus();
         }
 
-        private async void Button_Clicked_2(object sender, EventArgs e)
+        private async void cameraButton_Clicked(object sender, EventArgs e)
         {
             try
             {
@@ -343,7 +343,7 @@ namespace DorraTra.Views.SharedPages.Items
             browser.Show();
         }
 
-        private async void Button_Clicked(object sender, EventArgs e)
+        private async void DeleteImageButton_Clicked(object sender, EventArgs e)
         {
             // Validate delete
             if (await DisplayAlert(lrm.GetValue("DeleteImage"), lrm.GetValue("DeleteImageConfirm"), lrm.GetValue("Yes").ToUpper(), lrm.GetValue("No").ToUpper()))

@@ -41,19 +41,19 @@ public partial class AddItemsPage : ContentPage
         BindingContext = vm;
 
         Title = lrm.GetValue("AvailableItems");
-        Appearing += BomComponentsListPage_Appearing;
-        Disappearing += BinContentsListPage_Disappearing;
+        Appearing += AddItemsPage_Appearing;
+        Disappearing += AddItemsPage_Disappearing;
 
         NoItemsMessageLabel.Text = lrm.GetValue("NoAvailableItemsToAdd");
         searchEntry.Text = "";
     }
 
-    private void BinContentsListPage_Disappearing(object sender, EventArgs e)
+    private void AddItemsPage_Disappearing(object sender, EventArgs e)
     {
         vm.ItemSelected -= Vm_ItemSelected;
     }
 
-    private async void BomComponentsListPage_Appearing(object sender, EventArgs e)
+    private async void AddItemsPage_Appearing(object sender, EventArgs e)
     {
         vm.ItemSelected += Vm_ItemSelected;
 

@@ -28,7 +28,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             vm = new CompletePalletViewModel(headerType);
             BindingContext = vm;
 
-            Appearing += NewManifestPage_Appearing;
+            Appearing += CompletePalletPage_Appearing;
 
             if (HeaderType == HeaderType.Pallet)
             {
@@ -52,7 +52,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             ContinueButton.GestureRecognizers.Add(new TapGestureRecognizer() { Command = new Command(async () => await ContinueAsync(ContinueButton)) });
         }
 
-        private void NewManifestPage_Appearing(object sender, System.EventArgs e)
+        private void CompletePalletPage_Appearing(object sender, System.EventArgs e)
         {
             ClearData();
         }

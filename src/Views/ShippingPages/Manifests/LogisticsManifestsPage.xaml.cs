@@ -28,8 +28,8 @@ namespace DorraTra.Views.ShippingPages.Manifests
             vm = new LogisticsManifestsViewModel();
             BindingContext = vm;
 
-            Appearing += BomComponentsListPage_Appearing;
-            Disappearing += BinContentsListPage_Disappearing;
+            Appearing += LogisticsManifestsPage_Appearing;
+            Disappearing += LogisticsManifestsPage_Disappearing;
 
         }
 
@@ -44,13 +44,13 @@ namespace DorraTra.Views.ShippingPages.Manifests
             Vm_ItemSelected(header);
         }
 
-        private void BinContentsListPage_Disappearing(object sender, EventArgs e)
+        private void LogisticsManifestsPage_Disappearing(object sender, EventArgs e)
         {
             vm.ItemSelected -= Vm_ItemSelected;
             vm.EditItem -= Vm_EditItem;
         }
 
-        private async void BomComponentsListPage_Appearing(object sender, EventArgs e)
+        private async void LogisticsManifestsPage_Appearing(object sender, EventArgs e)
         {
             vm.ItemSelected += Vm_ItemSelected;
             vm.EditItem += Vm_EditItem;

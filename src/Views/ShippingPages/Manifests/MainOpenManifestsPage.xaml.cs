@@ -22,7 +22,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             OverviewPage.NavigateToManifest += OverviewPage_NavigateToManifest;
             Children.Add(OverviewPage);
             Children.Add(OpenManifestsPage);
-            Appearing += TransfersMainPage_Appearing;
+            Appearing += MainOpenManifestsPage_Appearing;
             Title = lrm.GetValue("ShippingMenuItemTitle");
         }
 
@@ -33,7 +33,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             SelectedItem = OpenManifestsPage;
         }
 
-        private async void TransfersMainPage_Appearing(object sender, EventArgs e)
+        private async void MainOpenManifestsPage_Appearing(object sender, EventArgs e)
         {
         }
     }

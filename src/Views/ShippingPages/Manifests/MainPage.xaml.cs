@@ -23,17 +23,17 @@ namespace DorraTra.Views.ShippingPages.Manifests
             Children.Add(LogisticsManifestsPage);
             Children.Add(PickupManifestsPage);
 
-            CurrentPageChanged += TransfersMainPage_CurrentPageChanged;
-            Appearing += TransfersMainPage_Appearing;
+            CurrentPageChanged += MainPage_CurrentPageChanged;
+            Appearing += MainPage_Appearing;
 
             Title = lrm.GetValue("ShippingMenuItemTitle");
         }
 
-        private async void TransfersMainPage_Appearing(object sender, EventArgs e)
+        private async void MainPage_Appearing(object sender, EventArgs e)
         {
         }
 
-        private async void TransfersMainPage_CurrentPageChanged(object sender, EventArgs e)
+        private async void MainPage_CurrentPageChanged(object sender, EventArgs e)
         {
             if (CurrentPage == MainOpenManifestsPage)
             {

@@ -52,8 +52,8 @@ namespace DorraTra.Views.ShippingPages.Manifests
             BindingContext = vm;
 
             // Events
-            Appearing += BomComponentsListPage_Appearing;
-            Disappearing += BinContentsListPage_Disappearing;
+            Appearing += OpenManifestsPage_Appearing;
+            Disappearing += OpenManifestsPage_Disappearing;
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
         /// </summary>
         /// <param name="sender">The sender object</param>
         /// <param name="e">The event args</param>
-        void BinContentsListPage_Disappearing(object sender, EventArgs e)
+        void OpenManifestsPage_Disappearing(object sender, EventArgs e)
         {
             vm.ItemSelected -= Vm_ItemSelected;
             vm.EditItem -= Vm_EditItem;
@@ -90,7 +90,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
         /// </summary>
         /// <param name="sender">The sender object</param>
         /// <param name="e">The event args</param>
-        async void BomComponentsListPage_Appearing(object sender, EventArgs e)
+        async void OpenManifestsPage_Appearing(object sender, EventArgs e)
         {
             vm.ItemSelected += Vm_ItemSelected;
             vm.EditItem += Vm_EditItem;

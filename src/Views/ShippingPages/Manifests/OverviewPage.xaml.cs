@@ -38,16 +38,16 @@ namespace DorraTra.Views.ShippingPages.Manifests
             vm = new OverviewViewModel();
             BindingContext = vm;
 
-            Appearing += BomComponentsListPage_Appearing;
-            Disappearing += BinContentsListPage_Disappearing;
+            Appearing += OverviewPage_Appearing;
+            Disappearing += OverviewPage_Disappearing;
         }
 
-        private void BinContentsListPage_Disappearing(object sender, EventArgs e)
+        private void OverviewPage_Disappearing(object sender, EventArgs e)
         {
             vm.ItemSelected -= Vm_ItemSelected;
         }
 
-        private async void BomComponentsListPage_Appearing(object sender, EventArgs e)
+        private async void OverviewPage_Appearing(object sender, EventArgs e)
         {
             vm.ItemSelected += Vm_ItemSelected;
 

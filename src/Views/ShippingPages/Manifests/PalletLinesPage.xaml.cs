@@ -42,8 +42,8 @@ namespace DorraTra.Views.ShippingPages.Manifests
             vm = new PalletLinesViewModel(shipment_Pallet_Header);
             BindingContext = vm;
             Title = shipment_Pallet_Header.DocumentNo;
-            Appearing += BomComponentsListPage_Appearing;
-            Disappearing += BinContentsListPage_Disappearing;
+            Appearing += PalletLinesPage_Appearing;
+            Disappearing += PalletLinesPage_Disappearing;
 
             CompletePalletPage = new CompletePalletPage(Shipment_Pallet_Header.HeaderType);
             CompletePalletPage.CompletePalletCompleted += CompletePalletPage_CompletePalletCompleted;
@@ -374,13 +374,13 @@ namespace DorraTra.Views.ShippingPages.Manifests
             await Navigation.PopAsync();
         }
 
-        private void BinContentsListPage_Disappearing(object sender, EventArgs e)
+        private void PalletLinesPage_Disappearing(object sender, EventArgs e)
         {
             vm.DeleteLine -= Vm_DeleteLine;
             vm.ItemSelected -= Vm_ItemSelected;
         }
 
-        private async void BomComponentsListPage_Appearing(object sender, EventArgs e)
+        private async void PalletLinesPage_Appearing(object sender, EventArgs e)
         {
             vm.DeleteLine += Vm_DeleteLine;
             vm.ItemSelected += Vm_ItemSelected;

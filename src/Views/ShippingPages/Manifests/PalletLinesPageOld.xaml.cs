@@ -44,8 +44,8 @@ namespace DorraTra.Views.ShippingPages.Manifests
 
             Title = shipment_Pallet_Header.DocumentNo;
 
-            Appearing += BomComponentsListPage_Appearing;
-            Disappearing += BinContentsListPage_Disappearing;
+            Appearing += PalletLinesPageOld_Appearing;
+            Disappearing += PalletLinesPageOld_Disappearing;
 
             CompleteButton.Title = lrm.GetValue("Complete");
             CompleteButton.FontFamily = @"Font Awesome 5 Free-Solid-900.otf#Font Awesome 5 Free Solid";
@@ -163,13 +163,13 @@ namespace DorraTra.Views.ShippingPages.Manifests
             await Navigation.PopAsync();
         }
 
-        private void BinContentsListPage_Disappearing(object sender, EventArgs e)
+        private void PalletLinesPageOld_Disappearing(object sender, EventArgs e)
         {
             vm.DeleteLine -= Vm_DeleteLine;
             vm.ItemSelected -= Vm_ItemSelected;
         }
 
-        private async void BomComponentsListPage_Appearing(object sender, EventArgs e)
+        private async void PalletLinesPageOld_Appearing(object sender, EventArgs e)
         {
             vm.DeleteLine += Vm_DeleteLine;
             vm.ItemSelected += Vm_ItemSelected;

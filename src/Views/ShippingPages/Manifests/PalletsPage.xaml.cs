@@ -30,8 +30,8 @@ namespace DorraTra.Views.ShippingPages.Manifests
             
             BindingContext = vm;
             Title = shipment_Manifest_Header.DocumentNo;
-            Appearing += BomComponentsListPage_Appearing;
-            Disappearing += BinContentsListPage_Disappearing;
+            Appearing += PalletsPage_Appearing;
+            Disappearing += PalletsPage_Disappearing;
 
             CompleteButton.Title = lrm.GetValue("CompleteManifest");
             CompleteButton.FontFamily = "Font Awesome 5 Free-Solid-900.otf#Font Awesome 5 Free Solid";
@@ -174,13 +174,13 @@ namespace DorraTra.Views.ShippingPages.Manifests
             await Navigation.PopAsync();
         }
 
-        private void BinContentsListPage_Disappearing(object sender, EventArgs e)
+        private void PalletsPage_Disappearing(object sender, EventArgs e)
         {
             vm.ItemSelected -= Vm_ItemSelected;
             vm.ReopenPallet -= Vm_ReopenPallet;
         }
 
-        private async void BomComponentsListPage_Appearing(object sender, EventArgs e)
+        private async void PalletsPage_Appearing(object sender, EventArgs e)
         {
             vm.ItemSelected += Vm_ItemSelected;
             vm.ReopenPallet += Vm_ReopenPallet;

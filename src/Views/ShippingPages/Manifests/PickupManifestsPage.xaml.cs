@@ -29,8 +29,8 @@ namespace DorraTra.Views.ShippingPages.Manifests
             this.vm = new PickupManifestsViewModel();
             BindingContext = vm;
 
-            this.Appearing += BomComponentsListPage_Appearing;
-            this.Disappearing += BinContentsListPage_Disappearing;
+            this.Appearing += PickupManifestsPage_Appearing;
+            this.Disappearing += PickupManifestsPage_Disappearing;
 
         }
 
@@ -44,13 +44,13 @@ namespace DorraTra.Views.ShippingPages.Manifests
             Vm_ItemSelected(header);
         }
 
-        private void BinContentsListPage_Disappearing(object sender, EventArgs e)
+        private void PickupManifestsPage_Disappearing(object sender, EventArgs e)
         {
             vm.ItemSelected -= Vm_ItemSelected;
             vm.PickupItem -= Vm_PickupItem;
         }
 
-        private async void BomComponentsListPage_Appearing(object sender, EventArgs e)
+        private async void PickupManifestsPage_Appearing(object sender, EventArgs e)
         {
             vm.ItemSelected += Vm_ItemSelected;
             vm.PickupItem += Vm_PickupItem;

@@ -44,8 +44,8 @@ namespace DorraTra.Views.ShippingPages.Manifests
             ManifestShipToCode = shipToCode;
             vm = new SearchResultsViewModel(searchQueryResponse);
             BindingContext = vm;
-            Appearing += BomComponentsListPage_Appearing;
-            Disappearing += BinContentsListPage_Disappearing;
+            Appearing += SearchResultsPage_Appearing;
+            Disappearing += SearchResultsPage_Disappearing;
 
             CompleteButton.Title = lrm.GetValue("Add");
             CompleteButton.FontFamily = "Font Awesome 5 Free-Solid-900.otf#Font Awesome 5 Free Solid";
@@ -225,7 +225,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
 
             vm.SelectAll = false;
         }
-        private void BinContentsListPage_Disappearing(object sender, EventArgs e)
+        private void SearchResultsPage_Disappearing(object sender, EventArgs e)
         {
             vm.ItemSelected -= Vm_ItemSelected;
             vm.ReopenPallet -= Vm_ReopenPallet;
@@ -233,7 +233,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             vm.UpdateQuantityToAdd -= Vm_UpdateQuantityToAdd;
         }
 
-        private async void BomComponentsListPage_Appearing(object sender, EventArgs e)
+        private async void SearchResultsPage_Appearing(object sender, EventArgs e)
         {
             vm.ItemSelected += Vm_ItemSelected;
             vm.ReopenPallet += Vm_ReopenPallet;

@@ -45,7 +45,7 @@ namespace DorraTra.Views.WarehousePages.Lots
 
             BindingContext = vm;
 
-            Appearing += BomComponentsListPage_Appearing;
+            Appearing += BinContentsListPage_Appearing;
             Disappearing += BinContentsListPage_Disappearing;
 
             MoveLotsButton.FontFamily = "Font Awesome 5 Free-Solid-900.otf#Font Awesome 5 Free Solid";
@@ -83,7 +83,7 @@ namespace DorraTra.Views.WarehousePages.Lots
             vm.MoveLotsButtonTitleUpdated -= Vm_MoveLotsButtonTitleUpdated;
         }
 
-        private async void BomComponentsListPage_Appearing(object sender, EventArgs e)
+        private async void BinContentsListPage_Appearing(object sender, EventArgs e)
         {
 
             vm.ItemSelected += Vm_ItemSelected;
@@ -334,7 +334,7 @@ namespace DorraTra.Views.WarehousePages.Lots
 
         }
 
-        private async void Button_Clicked(object sender, EventArgs e)
+        private async void cameraButton_Clicked(object sender, EventArgs e)
         {
             try
             {

@@ -33,7 +33,7 @@ namespace DorraTra.Views.WarehousePages.Lots
 
 
             #region Event Subscription
-            Appearing += LoginPage_Appearing;
+            Appearing += ChooseNewLocationPage_Appearing;
             #endregion
 
 
@@ -44,7 +44,7 @@ namespace DorraTra.Views.WarehousePages.Lots
             #endregion
         }
 
-        private void LoginPage_Appearing(object sender, EventArgs e)
+        private void ChooseNewLocationPage_Appearing(object sender, EventArgs e)
         {
             cameraButton.SetIsEnabled();
             searchEntry.Focus();

@@ -31,7 +31,7 @@ namespace DorraTra.Views.WarehousePages.Lots
             vm.MultipleResults += Vm_MultipleResults;
             vm.ItemSelected += Vm_ItemSelected;
             vm.Error += Vm_Error;
-            this.Appearing += ItemLookupPage_Appearing;
+            this.Appearing += LotLookupPage_Appearing;
             searchEntry.Focused += ExtendedEntry_Focused;
 
             ItemButton.Title = lrm.GetValue("Item");
@@ -62,11 +62,11 @@ namespace DorraTra.Views.WarehousePages.Lots
         private async void Vm_MultipleResults(List<Models.Data.API.WELVAVEX.StoredProcedures.LotHeader> Lots)
         {
             LotListViewModel lvm = new LotListViewModel(Lots);
-            lvm.ItemSelected += _vm_ItemSelected;
+            lvm.ItemSelected += LotList_ItemSelected;
             await Navigation.PushAsync(new WarehousePages.Lots.LotListPage(lvm, ""));
         }
 
-        private async void _vm_ItemSelected(Models.Data.API.WELVAVEX.StoredProcedures.LotHeader Lot)
+        private async void LotList_ItemSelected(Models.Data.API.WELVAVEX.StoredProcedures.LotHeader Lot)
         {
             vm.Lot = Lot;
         }
@@ -92,7 +92,7 @@ namespace DorraTra.Views.WarehousePages.Lots
         }
 
         
-        private void ItemLookupPage_Appearing(object sender, EventArgs e)
+        private void LotLookupPage_Appearing(object sender, EventArgs e)
         {
             FocusTextBox();
         }
@@ -113,7 +113,7 @@ namespace DorraTra.Views.WarehousePages.Lots
             searchEntry.Focus();
         }
 
-        private async void Button_Clicked_2(object sender, EventArgs e)
+        private async void cameraButton_Clicked(object sender, EventArgs e)
         {
             try
             {

@@ -25,15 +25,15 @@ namespace DorraTra.Views.WarehousePages.Lots
             Children.Add(PackingLotsNeedMovedListPage);
             Children.Add(OtherLotsNeedMovedListPage);
 
-            CurrentPageChanged += TransfersMainPage_CurrentPageChanged;
-            Appearing += TransfersMainPage_Appearing;
+            CurrentPageChanged += MainPage_CurrentPageChanged;
+            Appearing += MainPage_Appearing;
         }
 
-        private async void TransfersMainPage_Appearing(object sender, EventArgs e)
+        private async void MainPage_Appearing(object sender, EventArgs e)
         {
         }
 
-        private async void TransfersMainPage_CurrentPageChanged(object sender, EventArgs e)
+        private async void MainPage_CurrentPageChanged(object sender, EventArgs e)
         {
         }
     }
