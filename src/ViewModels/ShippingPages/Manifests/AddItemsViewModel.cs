@@ -8,8 +8,8 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
     public class AddItemsViewModel : BaseViewModel
     {
         private string searchText;
-        private List<SALESLINESBYCUSTOMERANDSHIPTOCODE> palletHeaderNeedsMoved;
-        private SALESLINESBYCUSTOMERANDSHIPTOCODE selectedQtyPart;
+        private List<SALESLINESBYCUSTOMERANDSHIPTOCODE> salesLines;
+        private SALESLINESBYCUSTOMERANDSHIPTOCODE selectedSalesLine;
         private bool noItems;
         public readonly Shipment_Pallet_Header Shipment_Pallet_Header;
 
@@ -20,13 +20,13 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             set => SetProperty(ref searchText, value);
         }
 
-        public List<SALESLINESBYCUSTOMERANDSHIPTOCODE> PalletHeaderNeedsMoved
+        public List<SALESLINESBYCUSTOMERANDSHIPTOCODE> SalesLines
         {
-            get => palletHeaderNeedsMoved;
+            get => salesLines;
             set
             {
-                SetProperty(ref palletHeaderNeedsMoved, value);
-                OnPropertyChanged(nameof(LotCount));
+                SetProperty(ref salesLines, value);
+                OnPropertyChanged(nameof(SalesLineCount));
                 if (value == null || value.Count == 0)
                 {
                     NoItems = true;
@@ -38,28 +38,28 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             }
         }
 
-        public SALESLINESBYCUSTOMERANDSHIPTOCODE SelectedQtyPart
+        public SALESLINESBYCUSTOMERANDSHIPTOCODE SelectedSalesLine
         {
-            get => selectedQtyPart;
+            get => selectedSalesLine;
             set
             {
-                SetProperty(ref selectedQtyPart, value);
+                SetProperty(ref selectedSalesLine, value);
                 if (value == null)
                     return;
                 ItemSelected?.Invoke(value);
             }
         }
-        public int LotCount
+        public int SalesLineCount
         {
             get
             {
-                if (PalletHeaderNeedsMoved == null)
+                if (SalesLines == null)
                 {
                     return 0;
                 }
                 else
                 {
-                    return PalletHeaderNeedsMoved.Count;
+                    return SalesLines.Count;
                 }
             }
         }
@@ -70,7 +70,7 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             set => SetProperty(ref noItems, value);
         }
 
-        public delegate void ItemSelectedHandler(SALESLINESBYCUSTOMERANDSHIPTOCODE QtyPart);
+        public delegate void ItemSelectedHandler(SALESLINESBYCUSTOMERANDSHIPTOCODE salesLine);
 
         public event ItemSelectedHandler ItemSelected;
 

@@ -16,8 +16,8 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
         private string location;
         private string bin;
         private string searchText;
-        private List<Shipment_Manifest_Header> palletHeaderNeedsMoved;
-        private Shipment_Manifest_Header selectedQtyPart;
+        private List<Shipment_Manifest_Header> manifests;
+        private Shipment_Manifest_Header selectedManifest;
         private bool noItems;
 
         public string Location
@@ -38,13 +38,13 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             set => SetProperty(ref searchText, value);
         }
 
-        public List<Shipment_Manifest_Header> PalletHeaderNeedsMoved
+        public List<Shipment_Manifest_Header> Manifests
         {
-            get => palletHeaderNeedsMoved;
+            get => manifests;
             set
             {
-                SetProperty(ref palletHeaderNeedsMoved, value);
-                OnPropertyChanged(nameof(LotCount));
+                SetProperty(ref manifests, value);
+                OnPropertyChanged(nameof(ManifestCount));
                 if (value == null || value.Count == 0)
                 {
                     NoItems = true;
@@ -56,46 +56,46 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             }
         }
 
-        public Shipment_Manifest_Header SelectedQtyPart
+        public Shipment_Manifest_Header SelectedManifest
         {
-            get => selectedQtyPart;
+            get => selectedManifest;
             set
             {
-                SetProperty(ref selectedQtyPart, value);
+                SetProperty(ref selectedManifest, value);
                 if (value == null)
                     return;
                 ItemSelected?.Invoke(value);
             }
         }
 
-        public int LotCount
+        public int ManifestCount
         {
             get
             {
-                if (PalletHeaderNeedsMoved == null)
+                if (Manifests == null)
                 {
                     return 0;
                 }
                 else
                 {
-                    return PalletHeaderNeedsMoved.Count;
+                    return Manifests.Count;
                 }
             }
         }
 
-        public delegate void ItemSelectedHandler(Shipment_Manifest_Header QtyPart);
+        public delegate void ItemSelectedHandler(Shipment_Manifest_Header manifest);
 
         public event ItemSelectedHandler ItemSelected;
         public event ItemSelectedHandler EditItem;
 
-        private ObservableCollection<Shipment_Manifest_Header> selectedLots = new ObservableCollection<Shipment_Manifest_Header>();
+        private ObservableCollection<Shipment_Manifest_Header> selectedManifests = new ObservableCollection<Shipment_Manifest_Header>();
 
-        public ObservableCollection<Shipment_Manifest_Header> SelectedLots
+        public ObservableCollection<Shipment_Manifest_Header> SelectedManifests
         {
-            get => selectedLots;
+            get => selectedManifests;
             set
             {
-                SetProperty(ref selectedLots, value);
+                SetProperty(ref selectedManifests, value);
                 if (value == null || value.Count == 0)
                 {
                     NoSelectedItems = true;
@@ -123,12 +123,12 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
         }
 
         public OpenManifestsViewModel() {
-           SelectedLots.CollectionChanged += SelectedLots_CollectionChanged;
+           SelectedManifests.CollectionChanged += SelectedManifests_CollectionChanged;
         }
 
-        private void SelectedLots_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void SelectedManifests_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (SelectedLots == null || SelectedLots.Count == 0)
+            if (SelectedManifests == null || SelectedManifests.Count == 0)
             {
                 NoSelectedItems = true;
             }
@@ -141,18 +141,18 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             {
                 foreach (var item in e.NewItems)
                 {
-                    PalletHeaderNeedsMoved.Where(p => p.DocumentNo == (item as Shipment_Manifest_Header).DocumentNo).First().IsSelected = true;
+                    Manifests.Where(p => p.DocumentNo == (item as Shipment_Manifest_Header).DocumentNo).First().IsSelected = true;
                 }
-                OnPropertyChanged(nameof(PalletHeaderNeedsMoved));
+                OnPropertyChanged(nameof(Manifests));
             }
 
             if (e.OldItems != null)
             {
                 foreach (var item in e.OldItems)
                 {
-                    PalletHeaderNeedsMoved.Where(p => p.DocumentNo == (item as Shipment_Manifest_Header).DocumentNo).First().IsSelected = false;
+                    Manifests.Where(p => p.DocumentNo == (item as Shipment_Manifest_Header).DocumentNo).First().IsSelected = false;
                 }
-                OnPropertyChanged(nameof(PalletHeaderNeedsMoved));
+                OnPropertyChanged(nameof(Manifests));
             }
         }
 
@@ -162,24 +162,24 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             {
                 return new Command((e) =>
                 {
-                    Shipment_Manifest_Header t = (Shipment_Manifest_Header)e;
+                    Shipment_Manifest_Header manifest = (Shipment_Manifest_Header)e;
 
-                    EditItem?.Invoke(t);
+                    EditItem?.Invoke(manifest);
 
                 });
             }
         }
 
-        public async Task SearchBinAsync(string company)
+        public async Task LoadManifestsAsync(string company)
         {
-            PalletHeaderNeedsMoved = null;
+            Manifests = null;
             NoItems = false;
 
-            SelectedLots.Clear();
+            SelectedManifests.Clear();
             var list = await new Models.Data.API.TRO.Endpoints.ShipmentManifestHeader.ByStatus.Open.Request(company).GetResponseAsync();
-            PalletHeaderNeedsMoved = list.OrderByDescending(m => m.ManifestStatus).ThenByDescending(m => m.CreatedDateTime).ToList();
+            Manifests = list.OrderByDescending(m => m.ManifestStatus).ThenByDescending(m => m.CreatedDateTime).ToList();
 
-            if (PalletHeaderNeedsMoved == null || PalletHeaderNeedsMoved.Count == 0)
+            if (Manifests == null || Manifests.Count == 0)
             {
                 NoItems = true;
             }

@@ -12,8 +12,8 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
     {
         private string location;
         private string bin;
-        private List<View_OrdersByShipToCode> palletHeaderNeedsMoved;
-        private View_OrdersByShipToCode selectedQtyPart;
+        private List<View_OrdersByShipToCode> shipTos;
+        private View_OrdersByShipToCode selectedShipTo;
         private bool noItems;
 
         public string Location
@@ -27,13 +27,13 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             set => SetProperty(ref bin, value);
         }
 
-        public List<View_OrdersByShipToCode> PalletHeaderNeedsMoved
+        public List<View_OrdersByShipToCode> ShipTos
         {
-            get => palletHeaderNeedsMoved;
+            get => shipTos;
             set
             {
-                SetProperty(ref palletHeaderNeedsMoved, value);
-                OnPropertyChanged(nameof(LotCount));
+                SetProperty(ref shipTos, value);
+                OnPropertyChanged(nameof(ShipToCount));
                 if (value == null || value.Count == 0)
                 {
                     NoItems = true;
@@ -45,29 +45,29 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             }
         }
 
-        public View_OrdersByShipToCode SelectedQtyPart
+        public View_OrdersByShipToCode SelectedShipTo
         {
-            get => selectedQtyPart;
+            get => selectedShipTo;
             set
             {
-                SetProperty(ref selectedQtyPart, value);
+                SetProperty(ref selectedShipTo, value);
                 if (value == null)
                     return;
                 ItemSelected?.Invoke(value);
             }
         }
 
-        public int LotCount
+        public int ShipToCount
         {
             get
             {
-                if (PalletHeaderNeedsMoved == null)
+                if (ShipTos == null)
                 {
                     return 0;
                 }
                 else
                 {
-                    return PalletHeaderNeedsMoved.Count;
+                    return ShipTos.Count;
                 }
             }
         }
@@ -87,19 +87,19 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             set => SetProperty(ref noSelectedItems, value);
         }
 
-        public delegate void ItemSelectedHandler(View_OrdersByShipToCode QtyPart);
+        public delegate void ItemSelectedHandler(View_OrdersByShipToCode shipTo);
 
         public event ItemSelectedHandler ItemSelected;
 
-        public async Task SearchBinAsync(List<string> locationCodes)
+        public async Task LoadShipTosAsync(List<string> locationCodes)
         {
-            PalletHeaderNeedsMoved = null;
+            ShipTos = null;
             NoItems = false;
 
             var list = await new Models.Data.API.Navision.Endpoints.AlmeviaRomania.OrdersByShipToCode.Request(locationCodes).GetResponseAsync();
-            PalletHeaderNeedsMoved = list.OrderBy(m => m.SellToCustomerNo).ThenBy(m=>m.ShipToCode).ToList();
+            ShipTos = list.OrderBy(m => m.SellToCustomerNo).ThenBy(m=>m.ShipToCode).ToList();
 
-            if (PalletHeaderNeedsMoved == null || PalletHeaderNeedsMoved.Count == 0)
+            if (ShipTos == null || ShipTos.Count == 0)
             {
                 NoItems = true;
             }

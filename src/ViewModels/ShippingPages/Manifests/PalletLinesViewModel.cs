@@ -15,9 +15,9 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
 
 
         private String searchText;
-        private List<Shipment_Pallet_Line> palletHeaderNeedsMoved;
-        private Shipment_Pallet_Line selectedQtyPart;
-        private ObservableCollection<Shipment_Pallet_Line> selectedLots = new ObservableCollection<Shipment_Pallet_Line>();
+        private List<Shipment_Pallet_Line> palletLines;
+        private Shipment_Pallet_Line selectedPalletLine;
+        private ObservableCollection<Shipment_Pallet_Line> selectedPalletLines = new ObservableCollection<Shipment_Pallet_Line>();
         private bool noItems;
         private bool noSelectedItems = true;
         private bool isReadOnly = false;
@@ -45,13 +45,13 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
 
             }
         }
-        public List<Shipment_Pallet_Line> PalletHeaderNeedsMoved
+        public List<Shipment_Pallet_Line> PalletLines
         {
-            get { return palletHeaderNeedsMoved; }
+            get { return palletLines; }
             set
             {
-                SetProperty(ref palletHeaderNeedsMoved, value);
-                OnPropertyChanged("LotCount");
+                SetProperty(ref palletLines, value);
+                OnPropertyChanged("PalletLineCount");
                 if (value == null || value.Count == 0)
                 {
                     NoItems = true;
@@ -63,16 +63,16 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             }
         }
         public event ItemSelectedHandler ItemSelected;
-        public delegate void ItemSelectedHandler(Shipment_Pallet_Line QtyPart);
-        public Shipment_Pallet_Line SelectedQtyPart
+        public delegate void ItemSelectedHandler(Shipment_Pallet_Line palletLine);
+        public Shipment_Pallet_Line SelectedPalletLine
         {
             get
             {
-                return selectedQtyPart;
+                return selectedPalletLine;
             }
             set
             {
-                SetProperty(ref selectedQtyPart, value);
+                SetProperty(ref selectedPalletLine, value);
                 if (value != null)
                 {
                     ItemSelected?.Invoke(value);
@@ -80,17 +80,17 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             }
         }
 
-        public int LotCount
+        public int PalletLineCount
         {
             get
             {
-                if (PalletHeaderNeedsMoved == null)
+                if (PalletLines == null)
                 {
                     return 0;
                 }
                 else
                 {
-                    return PalletHeaderNeedsMoved.Count;
+                    return PalletLines.Count;
                 }
 
 
@@ -98,12 +98,12 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
         }
 
 
-        public ObservableCollection<Shipment_Pallet_Line> SelectedLots
+        public ObservableCollection<Shipment_Pallet_Line> SelectedPalletLines
         {
-            get { return selectedLots; }
+            get { return selectedPalletLines; }
             set
             {
-                SetProperty(ref selectedLots, value);
+                SetProperty(ref selectedPalletLines, value);
                 if (value == null || value.Count == 0)
                 {
                     NoSelectedItems = true;
@@ -139,8 +139,8 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             {
                 return new Command((e) =>
                 {
-                    var location = (Shipment_Pallet_Line)e;
-                    DeleteLine?.Invoke(location);
+                    var line = (Shipment_Pallet_Line)e;
+                    DeleteLine?.Invoke(line);
                 });
             }
         }
@@ -150,7 +150,7 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
         public PalletLinesViewModel(Shipment_Pallet_Header shipment_Pallet_Header)
         {
             this.Shipment_Pallet_Header = shipment_Pallet_Header;
-            SelectedLots.CollectionChanged += SelectedLots_CollectionChanged;
+            SelectedPalletLines.CollectionChanged += SelectedPalletLines_CollectionChanged;
             if (Shipment_Pallet_Header.PalletStatus != PalletStatus.Open)
             {
                 IsReadOnly = true;
@@ -158,9 +158,9 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
 
         }
 
-        private void SelectedLots_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void SelectedPalletLines_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (SelectedLots == null || SelectedLots.Count == 0)
+            if (SelectedPalletLines == null || SelectedPalletLines.Count == 0)
             {
                 NoSelectedItems = true;
             }
@@ -172,29 +172,29 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             {
                 foreach (var item in e.NewItems)
                 {
-                    PalletHeaderNeedsMoved.Where(p => p.RecordID == (item as Shipment_Pallet_Line).RecordID).First().IsSelected = true;
+                    PalletLines.Where(p => p.RecordID == (item as Shipment_Pallet_Line).RecordID).First().IsSelected = true;
                 }
-                OnPropertyChanged("PalletHeaderNeedsMoved");
+                OnPropertyChanged("PalletLines");
             }
 
             if (e.OldItems != null)
             {
                 foreach (var item in e.OldItems)
                 {
-                    PalletHeaderNeedsMoved.Where(p => p.RecordID == (item as Shipment_Pallet_Line).RecordID).First().IsSelected = false;
+                    PalletLines.Where(p => p.RecordID == (item as Shipment_Pallet_Line).RecordID).First().IsSelected = false;
                 }
-                OnPropertyChanged("PalletHeaderNeedsMoved");
+                OnPropertyChanged("PalletLines");
             }
 
         }
-        public async Task SearchBinAsync()
+        public async Task LoadPalletLinesAsync()
         {
-            PalletHeaderNeedsMoved = null;
+            PalletLines = null;
             NoItems = false;
-            SelectedLots.Clear();
-            var storageBins = await new Models.Data.API.TRO.Endpoints.ShipmentPalletLine.GetByPalletID.Request(Shipment_Pallet_Header.DocumentNo).GetResponseAsync();
-            PalletHeaderNeedsMoved = storageBins.OrderByDescending(m => m.RecordID).ToList();
-            if (PalletHeaderNeedsMoved == null || PalletHeaderNeedsMoved.Count == 0)
+            SelectedPalletLines.Clear();
+            var list = await new Models.Data.API.TRO.Endpoints.ShipmentPalletLine.GetByPalletID.Request(Shipment_Pallet_Header.DocumentNo).GetResponseAsync();
+            PalletLines = list.OrderByDescending(m => m.RecordID).ToList();
+            if (PalletLines == null || PalletLines.Count == 0)
             {
                 NoItems = true;
             }

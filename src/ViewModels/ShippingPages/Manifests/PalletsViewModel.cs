@@ -15,9 +15,9 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
 
 
         private String searchText;
-        private List<Shipment_Pallet_Header> palletHeaderNeedsMoved;
-        private Shipment_Pallet_Header selectedQtyPart;
-        private ObservableCollection<Shipment_Pallet_Header> selectedLots = new ObservableCollection<Shipment_Pallet_Header>();
+        private List<Shipment_Pallet_Header> pallets;
+        private Shipment_Pallet_Header selectedPallet;
+        private ObservableCollection<Shipment_Pallet_Header> selectedPallets = new ObservableCollection<Shipment_Pallet_Header>();
         private bool noItems;
         private bool noSelectedItems = true;
         private bool isReadOnly = false;
@@ -45,13 +45,13 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
 
             }
         }
-        public List<Shipment_Pallet_Header> PalletHeaderNeedsMoved
+        public List<Shipment_Pallet_Header> Pallets
         {
-            get { return palletHeaderNeedsMoved; }
+            get { return pallets; }
             set
             {
-                SetProperty(ref palletHeaderNeedsMoved, value);
-                OnPropertyChanged("LotCount");
+                SetProperty(ref pallets, value);
+                OnPropertyChanged("PalletCount");
                 if (value == null || value.Count == 0)
                 {
                     NoItems = true;
@@ -63,16 +63,16 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             }
         }
         public event ItemSelectedHandler ItemSelected;
-        public delegate void ItemSelectedHandler(Shipment_Pallet_Header QtyPart);
-        public Shipment_Pallet_Header SelectedQtyPart
+        public delegate void ItemSelectedHandler(Shipment_Pallet_Header pallet);
+        public Shipment_Pallet_Header SelectedPallet
         {
             get
             {
-                return selectedQtyPart;
+                return selectedPallet;
             }
             set
             {
-                SetProperty(ref selectedQtyPart, value);
+                SetProperty(ref selectedPallet, value);
                 if (value != null)
                 {
                     ItemSelected?.Invoke(value);
@@ -80,17 +80,17 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             }
         }
 
-        public int LotCount
+        public int PalletCount
         {
             get
             {
-                if (PalletHeaderNeedsMoved == null)
+                if (Pallets == null)
                 {
                     return 0;
                 }
                 else
                 {
-                    return PalletHeaderNeedsMoved.Count;
+                    return Pallets.Count;
                 }
 
 
@@ -98,12 +98,12 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
         }
 
 
-        public ObservableCollection<Shipment_Pallet_Header> SelectedLots
+        public ObservableCollection<Shipment_Pallet_Header> SelectedPallets
         {
-            get { return selectedLots; }
+            get { return selectedPallets; }
             set
             {
-                SetProperty(ref selectedLots, value);
+                SetProperty(ref selectedPallets, value);
                 if (value == null || value.Count == 0)
                 {
                     NoSelectedItems = true;
@@ -139,8 +139,8 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             {
                 return new Command((e) =>
                 {
-                    var location = (Shipment_Pallet_Header)e;
-                    ReopenPallet?.Invoke(location);
+                    var pallet = (Shipment_Pallet_Header)e;
+                    ReopenPallet?.Invoke(pallet);
                 });
             }
         }
@@ -150,7 +150,7 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
         public PalletsViewModel(Shipment_Manifest_Header shipment_Manifest_Header)
         {
             this.Shipment_Manifest_Header = shipment_Manifest_Header;
-            SelectedLots.CollectionChanged += SelectedLots_CollectionChanged;
+            SelectedPallets.CollectionChanged += SelectedPallets_CollectionChanged;
             if (Shipment_Manifest_Header.ManifestStatus != ManifestStatus.Open && Shipment_Manifest_Header.ManifestStatus != ManifestStatus.Rejected)
             {
                 IsReadOnly = true;
@@ -158,9 +158,9 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
 
         }
 
-        private void SelectedLots_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void SelectedPallets_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (SelectedLots == null || SelectedLots.Count == 0)
+            if (SelectedPallets == null || SelectedPallets.Count == 0)
             {
                 NoSelectedItems = true;
             }
@@ -172,29 +172,29 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             {
                 foreach (var item in e.NewItems)
                 {
-                    PalletHeaderNeedsMoved.Where(p => p.DocumentNo == (item as Shipment_Pallet_Header).DocumentNo).First().IsSelected = true;
+                    Pallets.Where(p => p.DocumentNo == (item as Shipment_Pallet_Header).DocumentNo).First().IsSelected = true;
                 }
-                OnPropertyChanged("PalletHeaderNeedsMoved");
+                OnPropertyChanged("Pallets");
             }
 
             if (e.OldItems != null)
             {
                 foreach (var item in e.OldItems)
                 {
-                    PalletHeaderNeedsMoved.Where(p => p.DocumentNo == (item as Shipment_Pallet_Header).DocumentNo).First().IsSelected = false;
+                    Pallets.Where(p => p.DocumentNo == (item as Shipment_Pallet_Header).DocumentNo).First().IsSelected = false;
                 }
-                OnPropertyChanged("PalletHeaderNeedsMoved");
+                OnPropertyChanged("Pallets");
             }
 
         }
-        public async Task SearchBinAsync()
+        public async Task LoadPalletsAsync()
         {
-            PalletHeaderNeedsMoved = null;
+            Pallets = null;
             NoItems = false;
-            SelectedLots.Clear();
-            var storageBins = await new Models.Data.API.TRO.Endpoints.ShipmentPalletHeader.GetByManifestID.Request(Shipment_Manifest_Header.DocumentNo).GetResponseAsync();
-            PalletHeaderNeedsMoved = storageBins.OrderByDescending(m => m.CreatedDateTime).ToList();
-            if (PalletHeaderNeedsMoved == null || PalletHeaderNeedsMoved.Count == 0)
+            SelectedPallets.Clear();
+            var list = await new Models.Data.API.TRO.Endpoints.ShipmentPalletHeader.GetByManifestID.Request(Shipment_Manifest_Header.DocumentNo).GetResponseAsync();
+            Pallets = list.OrderByDescending(m => m.CreatedDateTime).ToList();
+            if (Pallets == null || Pallets.Count == 0)
             {
                 NoItems = true;
             }

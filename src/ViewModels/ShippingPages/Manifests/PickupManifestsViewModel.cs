@@ -19,9 +19,9 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
         private String bin;
 
         private String searchText;
-        private List<Shipment_Manifest_Header> palletHeaderNeedsMoved;
-        private Shipment_Manifest_Header selectedQtyPart;
-        private ObservableCollection<Shipment_Manifest_Header> selectedLots = new ObservableCollection<Shipment_Manifest_Header>();
+        private List<Shipment_Manifest_Header> manifests;
+        private Shipment_Manifest_Header selectedManifest;
+        private ObservableCollection<Shipment_Manifest_Header> selectedManifests = new ObservableCollection<Shipment_Manifest_Header>();
         private bool noItems;
         private bool noSelectedItems = true;
 
@@ -64,13 +64,13 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
 
             }
         }
-        public List<Shipment_Manifest_Header> PalletHeaderNeedsMoved
+        public List<Shipment_Manifest_Header> Manifests
         {
-            get { return palletHeaderNeedsMoved; }
+            get { return manifests; }
             set
             {
-                SetProperty(ref palletHeaderNeedsMoved, value);
-                OnPropertyChanged("LotCount");
+                SetProperty(ref manifests, value);
+                OnPropertyChanged("ManifestCount");
                 if (value == null || value.Count == 0)
                 {
                     NoItems = true;
@@ -82,16 +82,16 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             }
         }
         public event ItemSelectedHandler ItemSelected;
-        public delegate void ItemSelectedHandler(Shipment_Manifest_Header QtyPart);
-        public Shipment_Manifest_Header SelectedQtyPart
+        public delegate void ItemSelectedHandler(Shipment_Manifest_Header manifest);
+        public Shipment_Manifest_Header SelectedManifest
         {
             get
             {
-                return selectedQtyPart;
+                return selectedManifest;
             }
             set
             {
-                SetProperty(ref selectedQtyPart, value);
+                SetProperty(ref selectedManifest, value);
                 if (value != null)
                 {
                     ItemSelected?.Invoke(value);
@@ -99,17 +99,17 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             }
         }
 
-        public int LotCount
+        public int ManifestCount
         {
             get
             {
-                if (PalletHeaderNeedsMoved == null)
+                if (Manifests == null)
                 {
                     return 0;
                 }
                 else
                 {
-                    return PalletHeaderNeedsMoved.Count;
+                    return Manifests.Count;
                 }
 
 
@@ -117,12 +117,12 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
         }
 
 
-        public ObservableCollection<Shipment_Manifest_Header> SelectedLots
+        public ObservableCollection<Shipment_Manifest_Header> SelectedManifests
         {
-            get { return selectedLots; }
+            get { return selectedManifests; }
             set
             {
-                SetProperty(ref selectedLots, value);
+                SetProperty(ref selectedManifests, value);
                 if (value == null || value.Count == 0)
                 {
                     NoSelectedItems = true;
@@ -152,8 +152,8 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             {
                 return new Command((e) =>
                 {
-                    var location = (Shipment_Manifest_Header)e;
-                    PickupItem?.Invoke(location);
+                    var manifest = (Shipment_Manifest_Header)e;
+                    PickupItem?.Invoke(manifest);
                 });
             }
         }
@@ -162,12 +162,12 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
 
         public PickupManifestsViewModel()
         {
-            SelectedLots.CollectionChanged += SelectedLots_CollectionChanged;
+            SelectedManifests.CollectionChanged += SelectedManifests_CollectionChanged;
         }
 
-        private void SelectedLots_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void SelectedManifests_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (SelectedLots == null || SelectedLots.Count == 0)
+            if (SelectedManifests == null || SelectedManifests.Count == 0)
             {
                 NoSelectedItems = true;
             }
@@ -179,32 +179,32 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             {
                 foreach (var item in e.NewItems)
                 {
-                    PalletHeaderNeedsMoved.Where(p => p.DocumentNo == (item as Shipment_Manifest_Header).DocumentNo).First().IsSelected = true;
+                    Manifests.Where(p => p.DocumentNo == (item as Shipment_Manifest_Header).DocumentNo).First().IsSelected = true;
                 }
-                OnPropertyChanged("PalletHeaderNeedsMoved");
+                OnPropertyChanged("Manifests");
             }
 
             if (e.OldItems != null)
             {
                 foreach (var item in e.OldItems)
                 {
-                    PalletHeaderNeedsMoved.Where(p => p.DocumentNo == (item as Shipment_Manifest_Header).DocumentNo).First().IsSelected = false;
+                    Manifests.Where(p => p.DocumentNo == (item as Shipment_Manifest_Header).DocumentNo).First().IsSelected = false;
                 }
-                OnPropertyChanged("PalletHeaderNeedsMoved");
+                OnPropertyChanged("Manifests");
             }
 
         }
-        public async Task SearchBinAsync(String company)
+        public async Task LoadManifestsAsync(String company)
         {
-            PalletHeaderNeedsMoved = null;
+            Manifests = null;
             NoItems = false;
-            SelectedLots.Clear();
-            var storageBins = await new  Models.Data.API.TRO.Endpoints.ShipmentManifestHeader.ByStatus.Pickup.Request(company).GetResponseAsync();
-            var temp = storageBins.OrderBy(m => m.ManifestStatusDateTime).ToList();
-            if (temp.Any())
+            SelectedManifests.Clear();
+            var pickupManifests = await new  Models.Data.API.TRO.Endpoints.ShipmentManifestHeader.ByStatus.Pickup.Request(company).GetResponseAsync();
+            var sortedManifests = pickupManifests.OrderBy(m => m.ManifestStatusDateTime).ToList();
+            if (sortedManifests.Any())
             {
-               var result =  await new DorraTra.Models.Data.API.Navision.Endpoints.AlmeviaRomania.ShippingManifest.Status.Request(temp.Select(t=>t.DocumentNo).Distinct().ToList()).GetResponseAsync();
-                foreach (var item in temp)
+               var result =  await new DorraTra.Models.Data.API.Navision.Endpoints.AlmeviaRomania.ShippingManifest.Status.Request(sortedManifests.Select(t=>t.DocumentNo).Distinct().ToList()).GetResponseAsync();
+                foreach (var item in sortedManifests)
                 {
                     if (result.Where(r => r.DocumentNo == item.DocumentNo).Any())
                     {
@@ -218,8 +218,8 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
                     }
                 }
             }
-            PalletHeaderNeedsMoved = temp;
-            if (PalletHeaderNeedsMoved == null || PalletHeaderNeedsMoved.Count == 0)
+            Manifests = sortedManifests;
+            if (Manifests == null || Manifests.Count == 0)
             {
                 NoItems = true;
             }

@@ -18,7 +18,7 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
     {
 
         #region Event Setup
-        public delegate void ItemSelectedHandler(SearchQueryResult QtyPart);
+        public delegate void ItemSelectedHandler(SearchQueryResult searchQueryResult);
         public event ItemSelectedHandler ItemSelected;
         public event ItemSelectedHandler ReopenPallet;
         public event ItemSelectedHandler SelectSalesOrder;
@@ -67,13 +67,13 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
             }
         }
 
-        private SearchQueryResult selectedQtyPart;
-        public SearchQueryResult SelectedQtyPart
+        private SearchQueryResult selectedSearchQueryResult;
+        public SearchQueryResult SelectedSearchQueryResult
         {
-            get => selectedQtyPart;
+            get => selectedSearchQueryResult;
             set
             {
-                SetProperty(ref selectedQtyPart, value);
+                SetProperty(ref selectedSearchQueryResult, value);
 
                 if (value == null)
                     return;

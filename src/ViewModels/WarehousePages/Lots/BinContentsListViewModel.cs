@@ -61,13 +61,13 @@ namespace DorraTra.ViewModels.WarehousePages.Lots
             }
         }
 
-        private View_Pallet_Header_NeedsMoved selectedQtyPart = null;
-        public View_Pallet_Header_NeedsMoved SelectedQtyPart
+        private View_Pallet_Header_NeedsMoved selectedPalletHeader = null;
+        public View_Pallet_Header_NeedsMoved SelectedPalletHeader
         {
-            get => selectedQtyPart;
+            get => selectedPalletHeader;
             set
             {
-                SetProperty(ref selectedQtyPart, value);
+                SetProperty(ref selectedPalletHeader, value);
                 if (value != null)
                 {
                     ItemSelected?.Invoke(value);
@@ -114,7 +114,7 @@ namespace DorraTra.ViewModels.WarehousePages.Lots
         }
 
         public event ItemSelectedHandler ItemSelected;
-        public delegate void ItemSelectedHandler(View_Pallet_Header_NeedsMoved QtyPart);
+        public delegate void ItemSelectedHandler(View_Pallet_Header_NeedsMoved palletHeader);
         public event IntHandler MoveLotsButtonTitleUpdated;
         public delegate void IntHandler(int i);
 

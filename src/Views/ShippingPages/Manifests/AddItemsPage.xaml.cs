@@ -79,7 +79,7 @@ public partial class AddItemsPage : ContentPage
             tempList.AddRange(listItems.Where(t => !t.NoQuantity).OrderBy(t => t.ShipmentDate).ThenBy(t => t.No_));
             tempList.AddRange(listItems.Where(t => t.NoQuantity).OrderBy(t => t.ShipmentDate).ThenBy(t => t.No_));
 
-            vm.PalletHeaderNeedsMoved = tempList;
+            vm.SalesLines = tempList;
         }
         catch(Exception)
         {
@@ -101,7 +101,7 @@ public partial class AddItemsPage : ContentPage
 
     private async void Vm_ItemSelected(SALESLINESBYCUSTOMERANDSHIPTOCODE view)
     {
-        vm.SelectedQtyPart = null;
+        vm.SelectedSalesLine = null;
 
         
         decimal maxQuantity = view.QuantityCanAdd;

@@ -44,8 +44,8 @@ namespace DorraTra.Views.ShippingPages.Manifests
             Grid.SetRow(manifestsList, 1);
             Grid.SetRowSpan(manifestsList, 4);
             Grid.SetColumn(manifestsList, 1);
-            manifestsList.SetBinding(ListView.ItemsSourceProperty, "PalletHeaderNeedsMoved");
-            manifestsList.SetBinding(ListView.SelectedItemProperty, "SelectedQtyPart", BindingMode.TwoWay);
+            manifestsList.SetBinding(ListView.ItemsSourceProperty, "Manifests");
+            manifestsList.SetBinding(ListView.SelectedItemProperty, "SelectedManifest", BindingMode.TwoWay);
             manifestsList.HasUnevenRows = true;
 
             var templateLoader = new ManifestTemplate { root = this };

@@ -35,7 +35,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
 
         public void SetManifests(List<Shipment_Manifest_Header> headers)
         {
-            vm.PalletHeaderNeedsMoved = headers;
+            vm.Manifests = headers;
         }
 
         public void SelectManifest(Shipment_Manifest_Header header)
@@ -77,7 +77,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             try
             {
                 vm.IsBusy = true;
-                await vm.SearchBinAsync(company);
+                await vm.LoadManifestsAsync(company);
             }
             catch (Exception)
             {
@@ -96,11 +96,11 @@ namespace DorraTra.Views.ShippingPages.Manifests
             await RefreshData(loginResponse.Company);
         }
 
-        private async void Vm_ItemSelected(Shipment_Manifest_Header view)
+        private async void Vm_ItemSelected(Shipment_Manifest_Header manifest)
         {
-            vm.SelectedQtyPart = null;
+            vm.SelectedManifest = null;
 
-            PalletsPage page = new PalletsPage(view, null);
+            PalletsPage page = new PalletsPage(manifest, null);
 
             this.firstShow = true;
             await Navigation.PushAsync(page);
@@ -110,9 +110,9 @@ namespace DorraTra.Views.ShippingPages.Manifests
         {
             //Get distinct list of customers on pallet headers to remind user if they need another new one with new id, plus any others dependant on that existing id
             List<string> customersList = new List<string>();
-            if (vm.PalletHeaderNeedsMoved != null && vm.PalletHeaderNeedsMoved.Any())
+            if (vm.Manifests != null && vm.Manifests.Any())
             {
-                customersList = vm.PalletHeaderNeedsMoved.Select(p => p.CustomerNo).Distinct().ToList();
+                customersList = vm.Manifests.Select(p => p.CustomerNo).Distinct().ToList();
             }
 
             NewManifestPage page = new NewManifestPage(customersList);

@@ -62,7 +62,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
         /// <param name="headers">Manifest header list</param>
         public void SetManifests(List<Shipment_Manifest_Header> headers)
         {
-            vm.PalletHeaderNeedsMoved = headers;
+            vm.Manifests = headers;
         }
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             {
                 vm.IsBusy = true;
 
-                await vm.SearchBinAsync(company);
+                await vm.LoadManifestsAsync(company);
             }
             catch (Exception)
             {
@@ -154,11 +154,11 @@ namespace DorraTra.Views.ShippingPages.Manifests
         /// <summary>
         /// Item selected, opens the pallets of the manifest
         /// </summary>
-        /// <param name="view">The currently selected item</param>
-        async void Vm_ItemSelected(Shipment_Manifest_Header view)
+        /// <param name="manifest">The currently selected item</param>
+        async void Vm_ItemSelected(Shipment_Manifest_Header manifest)
         {
-            vm.SelectedQtyPart = null;
-            PalletsPage PalletsPage = new PalletsPage(view, null);
+            vm.SelectedManifest = null;
+            PalletsPage PalletsPage = new PalletsPage(manifest, null);
             firstShow = true;
 
             await Navigation.PushAsync(PalletsPage);
@@ -173,9 +173,9 @@ namespace DorraTra.Views.ShippingPages.Manifests
         {
             List<string> customers = new List<string>();
 
-            if (vm.PalletHeaderNeedsMoved != null && vm.PalletHeaderNeedsMoved.Any())
+            if (vm.Manifests != null && vm.Manifests.Any())
             {
-                customers = vm.PalletHeaderNeedsMoved.Select(p => p.CustomerNo).Distinct().ToList();
+                customers = vm.Manifests.Select(p => p.CustomerNo).Distinct().ToList();
             }
 
             NewManifestPage newManifestPage = new NewManifestPage(customers);

@@ -64,7 +64,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             try
             {
                 vm.IsBusy = true;
-                await vm.SearchBinAsync(locationCodes);
+                await vm.LoadShipTosAsync(locationCodes);
             }
             catch (Exception)
             {
@@ -81,7 +81,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
 
         private async void Vm_ItemSelected(View_OrdersByShipToCode view)
         {
-            vm.SelectedQtyPart = null;
+            vm.SelectedShipTo = null;
 
             if (view.ShipToCode == null || view.ShipToCode.Length == 0)
             {

@@ -336,7 +336,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
                 return;
             }
 
-            if (vm.PalletHeaderNeedsMoved != null && vm.PalletHeaderNeedsMoved.Any())
+            if (vm.PalletLines != null && vm.PalletLines.Any())
             {
                 if (Shipment_Pallet_Header.HeaderType == HeaderType.Pallet)
                 {
@@ -423,7 +423,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             try
             {
                 vm.IsBusy = true;
-                await vm.SearchBinAsync();
+                await vm.LoadPalletLinesAsync();
             }
             catch (Exception)
             {
@@ -449,9 +449,9 @@ namespace DorraTra.Views.ShippingPages.Manifests
             await RefreshData();
         }
 
-        private async void Vm_ItemSelected(Models.Data.API.TRO.Tables.Shipment_Pallet_Line view)
+        private async void Vm_ItemSelected(Models.Data.API.TRO.Tables.Shipment_Pallet_Line line)
         {
-            vm.SelectedQtyPart = null;
+            vm.SelectedPalletLine = null;
         }
 
         private async void AddToolbarItem_Clicked(object sender, EventArgs e)

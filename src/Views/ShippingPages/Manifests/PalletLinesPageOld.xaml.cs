@@ -122,7 +122,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             if (!UserAcceptDialog)
                 return;
 
-            if (vm.PalletHeaderNeedsMoved != null && vm.PalletHeaderNeedsMoved.Any())
+            if (vm.PalletLines != null && vm.PalletLines.Any())
             {
                 if (Shipment_Pallet_Header.HeaderType == HeaderType.Pallet)
                 {
@@ -223,7 +223,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             {
                 vm.IsBusy = true;
 
-                await vm.SearchBinAsync();
+                await vm.LoadPalletLinesAsync();
             }
             catch (Exception ex)
             {
@@ -250,9 +250,9 @@ namespace DorraTra.Views.ShippingPages.Manifests
             await RefreshData();
         }
 
-        private async void Vm_ItemSelected(Shipment_Pallet_Line view)
+        private async void Vm_ItemSelected(Shipment_Pallet_Line line)
         {
-            vm.SelectedQtyPart = null;
+            vm.SelectedPalletLine = null;
         }
 
         private async void searchEntry_Completed(object sender, EventArgs e)

@@ -97,13 +97,13 @@ namespace DorraTra.Views.ShippingPages.Manifests
         {
            await Helper.VibrateButtonClick(contentView);
 
-            if (vm.PalletHeaderNeedsMoved is null || !vm.PalletHeaderNeedsMoved.Any())
+            if (vm.Pallets is null || !vm.Pallets.Any())
             {
                 await DisplayAlert(lrm.GetValue("CannotCompleteManifest"), lrm.GetValue("MustHavePallet"), lrm.GetValue("Ok"));
                 return;
             }
 
-            if (vm.PalletHeaderNeedsMoved.Where(p => p.PalletStatus != Models.Data.API.TRO.Tables.PalletStatus.Closed).Any())
+            if (vm.Pallets.Where(p => p.PalletStatus != Models.Data.API.TRO.Tables.PalletStatus.Closed).Any())
             {
                 await DisplayAlert(lrm.GetValue("CannotCompleteManifest"), lrm.GetValue("PalletsMustBeClosed"), lrm.GetValue("Ok"));
                 return;
@@ -147,7 +147,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
         {
            await Helper.VibrateButtonClick(contentView);
 
-            if (vm.PalletHeaderNeedsMoved is not null && vm.PalletHeaderNeedsMoved.Any())
+            if (vm.Pallets is not null && vm.Pallets.Any())
             {
                 await DisplayAlert(lrm.GetValue("CannotDeleteManifest"), lrm.GetValue("ManifestMustBeEmpty"), lrm.GetValue("Ok"));
                 return;
@@ -217,7 +217,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             try
             {
                 vm.IsBusy = true;
-                await vm.SearchBinAsync();            
+                await vm.LoadPalletsAsync();            
             }
             catch (Exception)
             {
@@ -303,10 +303,10 @@ namespace DorraTra.Views.ShippingPages.Manifests
             await RefreshData();
         }
 
-        private async void Vm_ItemSelected(Models.Data.API.TRO.Tables.Shipment_Pallet_Header view)
+        private async void Vm_ItemSelected(Models.Data.API.TRO.Tables.Shipment_Pallet_Header pallet)
         {
-            vm.SelectedQtyPart = null;
-            var newPage = new PalletLinesPage( view, vm.Shipment_Manifest_Header, null);
+            vm.SelectedPallet = null;
+            var newPage = new PalletLinesPage( pallet, vm.Shipment_Manifest_Header, null);
             firstShow = true;
             await Navigation.PushAsync(newPage);
         }

@@ -67,8 +67,8 @@ namespace DorraTra.Views.ShippingPages.Manifests
             Grid.SetRow(palletHeadersList, 1);
             Grid.SetRowSpan(palletHeadersList, 4);
             Grid.SetColumn(palletHeadersList, 1);
-            palletHeadersList.SetBinding(ListView.ItemsSourceProperty, "PalletHeaderNeedsMoved");
-            palletHeadersList.SetBinding(ListView.SelectedItemProperty, "SelectedQtyPart", BindingMode.TwoWay);
+            palletHeadersList.SetBinding(ListView.ItemsSourceProperty, "Manifests");
+            palletHeadersList.SetBinding(ListView.SelectedItemProperty, "SelectedManifest", BindingMode.TwoWay);
             grid.Children.Add(palletHeadersList);
 
             var noAllocationMessage = new Label

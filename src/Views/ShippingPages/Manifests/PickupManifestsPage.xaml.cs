@@ -36,7 +36,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
 
         public void SetManifests(List<Models.Data.API.TRO.Tables.Shipment_Manifest_Header> headers)
         {
-            vm.PalletHeaderNeedsMoved = headers;
+            vm.Manifests = headers;
         }
 
         public void SelectManifest(Models.Data.API.TRO.Tables.Shipment_Manifest_Header header)
@@ -115,7 +115,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             {
                 vm.IsBusy = true;
 
-                await vm.SearchBinAsync(company);
+                await vm.LoadManifestsAsync(company);
             }
             catch (Exception)
             {
@@ -133,11 +133,11 @@ namespace DorraTra.Views.ShippingPages.Manifests
             await RefreshData(loginResponse.Company);
         }
 
-        private async void Vm_ItemSelected(Models.Data.API.TRO.Tables.Shipment_Manifest_Header view)
+        private async void Vm_ItemSelected(Models.Data.API.TRO.Tables.Shipment_Manifest_Header manifest)
         {
-            vm.SelectedQtyPart = null;
+            vm.SelectedManifest = null;
 
-            var newPage = new PalletsPage(view, null);
+            var newPage = new PalletsPage(manifest, null);
             firstShow = true;
             await Navigation.PushAsync(newPage);
         }

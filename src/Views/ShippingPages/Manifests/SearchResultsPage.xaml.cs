@@ -373,7 +373,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
 
         private async void Vm_ItemSelected(SearchQueryResult view)
         {
-            vm.SelectedQtyPart = null;
+            vm.SelectedSearchQueryResult = null;
 
             if (!vm.SelectedLots.Any(l => l.ItemNo == view.ItemNo && l.ProdOrderNumber == view.ProdOrderNumber))
             {

@@ -275,7 +275,7 @@ namespace DorraTra.Views.WarehousePages.Lots
 
         private async void Vm_ItemSelected(View_Pallet_Header_NeedsMoved view)
         {
-            vm.SelectedQtyPart = null;
+            vm.SelectedPalletHeader = null;
 
             if (!vm.SelectedLots.Any(l => l.DocumentNo == view.DocumentNo))
             {
