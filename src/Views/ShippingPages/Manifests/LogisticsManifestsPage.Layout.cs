@@ -12,16 +12,16 @@ namespace DorraTra.Views.ShippingPages.Manifests
 {
     public partial class LogisticsManifestsPage : ContentPage
     {
-        private LogisticsManifestsPage OpenManifests;
+        private LogisticsManifestsPage LogisticsManifests;
 
         private void InitializeComponent()
         {
             var nameScope = NameScope.GetNameScope(this) ?? new NameScope();
             NameScope.SetNameScope(this, nameScope);
-            nameScope.RegisterName("OpenManifests", this);
+            nameScope.RegisterName("LogisticsManifests", this);
             if (StyleId == null)
-                StyleId = "OpenManifests";
-            OpenManifests = this;
+                StyleId = "LogisticsManifests";
+            LogisticsManifests = this;
 
             BackgroundColor = Color.Black;
             SetBinding(TitleProperty, Translate("Logistics"));
@@ -48,10 +48,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             manifestsList.SetBinding(ListView.SelectedItemProperty, "SelectedManifest", BindingMode.TwoWay);
             manifestsList.HasUnevenRows = true;
 
-            var templateLoader = new ManifestTemplate { root = this };
-            var manifestTemplate = LoadDataTemplate();
-            templateLoader.parentValues = new object[] { manifestTemplate, manifestsList, grid, this };
-            manifestsList.ItemTemplate = manifestTemplate;
+            manifestsList.ItemTemplate = LoadDataTemplate();
             grid.Children.Add(manifestsList);
 
             var noItemsLabel = new Label();
@@ -90,13 +87,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
 
         private static BindingBase Translate(string key)
         {
-            return ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = key }).ProvideValue(null);
-        }
-
-        private sealed partial class ManifestTemplate
-        {
-            internal object[] parentValues;
-            internal LogisticsManifestsPage root;
+            return new TranslateExtension { Text = key }.ProvideValue(null);
         }
     }
 }

@@ -81,7 +81,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
                                     Margin = new Thickness(0,0,0,0),
                                     TextColor = Color.White,
                                     FontSize = large,
-                                    FontAttributes = Xamarin.Forms.FontAttributes.Bold
+                                    FontAttributes = FontAttributes.Bold
                                 }, Label.TextProperty, new Binding("DocumentNo")),
                                 0, 0
                             },
@@ -91,7 +91,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
                                     Margin = new Thickness(5,0,0,0),
                                     TextColor = Color.Red,
                                     FontSize = medium,
-                                    FontAttributes = Xamarin.Forms.FontAttributes.Bold
+                                    FontAttributes = FontAttributes.Bold
                                 }, Label.TextProperty, new Binding("CustomerName")),
                                 0, 1
                             },
@@ -116,7 +116,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
                                         {
                                             TextColor = Color.White,
                                             FontSize = small,
-                                            FontAttributes = Xamarin.Forms.FontAttributes.Bold
+                                            FontAttributes = FontAttributes.Bold
                                         }, Label.TextProperty, Translate("ShipToCode")),
                                         new Label
                                         {
@@ -159,8 +159,8 @@ namespace DorraTra.Views.ShippingPages.Manifests
                                             {
                                                 TextColor = Color.White,
                                                 FontSize = small,
-                                                FontAttributes = Xamarin.Forms.FontAttributes.Bold,
-                                                LineBreakMode = Xamarin.Forms.LineBreakMode.NoWrap
+                                                FontAttributes = FontAttributes.Bold,
+                                                LineBreakMode = LineBreakMode.NoWrap
                                             }, Label.TextProperty, Translate("Address")),
                                             0, 0
                                         },
@@ -211,8 +211,8 @@ namespace DorraTra.Views.ShippingPages.Manifests
                                             {
                                                 TextColor = Color.White,
                                                 FontSize = small,
-                                                FontAttributes = Xamarin.Forms.FontAttributes.Bold,
-                                                LineBreakMode = Xamarin.Forms.LineBreakMode.NoWrap
+                                                FontAttributes = FontAttributes.Bold,
+                                                LineBreakMode = LineBreakMode.NoWrap
                                             }, Label.TextProperty, Translate("Note")),
                                             VisualElement.IsVisibleProperty, new Binding("ManifestNote", converter: Converter("StringToIsVisibleConverter"))),
                                             0, 0
@@ -250,7 +250,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
                                         {
                                             TextColor = Color.White,
                                             FontSize = small,
-                                            FontAttributes = Xamarin.Forms.FontAttributes.Bold
+                                            FontAttributes = FontAttributes.Bold
                                         }, Label.TextProperty, Translate("DateCreated")),
                                         new Label
                                         {
@@ -278,7 +278,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
                                         {
                                             TextColor = Color.White,
                                             FontSize = small,
-                                            FontAttributes = Xamarin.Forms.FontAttributes.Bold
+                                            FontAttributes = FontAttributes.Bold
                                         }, Label.TextProperty, Translate("Username")),
                                         new Label
                                         {
@@ -290,7 +290,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
                                         {
                                             TextColor = Color.White,
                                             FontSize = small,
-                                            TextTransform = Xamarin.Forms.TextTransform.Uppercase
+                                            TextTransform = TextTransform.Uppercase
                                         }, Label.TextProperty, new Binding("CreatedUsername"))
                                     }
                                 },
@@ -307,7 +307,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
                                         {
                                             TextColor = Color.White,
                                             FontSize = small,
-                                            FontAttributes = Xamarin.Forms.FontAttributes.Bold
+                                            FontAttributes = FontAttributes.Bold
                                         }, Label.TextProperty, Translate("SentToLogistics")),
                                         new Label
                                         {
@@ -333,7 +333,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
                                     BackgroundColor = Color.Transparent,
                                     HorizontalOptions = LayoutOptions.End,
                                     FontFamily = "Font Awesome 5 Free-Solid-900.otf#Font Awesome 5 Free Solid"
-                                }, Button.CommandProperty, new Binding("BindingContext.EditManifestCommand", source: OpenManifests)),
+                                }, Button.CommandProperty, new Binding("BindingContext.EditManifestCommand", source: LogisticsManifests)),
                                 Button.CommandParameterProperty, new Binding(".")),
                                 0, 0
                             }

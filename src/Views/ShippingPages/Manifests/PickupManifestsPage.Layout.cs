@@ -17,7 +17,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             NameScope.GetNameScope(this).RegisterName("PickupManifests", this);
             this.PickupManifests.BackgroundColor = Color.Black;
 
-            this.SetBinding(Page.TitleProperty, ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = "Pickup" }).ProvideValue(null));
+            this.SetBinding(Page.TitleProperty, new TranslateExtension { Text = "Pickup" }.ProvideValue(null));
 
             ToolbarItem refreshToolbarItem = new RefreshToolbarItem();
             refreshToolbarItem.Clicked += RefreshToolbarItem_Clicked;
@@ -30,7 +30,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             });
             grid.ColumnDefinitions.Add(new ColumnDefinition
             {
-                Width = new GridLength(1, GridUnitType.Star)
+                Width = GridLength.Star
             });
             grid.ColumnDefinitions.Add(new ColumnDefinition
             {
@@ -47,7 +47,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             });
             grid.RowDefinitions.Add(new RowDefinition
             {
-                Height = new GridLength(1, GridUnitType.Star)
+                Height = GridLength.Star
             });
             grid.RowDefinitions.Add(new RowDefinition
             {
@@ -58,20 +58,20 @@ namespace DorraTra.Views.ShippingPages.Manifests
                 Height = new GridLength(5)
             });
 
-            var palletHeadersList = new ListView
+            var manifestsList = new ListView
             {
                 HasUnevenRows = true,
 
-                ItemTemplate = new DataTemplate(new gj { parentValues = new object[] { this } }.LoadDataTemplate),
+                ItemTemplate = new DataTemplate(new ManifestTemplate { ancestors = new object[] { this } }.LoadDataTemplate),
             };
-            Grid.SetRow(palletHeadersList, 1);
-            Grid.SetRowSpan(palletHeadersList, 4);
-            Grid.SetColumn(palletHeadersList, 1);
-            palletHeadersList.SetBinding(ListView.ItemsSourceProperty, "Manifests");
-            palletHeadersList.SetBinding(ListView.SelectedItemProperty, "SelectedManifest", BindingMode.TwoWay);
-            grid.Children.Add(palletHeadersList);
+            Grid.SetRow(manifestsList, 1);
+            Grid.SetRowSpan(manifestsList, 4);
+            Grid.SetColumn(manifestsList, 1);
+            manifestsList.SetBinding(ListView.ItemsSourceProperty, "Manifests");
+            manifestsList.SetBinding(ListView.SelectedItemProperty, "SelectedManifest", BindingMode.TwoWay);
+            grid.Children.Add(manifestsList);
 
-            var noAllocationMessage = new Label
+            var noItemsLabel = new Label
             {
                 TextColor = Color.White,
                 VerticalOptions = LayoutOptions.Center,
@@ -79,11 +79,11 @@ namespace DorraTra.Views.ShippingPages.Manifests
                 FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label)),
                 HorizontalTextAlignment = TextAlignment.Center
             };
-            Grid.SetColumn(noAllocationMessage, 1);
-            Grid.SetRow(noAllocationMessage, 2);
-            noAllocationMessage.SetBinding(VisualElement.IsVisibleProperty, "NoItems");
-            noAllocationMessage.SetBinding(Label.TextProperty, ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = "NoPickupManifests" }).ProvideValue(null));
-            grid.Children.Add(noAllocationMessage);
+            Grid.SetColumn(noItemsLabel, 1);
+            Grid.SetRow(noItemsLabel, 2);
+            noItemsLabel.SetBinding(VisualElement.IsVisibleProperty, "NoItems");
+            noItemsLabel.SetBinding(Label.TextProperty, new TranslateExtension { Text = "NoPickupManifests" }.ProvideValue(null));
+            grid.Children.Add(noItemsLabel);
 
             var layoutActivityIndicator = new StackLayout
             {

@@ -6,9 +6,9 @@ namespace DorraTra.Views.ShippingPages.Manifests
 {
     public partial class PickupManifestsPage : ContentPage
     {
-        private sealed partial class gj
+        private sealed partial class ManifestTemplate
         {
-            internal object[] parentValues;
+            internal object[] ancestors;
 
             internal object LoadDataTemplate ()
             {
@@ -17,7 +17,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
                 Frame frame = new Frame {
                     HasShadow = true,
                     CornerRadius = 20f,
-                    BackgroundColor = new Color (0d, 0d, 0d, 0.49803921580314636),
+                    BackgroundColor = Color.FromHex ("#7F000000"),
                     Margin = new Thickness (0d, 5d, 0d, 0d)
                 };
 
@@ -183,13 +183,13 @@ namespace DorraTra.Views.ShippingPages.Manifests
 
             private static BindingBase Translate (string textKey)
             {
-                return ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = textKey }).ProvideValue (null);
+                return new TranslateExtension { Text = textKey }.ProvideValue (null);
             }
 
             private object FindResource (string key)
             {
-                if (parentValues != null) {
-                    foreach (object parent in parentValues) {
+                if (ancestors != null) {
+                    foreach (object parent in ancestors) {
                         if (parent is VisualElement element && element.Resources != null && element.Resources.TryGetValue (key, out object value))
                             return value;
                     }
@@ -201,8 +201,8 @@ namespace DorraTra.Views.ShippingPages.Manifests
 
             private object FindReference (string name)
             {
-                if (parentValues != null) {
-                    foreach (object parent in parentValues) {
+                if (ancestors != null) {
+                    foreach (object parent in ancestors) {
                         if (parent is Element element) {
                             object found = element.FindByName (name);
                             if (found != null)
