@@ -118,7 +118,7 @@ namespace DorraTra.Views
             catch (Exception) { }
         }
 
-        private async void Current_OnMessageReceived(Plugin.NFC.ITagInfo tagInfo)
+        private async void Current_OnMessageReceived(ITagInfo tagInfo)
         {
             var serialNumber = tagInfo.SerialNumber;
             if (!string.IsNullOrEmpty(serialNumber))

@@ -21,7 +21,7 @@ namespace DorraTra.Views.CablingContentPages
 
         private async void CablingPickProductionOrderItem_Appearing(object sender, EventArgs e)
         {
-            ((vm)).IsBusy = true;
+            vm.IsBusy = true;
 
             if (await vm.GetNextItemToPickAsync() == false)
             {
@@ -41,7 +41,7 @@ namespace DorraTra.Views.CablingContentPages
                 }
             }
 
-            ((vm)).IsBusy = false;
+            vm.IsBusy = false;
         }
 
         private async void Entry_Completed(object sender, EventArgs e)

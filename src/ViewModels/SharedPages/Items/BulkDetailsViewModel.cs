@@ -9,8 +9,8 @@ namespace DorraTra.ViewModels.SharedPages.Items
 
         #region Private Variables
 
-        private Models.Data.API.Navision.Tables.AlmeviaRomania.BulkCodeDetails bulkCodeDetails;
-        public Models.Data.API.Navision.Tables.AlmeviaRomania.BulkCodeDetails BulkCodeDetails
+        private BulkCodeDetails bulkCodeDetails;
+        public BulkCodeDetails BulkCodeDetails
         {
             get => bulkCodeDetails;
             set => SetProperty(ref bulkCodeDetails, value);
@@ -18,7 +18,7 @@ namespace DorraTra.ViewModels.SharedPages.Items
         #endregion
 
         #region Constructors
-        public BulkDetailsViewModel(Models.Data.API.Navision.Tables.AlmeviaRomania.BulkCodeDetails _bulkCodeDetails)
+        public BulkDetailsViewModel(BulkCodeDetails _bulkCodeDetails)
         {
             this.BulkCodeDetails = _bulkCodeDetails;
         }

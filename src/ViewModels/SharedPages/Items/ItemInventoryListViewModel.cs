@@ -12,15 +12,15 @@ namespace DorraTra.ViewModels.SharedPages.Items
     {
         #region Data Bindings
 
-        private Models.Data.API.Navision.Tables.AlmeviaRomania.Item item;
-        public Models.Data.API.Navision.Tables.AlmeviaRomania.Item Item
+        private Item item;
+        public Item Item
         {
             get => item;
             set => SetProperty(ref item, value);
         }
 
-        private Models.Data.API.Navision.AlmeviaRomania.Items.Inventory.Inventory inventory;
-        public Models.Data.API.Navision.AlmeviaRomania.Items.Inventory.Inventory Inventory
+        private Inventory inventory;
+        public Inventory Inventory
         {
             get
             {
@@ -54,13 +54,13 @@ namespace DorraTra.ViewModels.SharedPages.Items
         #endregion
 
         #region Constructors
-        public ItemInventoryListViewModel(Models.Data.API.Navision.Tables.AlmeviaRomania.Item _item)
+        public ItemInventoryListViewModel(Item _item)
         {
             Item = _item;
         }
         public ItemInventoryListViewModel(string itemNo)
         {
-            Item = new Models.Data.API.Navision.Tables.AlmeviaRomania.Item { No_ = itemNo };
+            Item = new Item { No_ = itemNo };
         }
         #endregion
 
@@ -74,7 +74,7 @@ namespace DorraTra.ViewModels.SharedPages.Items
                 Inventory = null;
                 NoInventory = false;
 
-                Inventory = await new Models.Data.API.Navision.AlmeviaRomania.Items.Inventory.Request(Item.No_).GetResponseAsync();
+                Inventory = await new Request(Item.No_).GetResponseAsync();
             }
             catch (Exception)
             {

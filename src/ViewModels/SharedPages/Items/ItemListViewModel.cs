@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-using Byte = System.Byte;
 using Xamarin.Forms;
 using DorraTra.Models.Data.API.Navision.Tables.AlmeviaRomania;
 using DorraTra.Models.Data.API.Navision.Endpoints.AlmeviaRomania.Items.WhereUsed;
-using static DorraTra.ViewModels.SharedPages.Items.ItemListViewModel;
 using Xamarin.CommunityToolkit.Helpers;
 using DorraTra.Models.Data.API.Image.Post;
 using Plugin.Media.Abstractions;

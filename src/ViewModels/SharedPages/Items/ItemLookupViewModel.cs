@@ -8,7 +8,6 @@ using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Essentials;
 using Plugin.Media.Abstractions;
 using DorraTra.Models.Authenticate;
-using static DorraTra.ViewModels.SharedPages.Items.ItemLookupViewModel;
 using DorraTra.Models.Data.API.Navision.AlmeviaRomania.Items.Search;
 using DorraTra.Models.Data.API.Navision.Tables.AlmeviaRomania;
 using System.Net;
@@ -267,7 +266,6 @@ namespace DorraTra.ViewModels.SharedPages.Items
 
                 if (Items != null)
                 {
-                    var tags = Items.Select(i => i.No_).ToList();
                     if (Items.Count == 0)
                     {
                         NoResults?.Invoke();

@@ -165,7 +165,7 @@ namespace DorraTra.ViewModels.ShippingPages.Manifests
 
         #endregion
 
-        public readonly Models.Data.API.TRO.Tables.Shipment_Manifest_Header Shipment_Manifest_Header;
+        public readonly Shipment_Manifest_Header Shipment_Manifest_Header;
 
         public SearchResultsViewModel(SearchQueryResponse _searchQueryResponse)
         {

@@ -10,7 +10,6 @@ using DorraTra.Models.Data.API.WELVAVEX.Endpoints.ProdOrderPalletHeader;
 using DorraTra.Models.Data.API.WELVAVEX.StoredProcedures;
 using DorraTra.Models.Data.API.WELVAVEX.Views;
 using Xamarin.Forms;
-using LocationBin = DorraTra.Models.Data.API.WELVAVEX.Endpoints.OtherLots.GetNeedMoved.LocationBin;
 
 namespace DorraTra.ViewModels.WarehousePages.Lots
 {
@@ -231,8 +230,7 @@ namespace DorraTra.ViewModels.WarehousePages.Lots
         {
             PalletHeaderNeedsMoved = null;
             NoItems = false;
-            var lotHeader = await LotLine.GetLotLinesAsync(view.DocumentNo, view.LotType);
-            return lotHeader;
+            return await LotLine.GetLotLinesAsync(view.DocumentNo, view.LotType);
         }
     }
 }

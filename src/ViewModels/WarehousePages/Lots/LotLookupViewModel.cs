@@ -14,7 +14,7 @@ namespace DorraTra.ViewModels.WarehousePages.Lots
 {
     public class LotLookupViewModel : BaseViewModel
     {
-        private readonly Xamarin.CommunityToolkit.Helpers.LocalizationResourceManager lrm = Xamarin.CommunityToolkit.Helpers.LocalizationResourceManager.Current;
+        private readonly LocalizationResourceManager lrm = LocalizationResourceManager.Current;
 
         public LotLookupViewModel()
         {
@@ -151,7 +151,7 @@ namespace DorraTra.ViewModels.WarehousePages.Lots
             try
             {
                 Lots = await request.GetResponseAsync();
-                if (request.StatusCode != System.Net.HttpStatusCode.OK)
+                if (request.StatusCode != HttpStatusCode.OK)
                 {
                     IsBusy = false;
                     OnPropertyChanged(nameof(BusyLoading));

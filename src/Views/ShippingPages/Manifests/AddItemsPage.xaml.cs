@@ -17,9 +17,9 @@ namespace DorraTra.Views.ShippingPages.Manifests;
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class AddItemsPage : ContentPage
 {
-    private readonly DorraTra.ViewModels.ShippingPages.Manifests.AddItemsViewModel vm;
-    private readonly Models.Data.API.TRO.Tables.Shipment_Pallet_Header Shipment_Pallet_Header;
-    private readonly Models.Data.API.TRO.Tables.Shipment_Manifest_Header Shipment_Manifest_Header;
+    private readonly AddItemsViewModel vm;
+    private readonly Shipment_Pallet_Header Shipment_Pallet_Header;
+    private readonly Shipment_Manifest_Header Shipment_Manifest_Header;
 
     private readonly LocalizationResourceManager lrm = LocalizationResourceManager.Current;
 
@@ -29,7 +29,7 @@ public partial class AddItemsPage : ContentPage
 
     private readonly string LocationCode = "";
 
-    public AddItemsPage(Models.Data.API.TRO.Tables.Shipment_Manifest_Header shipment_Manifest_Header, Models.Data.API.TRO.Tables.Shipment_Pallet_Header shipment_Pallet_Header)
+    public AddItemsPage(Shipment_Manifest_Header shipment_Manifest_Header, Shipment_Pallet_Header shipment_Pallet_Header)
     {
         InitializeComponent();
         BackgroundImageSource = "Abstract_black_background_1920x1080.jpg";

@@ -125,7 +125,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             try
             {
                 var lr = Application.Current.Properties["loginResponse"] as Response;
-                var newManifestResponse = await new Models.Data.API.TRO.Endpoints.ShipmentManifestHeader.Create.Request(new Shipment_Manifest_Header(lr.Username, vm.ManifestId, vm.SelectedCustomer.No_, vm.SelectedCustomer.Name, vm.ManifestNote ?? "") { Company = lr.Company }).GetResponseAsync();
+                var newManifestResponse = await new Create.Request(new Shipment_Manifest_Header(lr.Username, vm.ManifestId, vm.SelectedCustomer.No_, vm.SelectedCustomer.Name, vm.ManifestNote ?? "") { Company = lr.Company }).GetResponseAsync();
 
                 PalletsPage palletsPage = new(newManifestResponse, this);
                 await Navigation.PushAsync(palletsPage);

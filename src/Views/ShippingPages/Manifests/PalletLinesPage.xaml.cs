@@ -21,15 +21,15 @@ namespace DorraTra.Views.ShippingPages.Manifests
         private bool firstShow = true;
         private readonly ContentPage PageToClose;
         private readonly LocalizationResourceManager lrm = LocalizationResourceManager.Current;
-        private readonly Models.Data.API.TRO.Tables.Shipment_Pallet_Header Shipment_Pallet_Header;
-        private readonly Models.Data.API.TRO.Tables.Shipment_Manifest_Header Shipment_Manifest_Header;
+        private readonly Shipment_Pallet_Header Shipment_Pallet_Header;
+        private readonly Shipment_Manifest_Header Shipment_Manifest_Header;
         private readonly Response LoginResponse = (Response)Application.Current.Properties["loginResponse"];
         private readonly CompletePalletPage CompletePalletPage;
         readonly TimeSpan snackbarTimespan = TimeSpan.FromMilliseconds(2000);
 
         public PalletLinesPage(
-            Models.Data.API.TRO.Tables.Shipment_Pallet_Header shipment_Pallet_Header,
-            Models.Data.API.TRO.Tables.Shipment_Manifest_Header shipment_Manifest_Header,
+            Shipment_Pallet_Header shipment_Pallet_Header,
+            Shipment_Manifest_Header shipment_Manifest_Header,
             ContentPage pageToClose = null)
         {
             InitializeComponent();
@@ -398,7 +398,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             await RefreshData();
         }
 
-        private async void Vm_DeleteLine(Models.Data.API.TRO.Tables.Shipment_Pallet_Line h)
+        private async void Vm_DeleteLine(Shipment_Pallet_Line h)
         {
             var x = await DisplayAlert(lrm.GetValue("Remove") + "?", lrm.GetValue("DeletePalletLineConfirm"), lrm.GetValue("Yes"), lrm.GetValue("No"));
             if (x)
@@ -449,7 +449,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             await RefreshData();
         }
 
-        private async void Vm_ItemSelected(Models.Data.API.TRO.Tables.Shipment_Pallet_Line line)
+        private async void Vm_ItemSelected(Shipment_Pallet_Line line)
         {
             vm.SelectedPalletLine = null;
         }

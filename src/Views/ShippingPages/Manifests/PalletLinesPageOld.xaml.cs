@@ -51,7 +51,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             CompleteButton.FontFamily = @"Font Awesome 5 Free-Solid-900.otf#Font Awesome 5 Free Solid";
             CompleteButton.FontSize = "18";
             CompleteButton.Value = "\uf46c";
-            (CompleteButton).GestureRecognizers.Add(new TapGestureRecognizer()
+            CompleteButton.GestureRecognizers.Add(new TapGestureRecognizer()
             {
                 Command = new Command(async () => await CompletePalletAsync(CompleteButton))
             });
@@ -60,7 +60,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             DeleteButton.FontFamily = @"Font Awesome 5 Free-Solid-900.otf#Font Awesome 5 Free Solid";
             DeleteButton.FontSize = "18";
             DeleteButton.Value = "\uf2ed";
-            (DeleteButton).GestureRecognizers.Add(new TapGestureRecognizer()
+            DeleteButton.GestureRecognizers.Add(new TapGestureRecognizer()
             {
                 Command = new Command(async () => await DeletePalletAsync(DeleteButton))
             });

@@ -34,12 +34,12 @@ namespace DorraTra.Views.ShippingPages.Manifests
 
         }
 
-        public void SetManifests(List<Models.Data.API.TRO.Tables.Shipment_Manifest_Header> headers)
+        public void SetManifests(List<Shipment_Manifest_Header> headers)
         {
             vm.Manifests = headers;
         }
 
-        public void SelectManifest(Models.Data.API.TRO.Tables.Shipment_Manifest_Header header)
+        public void SelectManifest(Shipment_Manifest_Header header)
         {
             Vm_ItemSelected(header);
         }
@@ -62,7 +62,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             await RefreshData(loginResponse.Company);
         }
 
-        private async void Vm_PickupItem(Models.Data.API.TRO.Tables.Shipment_Manifest_Header h)
+        private async void Vm_PickupItem(Shipment_Manifest_Header h)
         {
             var dialog = await DisplayAlert(lrm.GetValue("PickupQuestion"), lrm.GetValue("PickupConfirm"), lrm.GetValue("Yes"), lrm.GetValue("No"));
             if (dialog)
@@ -133,7 +133,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             await RefreshData(loginResponse.Company);
         }
 
-        private async void Vm_ItemSelected(Models.Data.API.TRO.Tables.Shipment_Manifest_Header manifest)
+        private async void Vm_ItemSelected(Shipment_Manifest_Header manifest)
         {
             vm.SelectedManifest = null;
 

@@ -197,7 +197,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
                 {
                     CornerRadius = 10,
                     Duration = snackbarTimespan,
-                    MessageOptions = new Xamarin.CommunityToolkit.UI.Views.Options.MessageOptions
+                    MessageOptions = new MessageOptions
                     {
                         Message = lrm.GetValue("CouldNotSelectAllWithoutSalesOrder")
                     }

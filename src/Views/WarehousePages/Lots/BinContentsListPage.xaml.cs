@@ -256,7 +256,7 @@ namespace DorraTra.Views.WarehousePages.Lots
                     {
                         CornerRadius = 10,
                         Duration = snackbarTimespan,
-                        BackgroundColor = Color.FromHex("#8B0000"),
+                        BackgroundColor = Color.DarkRed,
                         MessageOptions = new MessageOptions { Message = "Lot Already Selected!" },
                         Actions = actions
                     };
@@ -321,7 +321,7 @@ namespace DorraTra.Views.WarehousePages.Lots
                 {
                     CornerRadius = 10,
                     Duration = snackbarTimespan,
-                    BackgroundColor = Color.FromHex("#8B0000"),
+                    BackgroundColor = Color.DarkRed,
                     MessageOptions = new MessageOptions { Message = "Lot Already Selected!" },
                     Actions = actions
                 };
@@ -392,7 +392,7 @@ namespace DorraTra.Views.WarehousePages.Lots
                             {
                                 CornerRadius = 10,
                                 Duration = snackbarTimespan,
-                                BackgroundColor = Color.FromHex("#8B0000"),
+                                BackgroundColor = Color.DarkRed,
                                 MessageOptions = new MessageOptions { Message = "Lot Already Selected!" },
                                 Actions = actions
                             };

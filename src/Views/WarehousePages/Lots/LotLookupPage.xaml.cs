@@ -63,7 +63,7 @@ namespace DorraTra.Views.WarehousePages.Lots
         {
             LotListViewModel lvm = new LotListViewModel(Lots);
             lvm.ItemSelected += LotList_ItemSelected;
-            await Navigation.PushAsync(new WarehousePages.Lots.LotListPage(lvm, ""));
+            await Navigation.PushAsync(new LotListPage(lvm, ""));
         }
 
         private async void LotList_ItemSelected(Models.Data.API.WELVAVEX.StoredProcedures.LotHeader Lot)
