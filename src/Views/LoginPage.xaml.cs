@@ -266,9 +266,9 @@ namespace DorraTra.Views
 
                 if (username.Contains(";"))
                 {
-                    var splited = username.Split(';');
-                    username = splited[0];
-                    password = splited[1];
+                    var credentials = username.Split(';');
+                    username = credentials[0];
+                    password = credentials[1];
                 }
 
                 //---------- DorraTraVersionCode start
@@ -303,7 +303,7 @@ namespace DorraTra.Views
                 //---------- DorraTraVersionCode end
 
                 var request = new Request(username, password);
-                var responseConatiner = await request.GetResponseAsync();
+                var responseContainer = await request.GetResponseAsync();
 
                 if (request.StatusCode == HttpStatusCode.InternalServerError)
                 {
@@ -336,7 +336,7 @@ namespace DorraTra.Views
                     return false;
                 }
 
-                var response = responseConatiner.Data[0];
+                var response = responseContainer.Data[0];
                 if (request.StatusCode == HttpStatusCode.OK)
                 {
                     if (response != null && response.LoggedIn && response.SecurityGroups.Where(s => s.Name.ToLower() == "scanner_login_allow" || s.Name.ToLower() == "scanner_admin_allow").Count() > 0)
@@ -355,12 +355,12 @@ namespace DorraTra.Views
                                 lrm.CurrentCulture = new CultureInfo("RO");
                                 break;
                             default:
-                                var l = await DisplayActionSheet(lrm.GetValue("ChooseLanguageBilingual"), lrm.GetValue("CancelBilingual"), null, new string[] { lrm.GetValue("English"), lrm.GetValue("Romanian") });
+                                var language = await DisplayActionSheet(lrm.GetValue("ChooseLanguageBilingual"), lrm.GetValue("CancelBilingual"), null, new string[] { lrm.GetValue("English"), lrm.GetValue("Romanian") });
                                 
-                                if ((l == "EN" || l == "RO"))
+                                if ((language == "EN" || language == "RO"))
                                 {
-                                    lrm.CurrentCulture = new CultureInfo(l);
-                                    await new SetLanguageRequest(response.Username, l).GetResponseAsync(0);
+                                    lrm.CurrentCulture = new CultureInfo(language);
+                                    await new SetLanguageRequest(response.Username, language).GetResponseAsync(0);
                                     Application.Current.MainPage = new MainPage { BackgroundColor = Color.Black };
                                 }
 
@@ -457,7 +457,7 @@ namespace DorraTra.Views
                 //---------- DorraTraVersionCode end
 
                 var request = new NfcRequest(serialNumber);
-                var responseConatiner = await request.GetResponseAsync();
+                var responseContainer = await request.GetResponseAsync();
 
                 if (request.StatusCode == HttpStatusCode.InternalServerError)
                 {
@@ -489,7 +489,7 @@ namespace DorraTra.Views
                     return false;
                 }
 
-                var response = responseConatiner.Data[0];
+                var response = responseContainer.Data[0];
                 if (request.StatusCode == HttpStatusCode.OK)
                 {
                     if (response != null && response.LoggedIn && response.SecurityGroups.Where(s => s.Name.ToLower() == "scanner_login_allow" || s.Name.ToLower() == "scanner_admin_allow").Count() > 0)
@@ -508,11 +508,11 @@ namespace DorraTra.Views
                                 lrm.CurrentCulture = new CultureInfo("RO");
                                 break;
                             default:
-                                var l = await DisplayActionSheet(lrm.GetValue("ChooseLanguageBilingual"), lrm.GetValue("CancelBilingual"), null, new string[] { lrm.GetValue("English"), lrm.GetValue("Romanian") });
-                                if ((l == "EN" || l == "RO"))
+                                var language = await DisplayActionSheet(lrm.GetValue("ChooseLanguageBilingual"), lrm.GetValue("CancelBilingual"), null, new string[] { lrm.GetValue("English"), lrm.GetValue("Romanian") });
+                                if ((language == "EN" || language == "RO"))
                                 {
-                                    lrm.CurrentCulture = new CultureInfo(l);
-                                    await new SetLanguageRequest(response.Username, l).GetResponseAsync(0);
+                                    lrm.CurrentCulture = new CultureInfo(language);
+                                    await new SetLanguageRequest(response.Username, language).GetResponseAsync(0);
                                     Application.Current.MainPage = new MainPage { BackgroundColor = Color.Black };
                                 }
                                 break;

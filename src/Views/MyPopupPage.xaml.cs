@@ -114,9 +114,9 @@ namespace DorraTra.Views
                 return;
             }
 
-            var loginSucceded = await LoginNfcAsync(serialNumber);
+            var loginSuccessful = await LoginNfcAsync(serialNumber);
             //dialog box dismiss
-            if (loginSucceded == true)
+            if (loginSuccessful == true)
             {
                 await Navigation.PopPopupAsync(true);
             }
@@ -193,9 +193,9 @@ namespace DorraTra.Views
 
         async void txtPassword_Completed(object sender, EventArgs e)
         {
-            var loginSucceded = await LoginAsync();
+            var loginSuccessful = await LoginAsync();
             //dialog box dismiss
-            if (loginSucceded == true)
+            if (loginSuccessful == true)
             {
                 await Navigation.PopPopupAsync(true);
             }
@@ -212,9 +212,9 @@ namespace DorraTra.Views
                 {
                     return;
                 }
-                var loginSucceded = await LoginAsync(credentials);
+                var loginSuccessful = await LoginAsync(credentials);
                 //dialog box dismiss
-                if (loginSucceded == true)
+                if (loginSuccessful == true)
                 {
                     await Navigation.PopPopupAsync(true);
                 }
@@ -228,9 +228,9 @@ namespace DorraTra.Views
         private async void btnLogin_Clicked(object sender, EventArgs e)
         {
             await Helper.VibrateButtonClick(sender);
-            var loginSucceded = await LoginAsync();
+            var loginSuccessful = await LoginAsync();
             //dialog box dismiss
-            if (loginSucceded == true)
+            if (loginSuccessful == true)
             {
                 await Navigation.PopPopupAsync(true);
             }

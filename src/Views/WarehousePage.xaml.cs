@@ -85,11 +85,11 @@ namespace DorraTra.Views
         protected override void OnSizeAllocated(double width, double height)
         {
             base.OnSizeAllocated(width, height);
-            var x = mainGrid.ColumnDefinitions.Count;
-            var y = mainGrid.RowDefinitions.Count;
-            if (x > 0 && y > 0)
+            var columns = mainGrid.ColumnDefinitions.Count;
+            var rows = mainGrid.RowDefinitions.Count;
+            if (columns > 0 && rows > 0)
             {
-                mainGrid.HeightRequest = (ItemLookup.Width + mainGrid.RowSpacing) * y - mainGrid.RowSpacing;
+                mainGrid.HeightRequest = (ItemLookup.Width + mainGrid.RowSpacing) * rows - mainGrid.RowSpacing;
             }
         }
     }

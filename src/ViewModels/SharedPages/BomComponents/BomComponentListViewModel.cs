@@ -76,9 +76,9 @@ namespace DorraTra.ViewModels.SharedPages.BomComponents
         #endregion
 
         #region Constructors
-        public BomComponentListViewModel(List<Production_BOM_Line> _items)
+        public BomComponentListViewModel(List<Production_BOM_Line> _components)
         {
-            this.Components = _items;
+            this.Components = _components;
         }
         public BomComponentListViewModel(string _productionBomNo)
         {

@@ -142,15 +142,15 @@ namespace DorraTra.ViewModels.SharedPages.Items
         {
             CanDeleteImage = false;
             
-            var item = this.Item;
-            string imageUrl = null;
-            try { imageUrl = await item.GetItemImageUrlAsync(); } catch (Exception) { }
-            if (item != this.Item)
+            var requestedItem = this.Item;
+            string url = null;
+            try { url = await requestedItem.GetItemImageUrlAsync(); } catch (Exception) { }
+            if (requestedItem != this.Item)
                 return;
-            ImageUrl = imageUrl;
+            ImageUrl = url;
             if (ImageUrl != null && ImageUrl.Length > 0)
             {
-                if (ImageUrl.ToLower().Contains(item.No_.ToLower()))
+                if (ImageUrl.ToLower().Contains(requestedItem.No_.ToLower()))
                 {
                     if ((Application.Current.Properties["loginResponse"] as Response).SecurityGroups.Where(s => s.Name.ToLower() == "scanner_modifyimages_allow" || s.Name.ToLower() == "scanner_admin_allow").Count() > 0)
                     {

@@ -51,7 +51,7 @@ namespace DorraTra.ViewModels.WarehousePages.Lots
         }
 
         public event ItemSelectedHandler ItemSelected;
-        public delegate void ItemSelectedHandler(LotHeader Item);
+        public delegate void ItemSelectedHandler(LotHeader lot);
 
         #endregion
     }

@@ -116,9 +116,9 @@ public partial class AddItemsPage : ContentPage
             message = lrm.GetValue("EnterQuantityToAddToBox");
         }
 
-        RemoveDecimalsConverter len = new RemoveDecimalsConverter();
+        RemoveDecimalsConverter removeDecimalsConverter = new RemoveDecimalsConverter();
 
-        message += Environment.NewLine + lrm.GetValue("MaxOf") + " " + len.Convert(view.QuantityCanAdd, typeof(string), null, lrm.CurrentCulture);
+        message += Environment.NewLine + lrm.GetValue("MaxOf") + " " + removeDecimalsConverter.Convert(view.QuantityCanAdd, typeof(string), null, lrm.CurrentCulture);
         string answer = await DisplayPromptAsync(view.No_ + " - " + view.DocumentNo_, message, lrm.GetValue("Ok"), lrm.GetValue("Cancel"), null, -1, Keyboard.Numeric, "");
 
         decimal quantity = 0;

@@ -102,10 +102,10 @@ namespace DorraTra.Views.ShippingPages.Manifests
 
                     Shipment_Manifest_Header manifestToNavigateTo = openManifestHeaders.Where(h => h.CustomerNo == view.SellToCustomerNo && h.ShipToCode == view.ShipToCode).First();
 
-                    PalletsPage l = new PalletsPage(manifestToNavigateTo, null);
+                    PalletsPage palletsPage = new PalletsPage(manifestToNavigateTo, null);
                     //First launch
                     firstShow = true;
-                    await Navigation.PushAsync(l);
+                    await Navigation.PushAsync(palletsPage);
                     return;
                 }
 
@@ -126,14 +126,14 @@ namespace DorraTra.Views.ShippingPages.Manifests
                 finally { vm.IsBusy = false; }
 
 
-                Shipment_Manifest_Header manifestToNavigateTo2 = new Shipment_Manifest_Header(loginResponse.Username, manifestID, view.SellToCustomerNo, view.SellToCustomerName, "", view.ShipToCode, view.ShipToAddress);
+                Shipment_Manifest_Header newManifest = new Shipment_Manifest_Header(loginResponse.Username, manifestID, view.SellToCustomerNo, view.SellToCustomerName, "", view.ShipToCode, view.ShipToAddress);
 
-                manifestToNavigateTo2.Company = loginResponse.Company;
+                newManifest.Company = loginResponse.Company;
 
                 try
                 {
                     vm.IsBusy = true;
-                    manifestToNavigateTo2 = await new Create.Request(manifestToNavigateTo2).GetResponseAsync();
+                    newManifest = await new Create.Request(newManifest).GetResponseAsync();
                 }
                 catch (Exception)
                 {
@@ -142,10 +142,10 @@ namespace DorraTra.Views.ShippingPages.Manifests
                 }
                 finally { vm.IsBusy = false; }
 
-                PalletsPage p2 = new PalletsPage(manifestToNavigateTo2, null);
+                PalletsPage newPalletsPage = new PalletsPage(newManifest, null);
                 //First launch
                 firstShow = true;
-                await Navigation.PushAsync(p2);
+                await Navigation.PushAsync(newPalletsPage);
             }
             catch (Exception)
             {

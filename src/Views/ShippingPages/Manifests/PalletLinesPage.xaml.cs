@@ -134,9 +134,9 @@ namespace DorraTra.Views.ShippingPages.Manifests
 
             try
             {
-                var getShipment_Pallet_Header = await new Models.Data.API.TRO.Endpoints.ShipmentPalletHeader.Update.Request(Shipment_Pallet_Header).GetResponseAsync();
+                var updatedPallet = await new Models.Data.API.TRO.Endpoints.ShipmentPalletHeader.Update.Request(Shipment_Pallet_Header).GetResponseAsync();
 
-                if (getShipment_Pallet_Header is null)
+                if (updatedPallet is null)
                 {
                     throw new Exception();
                 }
@@ -316,22 +316,22 @@ namespace DorraTra.Views.ShippingPages.Manifests
         private async Task DeletePalletAsync(ContentView contentView)
         {
             await Helper.VibrateButtonClick(contentView);
-            var x = false;
+            var confirmed = false;
 
             if (Shipment_Pallet_Header.HeaderType == HeaderType.Pallet)
             {
-                x = await DisplayAlert(lrm.GetValue("DeleteQuestion"), lrm.GetValue("DeletePalletConfirm"), lrm.GetValue("Yes"), lrm.GetValue("No"));
+                confirmed = await DisplayAlert(lrm.GetValue("DeleteQuestion"), lrm.GetValue("DeletePalletConfirm"), lrm.GetValue("Yes"), lrm.GetValue("No"));
             }
             else if (Shipment_Pallet_Header.HeaderType == HeaderType.Box)
             {
-                x = await DisplayAlert(lrm.GetValue("DeleteQuestion"), lrm.GetValue("DeleteBoxConfirm"), lrm.GetValue("Yes"), lrm.GetValue("No"));
+                confirmed = await DisplayAlert(lrm.GetValue("DeleteQuestion"), lrm.GetValue("DeleteBoxConfirm"), lrm.GetValue("Yes"), lrm.GetValue("No"));
             }
             else
             {
-                x = await DisplayAlert(lrm.GetValue("Confirm"), lrm.GetValue("DeleteQuestion"), lrm.GetValue("Yes"), lrm.GetValue("No"));
+                confirmed = await DisplayAlert(lrm.GetValue("Confirm"), lrm.GetValue("DeleteQuestion"), lrm.GetValue("Yes"), lrm.GetValue("No"));
             }
 
-            if (!x)
+            if (!confirmed)
             {
                 return;
             }
@@ -351,8 +351,8 @@ namespace DorraTra.Views.ShippingPages.Manifests
 
             try
             {
-                var getBin = new Models.Data.API.TRO.Endpoints.ShipmentPalletHeader.Delete.Request(vm.Shipment_Pallet_Header);
-                var response = await getBin.GetResponseAsync();
+                var deleteRequest = new Models.Data.API.TRO.Endpoints.ShipmentPalletHeader.Delete.Request(vm.Shipment_Pallet_Header);
+                var response = await deleteRequest.GetResponseAsync();
                 if (!response)
                 {
                     throw new Exception();
@@ -398,12 +398,12 @@ namespace DorraTra.Views.ShippingPages.Manifests
             await RefreshData();
         }
 
-        private async void Vm_DeleteLine(Shipment_Pallet_Line h)
+        private async void Vm_DeleteLine(Shipment_Pallet_Line line)
         {
-            var x = await DisplayAlert(lrm.GetValue("Remove") + "?", lrm.GetValue("DeletePalletLineConfirm"), lrm.GetValue("Yes"), lrm.GetValue("No"));
-            if (x)
+            var confirmed = await DisplayAlert(lrm.GetValue("Remove") + "?", lrm.GetValue("DeletePalletLineConfirm"), lrm.GetValue("Yes"), lrm.GetValue("No"));
+            if (confirmed)
             {
-                Models.Data.API.TRO.Endpoints.ShipmentPalletLine.Delete.Request shipmentPalletLineDeleteRequest = new Models.Data.API.TRO.Endpoints.ShipmentPalletLine.Delete.Request(h);
+                Models.Data.API.TRO.Endpoints.ShipmentPalletLine.Delete.Request shipmentPalletLineDeleteRequest = new Models.Data.API.TRO.Endpoints.ShipmentPalletLine.Delete.Request(line);
                 var response = false;
                 try
                 {

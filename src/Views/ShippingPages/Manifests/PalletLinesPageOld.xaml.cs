@@ -192,7 +192,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             searchEntry.Focus();
         }
 
-        private async void Vm_DeleteLine(Shipment_Pallet_Line h)
+        private async void Vm_DeleteLine(Shipment_Pallet_Line line)
         {
             bool answer = await DisplayAlert(lrm.GetValue("DeleteQuestion"), lrm.GetValue("DeletePalletLineConfirm"), lrm.GetValue("Yes"), lrm.GetValue("No"));
             if (answer == false)
@@ -204,7 +204,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
                 var request = false;
                 try
                 {
-                    request = await new Models.Data.API.TRO.Endpoints.ShipmentPalletLine.Delete.Request(h).GetResponseAsync();
+                    request = await new Models.Data.API.TRO.Endpoints.ShipmentPalletLine.Delete.Request(line).GetResponseAsync();
                 }
                 catch (Exception) { }
 

@@ -118,9 +118,9 @@ namespace DorraTra.Views.ShippingPages.Manifests
             {
                 vm.IsBusy = true;
                 var createRequest = new Models.Data.API.TRO.Endpoints.ShipmentManifestHeader.CreateInNavAndClose.Request(vm.Shipment_Manifest_Header.DocumentNo,LoginResponse.Username);
-                var updatedShipmentManifestHearer = await createRequest.GetResponseAsync(60000);
+                var success = await createRequest.GetResponseAsync(60000);
 
-                if (!updatedShipmentManifestHearer)
+                if (!success)
                     throw new Exception();
 
                 var options = new ToastOptions
@@ -160,9 +160,9 @@ namespace DorraTra.Views.ShippingPages.Manifests
 
             try
             {
-                var updatedShipmentManifestHearer = await new Models.Data.API.TRO.Endpoints.ShipmentManifestHeader.Delete.Request( vm.Shipment_Manifest_Header).GetResponseAsync();
+                var success = await new Models.Data.API.TRO.Endpoints.ShipmentManifestHeader.Delete.Request( vm.Shipment_Manifest_Header).GetResponseAsync();
 
-                if (!updatedShipmentManifestHearer)
+                if (!success)
                     throw new Exception();
             }
             catch (Exception)

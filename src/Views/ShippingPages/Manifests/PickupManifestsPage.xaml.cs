@@ -64,8 +64,8 @@ namespace DorraTra.Views.ShippingPages.Manifests
 
         private async void Vm_PickupItem(Shipment_Manifest_Header h)
         {
-            var dialog = await DisplayAlert(lrm.GetValue("PickupQuestion"), lrm.GetValue("PickupConfirm"), lrm.GetValue("Yes"), lrm.GetValue("No"));
-            if (dialog)
+            var confirmed = await DisplayAlert(lrm.GetValue("PickupQuestion"), lrm.GetValue("PickupConfirm"), lrm.GetValue("Yes"), lrm.GetValue("No"));
+            if (confirmed)
             {
                 try
                 {
@@ -82,7 +82,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
                     
                     try
                     {
-                        var pickupResult = await new Models.Data.API.TRO.Endpoints.ShipmentManifestHeader.PickedUp.Request(h).GetResponseAsync(0);
+                        await new Models.Data.API.TRO.Endpoints.ShipmentManifestHeader.PickedUp.Request(h).GetResponseAsync(0);
                     }
                     catch (Exception)
                     {

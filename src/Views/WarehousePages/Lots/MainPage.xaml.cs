@@ -9,7 +9,7 @@ namespace DorraTra.Views.WarehousePages.Lots
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainPage : TabbedPage
     {
-        private readonly BinContentsListPage BinContentsListPage;
+        private readonly BinContentsListPage ProductionLotsNeedMovedListPage;
         private readonly BinContentsListPage PackingLotsNeedMovedListPage;
         private readonly BinContentsListPage OtherLotsNeedMovedListPage;
 
@@ -17,11 +17,11 @@ namespace DorraTra.Views.WarehousePages.Lots
         {
             InitializeComponent();
 
-            BinContentsListPage = new BinContentsListPage(MoveLotType.Production);
+            ProductionLotsNeedMovedListPage = new BinContentsListPage(MoveLotType.Production);
             PackingLotsNeedMovedListPage = new BinContentsListPage(MoveLotType.Packing);
             OtherLotsNeedMovedListPage = new BinContentsListPage(MoveLotType.Other);
 
-            Children.Add(BinContentsListPage);
+            Children.Add(ProductionLotsNeedMovedListPage);
             Children.Add(PackingLotsNeedMovedListPage);
             Children.Add(OtherLotsNeedMovedListPage);
 
