@@ -8,23 +8,23 @@ internal static class AuthEndpoints
     public static void Map()
     {
         var r = ApiServer.Routes;
-        r["Authenticate"] = (db, b) => Login(db, b.S("Username"), b.S("Password"));
-        r["Authenticate/Nfc"] = (db, b) => NfcLogin(db, b.S("SerialNumber"));
-        r["Data/API/TRO/Endpoints/DorraTraVersionCode/GetVersionCode"] = (db, b) => J.Json(db.Setting("VersionCode"));
+        r["Authenticate"] = (db, b) => Login(db, b.Text("Username"), b.Text("Password"));
+        r["Authenticate/Nfc"] = (db, b) => NfcLogin(db, b.Text("SerialNumber"));
+        r["Data/API/TRO/Endpoints/DorraTraVersionCode/GetVersionCode"] = (db, b) => JsonHelpers.Json(db.Setting("VersionCode"));
         r["Data/API/Language/SetLanguage"] = (db, b) =>
         {
-            var user = User(db, b.S("Username"));
+            var user = User(db, b.Text("Username"));
             if (user == null) return Results.NotFound();
-            user["Language"] = b.S("Language");
+            user["Language"] = b.Text("Language");
             return Results.Ok();
         };
         // Links a badge to the user (and to no one else), so that NFC login finds them.
         r["Data/API/Nfc/SetNfc"] = (db, b) =>
         {
-            var user = User(db, b.S("Username"));
-            if (user == null || string.IsNullOrEmpty(b.S("SerialNumber"))) return Results.BadRequest();
-            foreach (var u in db.Rows("Users")) u["Badges"] = J.Array(u.Strings("Badges").Where(s => !s.Equals(b.S("SerialNumber"), System.StringComparison.OrdinalIgnoreCase)).Select(s => (JsonNode)s));
-            user["Badges"].AsArray().Add(b.S("SerialNumber"));
+            var user = User(db, b.Text("Username"));
+            if (user == null || string.IsNullOrEmpty(b.Text("SerialNumber"))) return Results.BadRequest();
+            foreach (var u in db.Rows("Users")) u["Badges"] = JsonHelpers.Array(u.Strings("Badges").Where(s => !s.Equals(b.Text("SerialNumber"), System.StringComparison.OrdinalIgnoreCase)).Select(s => (JsonNode)s));
+            user["Badges"].AsArray().Add(b.Text("SerialNumber"));
             return Results.Ok();
         };
     }
@@ -35,7 +35,7 @@ internal static class AuthEndpoints
     {
         if (string.IsNullOrEmpty(username) || string.IsNullOrEmpty(password)) return Results.BadRequest();
         var user = User(db, username);
-        return Answer(user != null && user.S("Password") == password ? user : null, username);
+        return Answer(user != null && user.Text("Password") == password ? user : null, username);
     }
 
     static IResult NfcLogin(Db db, string serialNumber)
@@ -52,10 +52,10 @@ internal static class AuthEndpoints
             ? new JsonObject { ["Username"] = username, ["LoggedIn"] = false, ["SecurityGroups"] = new JsonArray() }
             : new JsonObject
             {
-                ["Username"] = user.S("Username"), ["LoggedIn"] = true, ["Company"] = user.S("Company"), ["Language"] = user.S("Language"),
+                ["Username"] = user.Text("Username"), ["LoggedIn"] = true, ["Company"] = user.Text("Company"), ["Language"] = user.Text("Language"),
                 ["LocationCodes"] = user["LocationCodes"]?.DeepClone(),
-                ["SecurityGroups"] = J.Array(user.Strings("SecurityGroups").Select(g => (JsonNode)new JsonObject { ["Name"] = g })),
+                ["SecurityGroups"] = JsonHelpers.Array(user.Strings("SecurityGroups").Select(g => new JsonObject { ["Name"] = g })),
             };
-        return J.Json(new JsonObject { ["Data"] = new JsonArray(response) });
+        return JsonHelpers.Json(new JsonObject { ["Data"] = new JsonArray(response) });
     }
 }

@@ -30,13 +30,13 @@ internal class Db
     public JsonNode Setting(string name) => Data[name];
 }
 
-internal static class J
+internal static class JsonHelpers
 {
-    public static string S(this JsonNode n, string p) => n?[p] is JsonValue v ? v.ToString() : null;
-    public static decimal D(this JsonNode n, string p) => n?[p] is JsonValue v && decimal.TryParse(v.ToString(), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var d) ? d : 0;
-    public static int I(this JsonNode n, string p) => (int)n.D(p);
-    public static bool B(this JsonNode n, string p) => n?[p] is JsonValue v && v.TryGetValue(out bool b) && b;
-    public static bool Is(this JsonNode n, string p, string value) => string.Equals(n.S(p) ?? "", value ?? "", StringComparison.OrdinalIgnoreCase);
+    public static string Text(this JsonNode n, string p) => n?[p] is JsonValue v ? v.ToString() : null;
+    public static decimal Decimal(this JsonNode n, string p) => n?[p] is JsonValue v && decimal.TryParse(v.ToString(), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var d) ? d : 0;
+    public static int Int(this JsonNode n, string p) => (int)n.Decimal(p);
+    public static bool Bool(this JsonNode n, string p) => n?[p] is JsonValue v && v.TryGetValue(out bool b) && b;
+    public static bool Is(this JsonNode n, string p, string value) => string.Equals(n.Text(p) ?? "", value ?? "", StringComparison.OrdinalIgnoreCase);
     public static JsonObject Obj(this JsonNode n, string p) => n?[p] as JsonObject;
     public static List<string> Strings(this JsonNode n, string p) => (n?[p] as JsonArray)?.Select(x => x?.ToString()).ToList() ?? new List<string>();
     public static JsonObject Copy(this JsonNode n) => (JsonObject)n.DeepClone();

@@ -39,7 +39,7 @@ namespace Plugin.Media
             CrossMedia.NextPhotoPath = null;
             if (source == null)
                 return Task.FromResult<MediaFile>(null);
-            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "IMG_" + Guid.NewGuid().ToString("N") + System.IO.Path.GetExtension(source));
+            var path = Path.Combine(Path.GetTempPath(), "IMG_" + Guid.NewGuid().ToString("N") + Path.GetExtension(source));
             File.Copy(source, path);
             return Task.FromResult(new MediaFile(path));
         }

@@ -43,8 +43,7 @@ namespace Xamarin.Forms
             BindingPropertyChangedDelegate propertyChanged = null,
             CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
         {
-            var p = Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, propertyChanged, coerceValue, defaultValueCreator);
-            return p;
+            return Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, propertyChanged, coerceValue, defaultValueCreator);
         }
 
         public override string ToString() => DeclaringType?.Name + "." + PropertyName;

@@ -168,7 +168,7 @@ namespace Xamarin.Forms
         {
             var key = name.Substring(1, name.Length - 2).Trim();
             var pt = pi.GetIndexParameters()[0].ParameterType;
-            return pt == typeof(string) ? key : System.Convert.ChangeType(key, pt, CultureInfo.InvariantCulture);
+            return pt == typeof(string) ? key : Convert.ChangeType(key, pt, CultureInfo.InvariantCulture);
         }
 
         static bool TryGet(object obj, string name, out object value)
@@ -215,7 +215,7 @@ namespace Xamarin.Forms
                         if (f != null) { result = f.GetValue(null); return true; }
                     }
                 }
-                if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(u)) { result = System.Convert.ChangeType(value, u, CultureInfo.InvariantCulture); return true; }
+                if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(u)) { result = Convert.ChangeType(value, u, CultureInfo.InvariantCulture); return true; }
                 var op = u.GetMethod("op_Implicit", new[] { value.GetType() });
                 if (op != null && op.ReturnType == u) { result = op.Invoke(null, new[] { value }); return true; }
             }

@@ -9,7 +9,7 @@ using System.Windows.Input;
 
 namespace Xamarin.Forms
 {
-    static class P
+    static class Bindable
     {
         public static BindableProperty Create<TOwner, TValue>(string name, object def = null, BindingMode mode = BindingMode.OneWay, BindableProperty.BindingPropertyChangedDelegate changed = null)
             => BindableProperty.Create(name, typeof(TValue), typeof(TOwner), def, mode, propertyChanged: changed);
@@ -18,17 +18,17 @@ namespace Xamarin.Forms
     [ContentProperty("Text")]
     public class Label : View
     {
-        public static readonly BindableProperty TextProperty = P.Create<Label, string>(nameof(Text));
-        public static readonly BindableProperty FormattedTextProperty = P.Create<Label, FormattedString>(nameof(FormattedText), changed: (b, o, n) =>
+        public static readonly BindableProperty TextProperty = Bindable.Create<Label, string>(nameof(Text));
+        public static readonly BindableProperty FormattedTextProperty = Bindable.Create<Label, FormattedString>(nameof(FormattedText), changed: (b, o, n) =>
             { ((Element)b).RemoveChild((Element)o); ((Element)b).AddChild((Element)n); });
-        public static readonly BindableProperty TextColorProperty = P.Create<Label, Color>(nameof(TextColor), Color.Default);
-        public static readonly BindableProperty FontSizeProperty = P.Create<Label, double>(nameof(FontSize), 14d);
-        public static readonly BindableProperty FontAttributesProperty = P.Create<Label, FontAttributes>(nameof(FontAttributes));
-        public static readonly BindableProperty FontFamilyProperty = P.Create<Label, string>(nameof(FontFamily));
-        public static readonly BindableProperty LineBreakModeProperty = P.Create<Label, LineBreakMode>(nameof(LineBreakMode), LineBreakMode.WordWrap);
-        public static readonly BindableProperty HorizontalTextAlignmentProperty = P.Create<Label, TextAlignment>(nameof(HorizontalTextAlignment));
-        public static readonly BindableProperty VerticalTextAlignmentProperty = P.Create<Label, TextAlignment>(nameof(VerticalTextAlignment));
-        public static readonly BindableProperty TextTransformProperty = P.Create<Label, TextTransform>(nameof(TextTransform), TextTransform.Default);
+        public static readonly BindableProperty TextColorProperty = Bindable.Create<Label, Color>(nameof(TextColor), Color.Default);
+        public static readonly BindableProperty FontSizeProperty = Bindable.Create<Label, double>(nameof(FontSize), 14d);
+        public static readonly BindableProperty FontAttributesProperty = Bindable.Create<Label, FontAttributes>(nameof(FontAttributes));
+        public static readonly BindableProperty FontFamilyProperty = Bindable.Create<Label, string>(nameof(FontFamily));
+        public static readonly BindableProperty LineBreakModeProperty = Bindable.Create<Label, LineBreakMode>(nameof(LineBreakMode), LineBreakMode.WordWrap);
+        public static readonly BindableProperty HorizontalTextAlignmentProperty = Bindable.Create<Label, TextAlignment>(nameof(HorizontalTextAlignment));
+        public static readonly BindableProperty VerticalTextAlignmentProperty = Bindable.Create<Label, TextAlignment>(nameof(VerticalTextAlignment));
+        public static readonly BindableProperty TextTransformProperty = Bindable.Create<Label, TextTransform>(nameof(TextTransform), TextTransform.Default);
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public FormattedString FormattedText { get => (FormattedString)GetValue(FormattedTextProperty); set => SetValue(FormattedTextProperty, value); }
@@ -63,10 +63,10 @@ namespace Xamarin.Forms
     [ContentProperty("Text")]
     public class Span : Element
     {
-        public static readonly BindableProperty TextProperty = P.Create<Span, string>(nameof(Text), "");
-        public static readonly BindableProperty ForegroundColorProperty = P.Create<Span, Color>(nameof(ForegroundColor), Color.Default);
-        public static readonly BindableProperty FontSizeProperty = P.Create<Span, double>(nameof(FontSize), 14d);
-        public static readonly BindableProperty FontAttributesProperty = P.Create<Span, FontAttributes>(nameof(FontAttributes));
+        public static readonly BindableProperty TextProperty = Bindable.Create<Span, string>(nameof(Text), "");
+        public static readonly BindableProperty ForegroundColorProperty = Bindable.Create<Span, Color>(nameof(ForegroundColor), Color.Default);
+        public static readonly BindableProperty FontSizeProperty = Bindable.Create<Span, double>(nameof(FontSize), 14d);
+        public static readonly BindableProperty FontAttributesProperty = Bindable.Create<Span, FontAttributes>(nameof(FontAttributes));
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public Color ForegroundColor { get => (Color)GetValue(ForegroundColorProperty); set => SetValue(ForegroundColorProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
@@ -75,11 +75,11 @@ namespace Xamarin.Forms
 
     public class InputView : View
     {
-        public static readonly BindableProperty TextProperty = P.Create<InputView, string>(nameof(Text), null, BindingMode.TwoWay);
-        public static readonly BindableProperty PlaceholderProperty = P.Create<InputView, string>(nameof(Placeholder));
-        public static readonly BindableProperty PlaceholderColorProperty = P.Create<InputView, Color>(nameof(PlaceholderColor), Color.Default);
-        public static readonly BindableProperty TextColorProperty = P.Create<InputView, Color>(nameof(TextColor), Color.Default);
-        public static readonly BindableProperty KeyboardProperty = P.Create<InputView, Keyboard>(nameof(Keyboard), Keyboard.Default);
+        public static readonly BindableProperty TextProperty = Bindable.Create<InputView, string>(nameof(Text), null, BindingMode.TwoWay);
+        public static readonly BindableProperty PlaceholderProperty = Bindable.Create<InputView, string>(nameof(Placeholder));
+        public static readonly BindableProperty PlaceholderColorProperty = Bindable.Create<InputView, Color>(nameof(PlaceholderColor), Color.Default);
+        public static readonly BindableProperty TextColorProperty = Bindable.Create<InputView, Color>(nameof(TextColor), Color.Default);
+        public static readonly BindableProperty KeyboardProperty = Bindable.Create<InputView, Keyboard>(nameof(Keyboard), Keyboard.Default);
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public string Placeholder { get => (string)GetValue(PlaceholderProperty); set => SetValue(PlaceholderProperty, value); }
@@ -90,9 +90,9 @@ namespace Xamarin.Forms
 
     public class Entry : InputView
     {
-        public static readonly BindableProperty IsPasswordProperty = P.Create<Entry, bool>(nameof(IsPassword));
-        public static readonly BindableProperty FontSizeProperty = P.Create<Entry, double>(nameof(FontSize), 14d);
-        public static readonly BindableProperty HorizontalTextAlignmentProperty = P.Create<Entry, TextAlignment>(nameof(HorizontalTextAlignment));
+        public static readonly BindableProperty IsPasswordProperty = Bindable.Create<Entry, bool>(nameof(IsPassword));
+        public static readonly BindableProperty FontSizeProperty = Bindable.Create<Entry, double>(nameof(FontSize), 14d);
+        public static readonly BindableProperty HorizontalTextAlignmentProperty = Bindable.Create<Entry, TextAlignment>(nameof(HorizontalTextAlignment));
 
         public bool IsPassword { get => (bool)GetValue(IsPasswordProperty); set => SetValue(IsPasswordProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
@@ -129,16 +129,16 @@ namespace Xamarin.Forms
 
     public class Button : View
     {
-        public static readonly BindableProperty TextProperty = P.Create<Button, string>(nameof(Text));
-        public static readonly BindableProperty TextColorProperty = P.Create<Button, Color>(nameof(TextColor), Color.Default);
-        public static readonly BindableProperty FontSizeProperty = P.Create<Button, double>(nameof(FontSize), 14d);
-        public static readonly BindableProperty FontAttributesProperty = P.Create<Button, FontAttributes>(nameof(FontAttributes));
-        public static readonly BindableProperty FontFamilyProperty = P.Create<Button, string>(nameof(FontFamily));
-        public static readonly BindableProperty BorderColorProperty = P.Create<Button, Color>(nameof(BorderColor), Color.Default);
-        public static readonly BindableProperty BorderWidthProperty = P.Create<Button, double>(nameof(BorderWidth), -1d);
-        public static readonly BindableProperty PaddingProperty = P.Create<Button, Thickness>(nameof(Padding));
-        public static readonly BindableProperty CommandProperty = P.Create<Button, ICommand>(nameof(Command), changed: Clickable.CommandChanged);
-        public static readonly BindableProperty CommandParameterProperty = P.Create<Button, object>(nameof(CommandParameter), changed: (b, o, n) => Clickable.Update((VisualElement)b));
+        public static readonly BindableProperty TextProperty = Bindable.Create<Button, string>(nameof(Text));
+        public static readonly BindableProperty TextColorProperty = Bindable.Create<Button, Color>(nameof(TextColor), Color.Default);
+        public static readonly BindableProperty FontSizeProperty = Bindable.Create<Button, double>(nameof(FontSize), 14d);
+        public static readonly BindableProperty FontAttributesProperty = Bindable.Create<Button, FontAttributes>(nameof(FontAttributes));
+        public static readonly BindableProperty FontFamilyProperty = Bindable.Create<Button, string>(nameof(FontFamily));
+        public static readonly BindableProperty BorderColorProperty = Bindable.Create<Button, Color>(nameof(BorderColor), Color.Default);
+        public static readonly BindableProperty BorderWidthProperty = Bindable.Create<Button, double>(nameof(BorderWidth), -1d);
+        public static readonly BindableProperty PaddingProperty = Bindable.Create<Button, Thickness>(nameof(Padding));
+        public static readonly BindableProperty CommandProperty = Bindable.Create<Button, ICommand>(nameof(Command), changed: Clickable.CommandChanged);
+        public static readonly BindableProperty CommandParameterProperty = Bindable.Create<Button, object>(nameof(CommandParameter), changed: (b, o, n) => Clickable.Update((VisualElement)b));
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
@@ -163,8 +163,8 @@ namespace Xamarin.Forms
 
     public class ImageButton : View
     {
-        public static readonly BindableProperty SourceProperty = P.Create<ImageButton, ImageSource>(nameof(Source));
-        public static readonly BindableProperty AspectProperty = P.Create<ImageButton, Aspect>(nameof(Aspect));
+        public static readonly BindableProperty SourceProperty = Bindable.Create<ImageButton, ImageSource>(nameof(Source));
+        public static readonly BindableProperty AspectProperty = Bindable.Create<ImageButton, Aspect>(nameof(Aspect));
 
         public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
         public Aspect Aspect { get => (Aspect)GetValue(AspectProperty); set => SetValue(AspectProperty, value); }
@@ -179,20 +179,20 @@ namespace Xamarin.Forms
 
     public class Image : View
     {
-        public static readonly BindableProperty SourceProperty = P.Create<Image, ImageSource>(nameof(Source));
+        public static readonly BindableProperty SourceProperty = Bindable.Create<Image, ImageSource>(nameof(Source));
         public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
     }
 
     public class Picker : View
     {
-        public static readonly BindableProperty TitleProperty = P.Create<Picker, string>(nameof(Title));
-        public static readonly BindableProperty TitleColorProperty = P.Create<Picker, Color>(nameof(TitleColor), Color.Default);
-        public static readonly BindableProperty TextColorProperty = P.Create<Picker, Color>(nameof(TextColor), Color.Default);
-        public static readonly BindableProperty HorizontalTextAlignmentProperty = P.Create<Picker, TextAlignment>(nameof(HorizontalTextAlignment));
-        public static readonly BindableProperty ItemsSourceProperty = P.Create<Picker, IList>(nameof(ItemsSource), changed: (b, o, n) => ((Picker)b).OnItemsSourceChanged((IList)o, (IList)n));
+        public static readonly BindableProperty TitleProperty = Bindable.Create<Picker, string>(nameof(Title));
+        public static readonly BindableProperty TitleColorProperty = Bindable.Create<Picker, Color>(nameof(TitleColor), Color.Default);
+        public static readonly BindableProperty TextColorProperty = Bindable.Create<Picker, Color>(nameof(TextColor), Color.Default);
+        public static readonly BindableProperty HorizontalTextAlignmentProperty = Bindable.Create<Picker, TextAlignment>(nameof(HorizontalTextAlignment));
+        public static readonly BindableProperty ItemsSourceProperty = Bindable.Create<Picker, IList>(nameof(ItemsSource), changed: (b, o, n) => ((Picker)b).OnItemsSourceChanged((IList)o, (IList)n));
         public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(Picker), -1, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((Picker)b).OnSelectedIndexChanged(), coerceValue: (b, v) => ((Picker)b).Clamp((int)v));
-        public static readonly BindableProperty SelectedItemProperty = P.Create<Picker, object>(nameof(SelectedItem), null, BindingMode.TwoWay,
+        public static readonly BindableProperty SelectedItemProperty = Bindable.Create<Picker, object>(nameof(SelectedItem), null, BindingMode.TwoWay,
             (b, o, n) => ((Picker)b).OnSelectedItemChanged(n));
 
         readonly ObservableCollection<string> items = new ObservableCollection<string>();
@@ -250,7 +250,7 @@ namespace Xamarin.Forms
 
         sealed class DisplayHolder : BindableObject
         {
-            public static readonly BindableProperty TextProperty = P.Create<DisplayHolder, string>("Text");
+            public static readonly BindableProperty TextProperty = Bindable.Create<DisplayHolder, string>("Text");
         }
 
         void OnSelectedIndexChanged()
@@ -286,8 +286,8 @@ namespace Xamarin.Forms
 
     public class TextCell : Cell
     {
-        public static readonly BindableProperty TextProperty = P.Create<TextCell, string>(nameof(Text));
-        public static readonly BindableProperty DetailProperty = P.Create<TextCell, string>(nameof(Detail));
+        public static readonly BindableProperty TextProperty = Bindable.Create<TextCell, string>(nameof(Text));
+        public static readonly BindableProperty DetailProperty = Bindable.Create<TextCell, string>(nameof(Detail));
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public string Detail { get => (string)GetValue(DetailProperty); set => SetValue(DetailProperty, value); }
     }
@@ -298,12 +298,12 @@ namespace Xamarin.Forms
 
     public class ListView : View
     {
-        public static readonly BindableProperty ItemsSourceProperty = P.Create<ListView, IEnumerable>(nameof(ItemsSource), changed: (b, o, n) => ((ListView)b).OnItemsSourceChanged((IEnumerable)o, (IEnumerable)n));
-        public static readonly BindableProperty ItemTemplateProperty = P.Create<ListView, DataTemplate>(nameof(ItemTemplate), changed: (b, o, n) => ((ListView)b).Realize());
-        public static readonly BindableProperty SelectedItemProperty = P.Create<ListView, object>(nameof(SelectedItem), null, BindingMode.TwoWay);
-        public static readonly BindableProperty SelectionModeProperty = P.Create<ListView, ListViewSelectionMode>(nameof(SelectionMode), ListViewSelectionMode.Single);
-        public static readonly BindableProperty HasUnevenRowsProperty = P.Create<ListView, bool>(nameof(HasUnevenRows));
-        public static readonly BindableProperty IsPullToRefreshEnabledProperty = P.Create<ListView, bool>(nameof(IsPullToRefreshEnabled));
+        public static readonly BindableProperty ItemsSourceProperty = Bindable.Create<ListView, IEnumerable>(nameof(ItemsSource), changed: (b, o, n) => ((ListView)b).OnItemsSourceChanged((IEnumerable)o, (IEnumerable)n));
+        public static readonly BindableProperty ItemTemplateProperty = Bindable.Create<ListView, DataTemplate>(nameof(ItemTemplate), changed: (b, o, n) => ((ListView)b).Realize());
+        public static readonly BindableProperty SelectedItemProperty = Bindable.Create<ListView, object>(nameof(SelectedItem), null, BindingMode.TwoWay);
+        public static readonly BindableProperty SelectionModeProperty = Bindable.Create<ListView, ListViewSelectionMode>(nameof(SelectionMode), ListViewSelectionMode.Single);
+        public static readonly BindableProperty HasUnevenRowsProperty = Bindable.Create<ListView, bool>(nameof(HasUnevenRows));
+        public static readonly BindableProperty IsPullToRefreshEnabledProperty = Bindable.Create<ListView, bool>(nameof(IsPullToRefreshEnabled));
 
         readonly List<Cell> rows = new List<Cell>();
 

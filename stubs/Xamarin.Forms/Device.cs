@@ -23,7 +23,7 @@ namespace Xamarin.Forms
                 case NamedSize.Small: return 14;
                 case NamedSize.Medium: return 17;
                 case NamedSize.Large: return 22;
-                default: return targetElementType == typeof(Button) ? 14 : 14;
+                default: return 14;
             }
         }
     }

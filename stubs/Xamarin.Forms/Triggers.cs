@@ -142,7 +142,7 @@ namespace Xamarin.Forms
         public IList<Condition> Conditions { get; } = new List<Condition>();
         internal override IEnumerable<(BindingBase, BindableProperty, object)> ConditionList()
         {
-            foreach (var c in ((MultiTrigger)this).Conditions)
+            foreach (var c in Conditions)
             {
                 if (c is BindingCondition bc) yield return (bc.Binding, null, bc.Value);
             }

@@ -41,7 +41,7 @@ namespace DorraTra.Tests
         public void S1_an_unreachable_server_gives_the_server_error_alert()
         {
             using var app = new AppDriver();
-            Task.Run(() => app.Api.StopAsync()).Wait();
+            app.StopServer();
             app.LogIn("ana", "ana123");
             Assert.Equal("Server error / Eroare de server", app.Dialogs.Single().Title);
             AssertLoginPageReady(app);

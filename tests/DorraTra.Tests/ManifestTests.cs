@@ -26,7 +26,7 @@ namespace DorraTra.Tests
             app.Select(List(app), 0);
             Assert.Equal("SM000006", app.Showing<PalletsPage>().Title);
             var created = Manifest(app, "SM000006");
-            Assert.Equal("C10000 GOT Open ana", $"{S(created, "CustomerNo")} {S(created, "ShipToCode")} {S(created, "ManifestStatus")} {S(created, "CreatedUsername")}");
+            Assert.Equal("C10000 GOT Open ana", $"{Field(created, "CustomerNo")} {Field(created, "ShipToCode")} {Field(created, "ManifestStatus")} {Field(created, "CreatedUsername")}");
 
             app.Back();
             app.Answer("Yes");
@@ -60,7 +60,7 @@ namespace DorraTra.Tests
             All(app.Showing<EditManifestPage>()).OfType<Entry>().First().Text = "Dock 5";
             app.Tap("ContinueButton");
             app.Showing<OpenManifestsPage>();
-            Assert.Equal("Dock 5", S(Manifest(app, "SM000001"), "ManifestNote"));
+            Assert.Equal("Dock 5", Field(Manifest(app, "SM000001"), "ManifestNote"));
 
             app.TapToolbar<AddToolbarItem>();
             var picker = All(app.Showing<NewManifestPage>()).OfType<Picker>().First();
@@ -69,7 +69,7 @@ namespace DorraTra.Tests
             app.Tap("ContinueButton");
             Assert.Equal("A manifest already exists for this customer. Continue anyway?", app.Dialogs.Last().Message);
             Assert.Equal("SM000006", app.Showing<PalletsPage>().Title);
-            Assert.Equal("C20000 Open", $"{S(Manifest(app, "SM000006"), "CustomerNo")} {S(Manifest(app, "SM000006"), "ManifestStatus")}");
+            Assert.Equal("C20000 Open", $"{Field(Manifest(app, "SM000006"), "CustomerNo")} {Field(Manifest(app, "SM000006"), "ManifestStatus")}");
             app.Back();
             Assert.Contains("SM000006", Rows(app).Select(r => Text(r, "DocumentNo")));
         }
@@ -104,7 +104,7 @@ namespace DorraTra.Tests
             Assert.Equal("PAL000007", app.Showing<PalletLinesPage>().Title);
             app.Back();
             Assert.Equal(new[] { "PAL000001 Pallet", "PAL000006 Pallet", "PAL000007 Box" },
-                Pallets(app, "SM000001").Select(p => $"{S(p, "DocumentNo")} {S(p, "HeaderType")}").OrderBy(p => p));
+                Pallets(app, "SM000001").Select(p => $"{Field(p, "DocumentNo")} {Field(p, "HeaderType")}").OrderBy(p => p));
             Assert.Equal(3, Rows(app).Count);
             app.Select(List(app), Rows(app).FindIndex(r => Text(r, "DocumentNo") == "PAL000001"));
             Assert.Equal("PAL000001", app.Showing<PalletLinesPage>().Title);
@@ -114,7 +114,7 @@ namespace DorraTra.Tests
             app.Select(List(app), 0);
             app.Answer("Yes");
             app.Tap("CompleteButton");
-            Assert.Equal("Logistics", S(Manifest(app, "SM000002"), "ManifestStatus"));
+            Assert.Equal("Logistics", Field(Manifest(app, "SM000002"), "ManifestStatus"));
             app.Showing<OpenManifestsPage>();
             Assert.Equal(new[] { "SM000001" }, Rows(app).Select(r => Text(r, "DocumentNo")));
         }
@@ -125,10 +125,10 @@ namespace DorraTra.Tests
             using var app = OpenManifest("SM000002");
             app.Answer("Yes");
             app.Tap(All(Rows(app)[0]).OfType<Button>().First(b => b.IsVisible));
-            Assert.Equal("Open", S(Pallets(app, "SM000002")[0], "PalletStatus"));
+            Assert.Equal("Open", Field(Pallets(app, "SM000002")[0], "PalletStatus"));
             app.Tap("CompleteButton");
             Assert.Equal(("Cannot complete manifest", "All pallets must be closed first."), (app.Dialogs.Last().Title, app.Dialogs.Last().Message));
-            Assert.Equal("Rejected", S(Manifest(app, "SM000002"), "ManifestStatus"));
+            Assert.Equal("Rejected", Field(Manifest(app, "SM000002"), "ManifestStatus"));
         }
 
         [Fact]
@@ -179,8 +179,8 @@ namespace DorraTra.Tests
             All(app.Showing<EditManifestPage>()).OfType<Entry>().First().Text = "Call carrier";
             app.Tap("ContinueButton");
             app.Showing<LogisticsManifestsPage>();
-            Assert.Equal("Call carrier", S(Manifest(app, "SM000003"), "ManifestNote"));
-            Assert.Equal("Logistics", S(Manifest(app, "SM000003"), "ManifestStatus"));
+            Assert.Equal("Call carrier", Field(Manifest(app, "SM000003"), "ManifestNote"));
+            Assert.Equal("Logistics", Field(Manifest(app, "SM000003"), "ManifestStatus"));
         }
 
         [Fact]
@@ -195,8 +195,8 @@ namespace DorraTra.Tests
             app.Answer("Yes");
             app.Tap(All(Rows(app)[0]).OfType<Button>().First());
             Assert.Empty(Rows(app));
-            Assert.Equal("Closed ana", $"{S(Manifest(app, "SM000004"), "ManifestStatus")} {S(Manifest(app, "SM000004"), "ManifestStatusUsername")}");
-            Assert.Equal("SM000004", S(ApiServer.Data(app.Api, "live")["PickedUp"][0], "DocumentNo"));
+            Assert.Equal("Closed ana", $"{Field(Manifest(app, "SM000004"), "ManifestStatus")} {Field(Manifest(app, "SM000004"), "ManifestStatusUsername")}");
+            Assert.Equal("SM000004", Field(ApiServer.Data(app.Api, "live")["PickedUp"][0], "DocumentNo"));
         }
 
         // Logs in as ana and opens Shipping > Shipment manifest, tab `tab` (0 Shipping, 1 Logistics, 2 Pickup) and, in Shipping, tab `inner` (0 Overview, 1 Manifests).
@@ -227,11 +227,11 @@ namespace DorraTra.Tests
         static T Run<T>(System.Func<Task<T>> request) => Task.Run(request).GetAwaiter().GetResult();
 
         static JsonObject Manifest(AppDriver app, string no) =>
-            ApiServer.Data(app.Api, "live")["Manifests"].AsArray().Select(m => m.AsObject()).FirstOrDefault(m => S(m, "DocumentNo") == no);
+            ApiServer.Data(app.Api, "live")["Manifests"].AsArray().Select(m => m.AsObject()).FirstOrDefault(m => Field(m, "DocumentNo") == no);
         static List<JsonObject> Pallets(AppDriver app, string manifest) =>
-            ApiServer.Data(app.Api, "live")["Pallets"].AsArray().Select(p => p.AsObject()).Where(p => S(p, "ManifestID") == manifest).ToList();
+            ApiServer.Data(app.Api, "live")["Pallets"].AsArray().Select(p => p.AsObject()).Where(p => Field(p, "ManifestID") == manifest).ToList();
 
-        static string S(JsonNode n, string p) => n[p]?.ToString();
+        static string Field(JsonNode n, string p) => n[p]?.ToString();
         static ListView List(AppDriver app) => All(app.Screen).OfType<ListView>().First();
         static List<Cell> Rows(AppDriver app) => List(app).Rows.ToList();
         static string Text(Cell row, string property) => row.BindingContext?.GetType().GetProperty(property)?.GetValue(row.BindingContext)?.ToString();

@@ -24,7 +24,7 @@ namespace DorraTra.Tests
             app.Answer("20");
             app.Select(List(app), 1);
             var page = app.Showing<PalletLinesPage>();
-            Assert.Equal(new[] { 20m, 50m }, Lines(app, "PAL000001").Select(l => D(l, "Quantity")).OrderBy(q => q));
+            Assert.Equal(new[] { 20m, 50m }, Lines(app, "PAL000001").Select(l => DecimalField(l, "Quantity")).OrderBy(q => q));
             Assert.Equal(2, Rows(app).Count);
 
             foreach (var row in Rows(app).ToList()) { app.Answer("Yes"); app.Tap(All(row).OfType<Button>().First()); }
@@ -32,7 +32,7 @@ namespace DorraTra.Tests
             app.Answer("Yes");
             app.Tap("DeleteButton");
             Assert.IsType<PalletsPage>(app.Screen);
-            Assert.DoesNotContain(ApiServer.Data(app.Api, "live")["Pallets"].AsArray(), p => S(p, "DocumentNo") == "PAL000001");
+            Assert.DoesNotContain(ApiServer.Data(app.Api, "live")["Pallets"].AsArray(), p => Field(p, "DocumentNo") == "PAL000001");
         }
 
         [Theory]
@@ -71,15 +71,15 @@ namespace DorraTra.Tests
             app.Tap("ContinueButton");
             Assert.IsType<PalletsPage>(app.Screen);
             Assert.Equal(new[] { "SHIP-ZEBRA-01", "SHIP-LASER-02" }, app.Dialogs.Last().Buttons);
-            var pallet = ApiServer.Data(app.Api, "live")["Pallets"].AsArray().First(p => S(p, "DocumentNo") == "PAL000001");
-            Assert.Equal(("Closed", "EURO", 180m, 155m), (S(pallet, "PalletStatus"), S(pallet, "PalletType"), D(pallet, "GrossWeight"), D(pallet, "NetWeight")));
-            Assert.Equal("SHIP-LASER-02 ANA", string.Join(" | ", Prints(app, 1).Select(p => S(p, "PrinterName") + " " + S(p, "Username"))));
+            var pallet = ApiServer.Data(app.Api, "live")["Pallets"].AsArray().First(p => Field(p, "DocumentNo") == "PAL000001");
+            Assert.Equal(("Closed", "EURO", 180m, 155m), (Field(pallet, "PalletStatus"), Field(pallet, "PalletType"), DecimalField(pallet, "GrossWeight"), DecimalField(pallet, "NetWeight")));
+            Assert.Equal("SHIP-LASER-02 ANA", string.Join(" | ", Prints(app, 1).Select(p => Field(p, "PrinterName") + " " + Field(p, "Username"))));
 
             app.Select(List(app), 0);
             Assert.Null(app.Screen.ToolbarItems.OfType<AddToolbarItem>().FirstOrDefault());
             app.Answer("SHIP-ZEBRA-01");
             app.Tap("ReprintButton");
-            Assert.Equal("SHIP-ZEBRA-01", S(Prints(app, 2).Last(), "PrinterName"));
+            Assert.Equal("SHIP-ZEBRA-01", Field(Prints(app, 2).Last(), "PrinterName"));
         }
 
         [Fact]
@@ -89,7 +89,7 @@ namespace DorraTra.Tests
             // Each printer chosen is taken off the server before the print reaches it.
             var printers = ApiServer.Data(app.Api, "live")["Printers"].AsArray();
             var answer = PlatformHost.Dialog;
-            PlatformHost.Dialog = r => { var a = answer(r); if (r.Title == "Choose printer") printers.Remove(printers.First(p => S(p, "PrinterName") == a.Result)); return a; };
+            PlatformHost.Dialog = r => { var a = answer(r); if (r.Title == "Choose printer") printers.Remove(printers.First(p => Field(p, "PrinterName") == a.Result)); return a; };
             app.Tap("CompleteButton");
             Fill(app, 0, "120", "80", "100", "180");
             app.Answer("Yes", "SHIP-LASER-02");
@@ -115,7 +115,7 @@ namespace DorraTra.Tests
             app.Tap("ContinueButton");
             Assert.Equal(message, app.Dialogs.Last().Message);
             app.Showing<CompletePalletPage>();
-            Assert.Equal("Open", S(ApiServer.Data(app.Api, "live")["Pallets"].AsArray().First(p => S(p, "DocumentNo") == "PAL000001"), "PalletStatus"));
+            Assert.Equal("Open", Field(ApiServer.Data(app.Api, "live")["Pallets"].AsArray().First(p => Field(p, "DocumentNo") == "PAL000001"), "PalletStatus"));
         }
 
         [Fact]
@@ -141,7 +141,7 @@ namespace DorraTra.Tests
             app.Answer("Yes");
             app.Tap("CompleteButton");
             app.Showing<PalletLinesPageOld>();
-            Assert.Equal(new[] { "FG-1000 40", "FG-1000 50", "FG-1001 30" }, Lines(app, "PAL000001").Select(l => S(l, "ItemNo") + " " + D(l, "Quantity")).OrderBy(s => s));
+            Assert.Equal(new[] { "FG-1000 40", "FG-1000 50", "FG-1001 30" }, Lines(app, "PAL000001").Select(l => Field(l, "ItemNo") + " " + DecimalField(l, "Quantity")).OrderBy(s => s));
             Assert.Equal(3, Rows(app).Count);
         }
 
@@ -214,7 +214,7 @@ namespace DorraTra.Tests
         static Button SalesOrderButton(Cell row) => All(row).OfType<Button>().Skip(1).First(b => b.IsVisible);
 
         static List<JsonObject> Lines(AppDriver app, string pallet) =>
-            ApiServer.Data(app.Api, "live")["PalletLines"].AsArray().Select(l => l.AsObject()).Where(l => S(l, "PalletID") == pallet).ToList();
+            ApiServer.Data(app.Api, "live")["PalletLines"].AsArray().Select(l => l.AsObject()).Where(l => Field(l, "PalletID") == pallet).ToList();
 
         // The recorded prints, once there are `count` (the app does not wait for the print request).
         static List<JsonObject> Prints(AppDriver app, int count)
@@ -223,8 +223,8 @@ namespace DorraTra.Tests
             return ApiServer.Data(app.Api, "live")["Prints"].AsArray().Select(p => p.AsObject()).ToList();
         }
 
-        static string S(JsonNode n, string p) => n[p]?.ToString();
-        static decimal D(JsonNode n, string p) => n[p].GetValue<decimal>();
+        static string Field(JsonNode n, string p) => n[p]?.ToString();
+        static decimal DecimalField(JsonNode n, string p) => n[p].GetValue<decimal>();
         static ListView List(AppDriver app) => All(app.Screen).OfType<ListView>().First();
         static List<Cell> Rows(AppDriver app) => List(app).Rows.ToList();
         static string Text(Cell row, string property) => row.BindingContext?.GetType().GetProperty(property)?.GetValue(row.BindingContext)?.ToString();

@@ -281,9 +281,7 @@ namespace DorraTra.Tests
 
         static AppDriver LoggedIn()
         {
-            var app = new AppDriver();
-            app.LogIn("ana", "ana123");
-            return app;
+            return new AppDriver().LogIn("ana", "ana123");
         }
 
         // Scans text with the screen's camera button.
