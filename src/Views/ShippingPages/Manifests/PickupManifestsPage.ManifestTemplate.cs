@@ -16,32 +16,32 @@ namespace DorraTra.Views.ShippingPages.Manifests
 
                 Frame frame = new Frame {
                     HasShadow = true,
-                    CornerRadius = 20f,
+                    CornerRadius = 20,
                     BackgroundColor = Color.FromHex ("#7F000000"),
-                    Margin = new Thickness (0d, 5d, 0d, 0d)
+                    Margin = new Thickness (0, 5, 0, 0)
                 };
 
                 Grid grid = new Grid ();
                 grid.ColumnDefinitions.Add (new ColumnDefinition ());
-                grid.ColumnDefinitions.Add (new ColumnDefinition { Width = new GridLength (10d) });
-                grid.ColumnDefinitions.Add (new ColumnDefinition { Width = new GridLength (50d) });
+                grid.ColumnDefinitions.Add (new ColumnDefinition { Width = new GridLength (10) });
+                grid.ColumnDefinitions.Add (new ColumnDefinition { Width = new GridLength (50) });
                 for (int row = 0; row < 8; row++)
                     grid.RowDefinitions.Add (new RowDefinition { Height = GridLength.Auto });
 
                 Label documentNoLabel = CreateLabel (NamedSize.Large, Color.White);
-                documentNoLabel.Margin = new Thickness (0d, 0d, 0d, 0d);
+                documentNoLabel.Margin = new Thickness (0, 0, 0, 0);
                 documentNoLabel.SetBinding (Label.TextProperty, new Binding ("DocumentNo"));
                 documentNoLabel.FontAttributes = FontAttributes.Bold;
                 AddToGrid (grid, documentNoLabel, 0, 0);
 
                 Label customerNameLabel = CreateLabel (NamedSize.Medium, Color.Red);
-                customerNameLabel.Margin = new Thickness (5d, 0d, 0d, 0d);
+                customerNameLabel.Margin = new Thickness (5, 0, 0, 0);
                 customerNameLabel.SetBinding (Label.TextProperty, new Binding ("CustomerName"));
                 customerNameLabel.FontAttributes = FontAttributes.Bold;
                 AddToGrid (grid, customerNameLabel, 1, 0);
 
                 Label emptyLabel = CreateLabel (NamedSize.Medium, Color.White);
-                emptyLabel.Margin = new Thickness (5d, 0d, 0d, 0d);
+                emptyLabel.Margin = new Thickness (5, 0, 0, 0);
                 emptyLabel.Text = "";
                 AddToGrid (grid, emptyLabel, 3, 0);
 
@@ -141,7 +141,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             private static StackLayout CreateHorizontalStack ()
             {
                 return new StackLayout {
-                    Margin = new Thickness (5d, 0d, 0d, 0d),
+                    Margin = new Thickness (5, 0, 0, 0),
                     Orientation = StackOrientation.Horizontal
                 };
             }
@@ -149,7 +149,7 @@ namespace DorraTra.Views.ShippingPages.Manifests
             private static Grid CreateCaptionGrid ()
             {
                 Grid captionGrid = new Grid {
-                    Margin = new Thickness (5d, 0d, 0d, 0d)
+                    Margin = new Thickness (5, 0, 0, 0)
                 };
                 captionGrid.ColumnDefinitions.Add (new ColumnDefinition { Width = GridLength.Auto });
                 captionGrid.ColumnDefinitions.Add (new ColumnDefinition { Width = GridLength.Auto });
