@@ -198,8 +198,8 @@ namespace DorraTra.Views
 
         private async void ImageButton_Clicked(object sender, EventArgs e)
         {
-            var apiConnection = await DisplayActionSheet(lrm.GetValue("ChooseDatabaseConnectionBilingual"), lrm.GetValue("CancelBilingual"), null, new string[] { "Live", "Test" });
-            if (apiConnection == "Live")
+            var connectionName = await DisplayActionSheet(lrm.GetValue("ChooseDatabaseConnectionBilingual"), lrm.GetValue("CancelBilingual"), null, new string[] { "Live", "Test" });
+            if (connectionName == "Live")
             {
                 Application.Current.Properties["apiConnection"] = ApiConnection.Live();
                 Application.Current.Properties["navApiConnection"] = NavApiConnection.Live();
@@ -208,7 +208,7 @@ namespace DorraTra.Views
                 DependencyService.Get<INavigationBarColor>().ChangeNavigationColor(Color.Black.ToHex());
             }
 
-            if (apiConnection == "Test")
+            if (connectionName == "Test")
             {
                 Application.Current.Properties["apiConnection"] = ApiConnection.Test();
                 Application.Current.Properties["navApiConnection"] = NavApiConnection.Test();

@@ -95,7 +95,7 @@ static class Screen
                 if (!quiet && rows.Count == 0) Line("(empty list)");
                 for (int i = 0; i < rows.Count; i++)
                 {
-                    Number(new Row { List = l, Index = i }, "row", string.Join(" | ", Texts(rows[i])));
+                    Number(new Row { List = l, Index = i }, null, string.Join(" | ", Texts(rows[i])));
                     foreach (var c in rows[i].LogicalChildren) Walk(c, true);
                 }
                 return;
@@ -123,7 +123,7 @@ static class Screen
         }
         if (e is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
         {
-            Number(view, "tap", string.Join(" | ", Texts(view)));
+            Number(view, null, string.Join(" | ", Texts(view)));
             quiet = true;
         }
         foreach (var c in e.LogicalChildren.ToList()) if (c != null) Walk(c, quiet);
@@ -161,7 +161,6 @@ static class Screen
     {
         items.Add(item);
         var kind = item is Row ? "row" : item.GetType().Name;
-        if (flags == "row" || flags == "tap") flags = null;
         var shown = string.Join("  ", texts.Where(t => !string.IsNullOrEmpty(t)));
         Line(items.Count.ToString().PadLeft(3) + ". " + kind.PadRight(18) + " " + shown + (string.IsNullOrEmpty(flags) ? "" : "   [" + flags + "]"));
     }

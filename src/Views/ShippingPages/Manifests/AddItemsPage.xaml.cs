@@ -165,7 +165,7 @@ public partial class AddItemsPage : ContentPage
                 UOM = view.UOM,
                 ProdOrderNo = view.ProdOrderNo
 
-            }).GetResponseAsync() == null) { throw new Exception(); };
+            }).GetResponseAsync() == null) { throw new Exception(); }
 
             message = "";
 
